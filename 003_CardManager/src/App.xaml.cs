@@ -1,0 +1,7 @@
+using Xamarin.Forms;
+
+namespace CardManager;
+
+public partial class App : Application
+{
+}

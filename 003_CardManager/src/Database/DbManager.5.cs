@@ -1,0 +1,199 @@
+using SQLite;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Essentials;
+
+using CardManager.Config;
+using CardManager.Database.Base;
+using CardManager.Models;
+using CardManager.Models.Base;
+using CardManager.Services;
+using Microsoft.AppCenter.Crashes;  
+
+namespace CardManager.Database
+{
+    public partial class DbManager : DbBase
+    {
+        /// <summary>
+        /// Hides the base LocalChanges. Returns null, not an empty list, when no signed-in user id
+        /// is available, so callers must check for null. Only cards owned by the current user are
+        /// returned.
+        /// </summary>
+        public new async Task<List<CardModel>> LocalChanges() 
+        {
+            Guid b2CId = await SystemServices.GetB2CId();
+            if (b2CId == Guid.Empty)
+                return null;
+            else
+                return await GetByQuery<CardModel>(c => c.ChangesSyncedWithiCloud == false && c.B2CId == b2CId, Instance.Connection);
+        }
+        /// <summary>
+        /// Same rule as LocalChanges: null when the user id is empty, otherwise only this user's
+        /// soft-deleted cards.
+        /// </summary>
+        public async Task<List<CardModel>> LocalDeletions()
+        {
+            Guid b2CId = await SystemServices.GetB2CId();
+            if (b2CId == Guid.Empty)
+                return null;
+            else
+                return await GetByQuery<CardModel>(c => c.SoftDeleted == true && c.B2CId == b2CId, Instance.Connection);                
+        }
+
+        public async Task UploadFeedbackAsync()
+        {
+            try
+            {
+                List<FeedbackModel> feedback = await GetAllFeedback();
+                if (feedback != null && feedback.Any())
+                {                    
+                    foreach (FeedbackModel f in feedback)
+                    {
+                        // Stops at the first failed send so the unsent entries stay queued for the
+                        // next call. Entries already sent have been removed by then.
+                        if ((await AppData.ApiService.SendFeedbackAsync(f)).Success)
+                        {
+                            // Rows are matched by FeedbackDate, so any other queued feedback with
+                            // the same timestamp is removed along with this one.
+                            await DeleteByQuery<FeedbackModel>(fm => fm.FeedbackDate == f.FeedbackDate, Instance.Connection);
+                        }
+                        else
+                            return;
+                    }
+                }
+            }
+            catch(Exception ex)
+            {
+                
+            }
+        }
+
+        /// <summary>
+        /// Past 20 stored logs it sets StopLogging and clears the table, and from then on every
+        /// call returns at once. A null exception still runs that size check but records nothing.
+        /// </summary>
+        public async Task LogAsync(Exception exception, bool databaseOnly = false)
+        {
+            if (AppData.AppHistory.StopLogging)
+                return;
+            List<LogModel> logs = await GetAllLogs();
+            if (logs != null && logs.Count > 20)
+            {
+                AppData.AppHistory.StopLogging = true;
+                await DeleteAllLogs();
+                return;
+            }
+            else if (exception == null)
+                return;
+
+            LogModel log = new LogModel()
+            {
+                B2CId = await SystemServices.GetB2CId(),
+                Source = exception.Source,
+                Message = exception.Message,
+                ErrorType = exception.GetType().Name,
+                Method = exception.TargetSite?.Name,
+                InnerErrorType = exception.InnerException?.GetType().Name,
+                InnerMessage = exception.InnerException?.Message,                    
+                StackTrace = exception.StackTrace,
+                LogTypeId = 2,
+                LogDate = DateTime.Now,
+                CmDeviceVersion = "27767",
+                DeviceOsVersion = DeviceInfo.VersionString,
+                DevicePlatform = DeviceInfo.Platform.ToString(),
+                DeviceModel = DeviceInfo.Model
+            };
+            // With no connection the log is always written locally, even when databaseOnly was
+            // false.
+            if (!AppData.IsConnected)
+                databaseOnly = true;
+            if (databaseOnly)
+                await LogToDatabase(log);
+            else
+                await SystemServices.PostLogAsync(log);                
+        }
+        public async Task LogForStrategyAsync() 
+        {
+            try
+            {
+                // Runs only when the current backup strategy is 2 and AppHistory is present.
+                if (AppData.AppHistory == null || AppData.AppHistory.CurrentBackupStrategy != 2)
+                    return;
+                List<LogModel> logs = await GetAllLogs();
+                if (logs != null && logs.Any())
+                {
+                    if(logs.Count > 20)
+                    {
+                        AppData.AppHistory.StopLogging = true;
+                        // The table is cleared but the loop below still posts the list read before
+                        // it, so those entries are sent once and their deletes find nothing.
+                        await TruncateAsync<LogModel>(DbManager.Instance.Connection);
+                    }
+                    foreach(LogModel log in logs)
+                    {
+                        if ((await SystemServices.PostLogAsync(log)).Success)
+                        {
+                            // Deletes by LogDate, so every log sharing that timestamp goes with
+                            // this one.
+                            await DeleteByQuery<LogModel>(ae => ae.LogDate == log.LogDate, Instance.Connection);
+                        }
+                        else
+                            return;
+                    }
+                }
+            }
+            catch(Exception ex)
+            {
+
+            }
+        }
+        public async Task<bool> DuplicateCardSaveAsync(Guid? cardMerchantInfoGuid)
+        {
+            try
+            {                
+                CardMerchantInfo cardMerchantInfo = await DbCardMerchantInfo.Instance.GetAsync(cardMerchantInfoGuid);
+                if(cardMerchantInfo == null)
+                {
+                    await Instance.LogAsync(new Exception("Card with merchant id: "+ cardMerchantInfoGuid + " not found."));
+                    return false;
+                }
+                if (cardMerchantInfo.HasOfflineCard)
+                {
+                    if(AppData.CardList == null)
+                        await AppData.LoadCardsAsync();
+                    // The copy source is the first loaded card whose MerchantId matches the
+                    // merchant info.
+                    CardModel card = AppData.CardList.Where(c => c.MerchantId == cardMerchantInfo.MerchantId).FirstOrDefault();
+                    if (card != null)
+                    {
+                        CardModel newCard = card.DeepCopy();
+                        newCard.Guid = Guid.NewGuid();
+                        newCard.Added = DateTime.Now;
+                        // New id is the highest MerchantId among this merchant's cards plus one,
+                        // e.g. ids 40 and 41 give 42. Max throws on an empty result, and the catch
+                        // turns that into a false return.
+                        newCard.MerchantId = (await GetCardsByMerchant(cardMerchantInfo.MerchantName)).Max(c => c.MerchantId) + 1;
+                        newCard.B2CId = await SystemServices.GetB2CId();
+                        AppData.CardList.Add(newCard);
+                        // The cache is refreshed from the source card, not from the copy.
+                        cardMerchantInfo.UpdateCachedData(card);
+                        await Instance.SaveItemAsync(newCard); // new card to local database (shouldn't need to worry about default list)
+                        return true;
+                    }
+                    else
+                        return false;
+                }
+                return false;
+            }
+            catch(Exception ex)
+            {
+                await Instance.LogAsync(ex);
+            }
+            return false;
+        }
+    }
+}

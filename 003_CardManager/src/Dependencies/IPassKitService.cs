@@ -1,0 +1,15 @@
+namespace CardManager.Dependencies
+{
+    /// <summary>
+    /// Adds a pass to the platform wallet.
+    /// </summary>
+    public interface IPassKitService
+    {
+        /// <summary>
+        /// RC-117: Add the specified pass data to Wallet
+        /// </summary>
+        /// <param name="passBytes">The zipped file data containing the the pass.</param>
+        /// <returns>true when the action is completed.</returns>
+        bool AddPassToWallet(byte[] passBytes);
+    }
+}

@@ -1,0 +1,65 @@
+using System;
+using CardManager.ViewModels;
+using Config.CardManager;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.CommonCore;
+
+namespace CardManager.Services
+{
+    public class DropBoxAuth : IDisposable
+    {
+        public void GetDropBoxAccessToken(Action callBack)
+        {
+            var token = string.Empty;
+            try
+            {
+                token = AndroidAuth(callBack, token);
+            }
+            catch (Exception)
+            {
+                CoreDependencyService.GetViewModel<BackupOptionsViewModel>().Authenticating = false;
+            }
+        }
+
+        static string AndroidAuth(Action callBack, string token)
+        {
+            // Sign-in runs on the main thread. A failure or a blank token clears Authenticating on
+            // the backup options view model so the UI leaves its busy state.
+            Device.BeginInvokeOnMainThread(async () =>
+            {
+                try
+                {
+                    Uri callBackUri = new Uri("com.astrumcomputing.cardmanager.your-dropbox-redirect-id://dropboxredirect");
+                    // The state value is a new GUID in format "N", 32 hex digits with no dashes.
+                    // response_type=token asks for the access token to come back directly on the
+                    // redirect URI.
+                    var loginUrl = Constants.DropboxAuthUri + "?client_id=" + Constants.DropboxClientId + string.Format("&response_type=token&state={0}&redirect_uri={1}", Guid.NewGuid().ToString("N"), callBackUri);
+                    var authResult = await WebAuthenticator.AuthenticateAsync(new Uri(loginUrl), callBackUri);
+                    // A null result gives a null token, which takes the not-signed-in branch
+                    // below.
+                    token = authResult?.AccessToken;
+
+                    if (!string.IsNullOrWhiteSpace(token))
+                    {
+                        // The callback is handed on only when a non-blank token was received.
+                        await DropboxService.Instance.SaveDropboxToken(token, callBack);
+                    }
+                    else
+                    {
+                        CoreDependencyService.GetViewModel<BackupOptionsViewModel>().Authenticating = false;
+                    }
+                }
+                catch (Exception)
+                {
+                    CoreDependencyService.GetViewModel<BackupOptionsViewModel>().Authenticating = false;
+                }
+            });
+            return token;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
