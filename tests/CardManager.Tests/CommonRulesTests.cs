@@ -57,7 +57,7 @@ namespace CardManager.Tests
         public void ContainsIgnoresCaseAndIsFalseForNull()
         {
             Assert.True("Target Express".Contains("target", StringComparison.CurrentCultureIgnoreCase));
-            Assert.False(Extensions.Contains(null, "x", StringComparison.Ordinal));
+            Assert.False(Cm.Common.Extensions.Contains(null, "x", StringComparison.Ordinal));
         }
 
         [Fact]
