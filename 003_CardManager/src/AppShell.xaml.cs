@@ -87,7 +87,7 @@ namespace CardManager
 
             Routing.RegisterRoute(nameof(CardInfoPage), typeof(CardManager.Views.Cards.ListPages.CardInfoPage));
 
-            Routing.RegisterRoute(nameof(AddEditCardPage), typeof(CardManager.AddEditCardPage));
+            Routing.RegisterRoute(nameof(AddEditCardPage), typeof(CardManager.Views.Cards.AddEditCardPage));
 
             Routing.RegisterRoute(nameof(PlacesSearchBarPage), typeof(CardManager.Pages.Places.PlacesSearchBarPage));
 

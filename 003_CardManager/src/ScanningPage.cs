@@ -9,6 +9,7 @@ using CardManager.Extensions;
 using CardManager.Helpers;
 using CardManager.Standard.Resx;
 using CardManager.ViewModels;
+using CardManager.Views.Cards;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.TextInputLayout;
 using Xamarin.Forms;
@@ -223,7 +224,7 @@ namespace CardManager
                     {
                         // Formats missing from AppData.BarCodeEnums are logged without an alert
                         // and without waiting for the write.
-                        DbManager.Instance.LogWarning($"Barcode format: {result.BarcodeFormat} was scanned", showAlert: false).Forget();
+                        DbManager.Instance.LogWarning($"Barcode format: {result.BarcodeFormat} was scanned").Forget();
                     }
                 }
 

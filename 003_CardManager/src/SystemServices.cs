@@ -714,7 +714,7 @@ namespace CardManager
                 {
                     foreach (var cardType in cardTypeSoftDeleted)
                     {
-                        await Db.DeleteCardTypeAsync(cardType);
+                        await Db.DeleteCardTypeAsync(cardType, false);
                     }
 
                     isCardTypeDeleted = true;

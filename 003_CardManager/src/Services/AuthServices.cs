@@ -162,7 +162,7 @@ namespace CardManager.Services
 				{
 					// The blur covers the screen content during the prompt. It is removed after
 					// LockPage is pushed, or after a successful check.
-					dep.ShowBluredBackground(Color.FromHex("#1c313a"));
+					dep.ShowBluredBackground(Color.FromHex("#1c313a"), 1f);
 				}
 				var isAuthenticated = await BiometricAuthenticateAsync();
 				if (!isAuthenticated)

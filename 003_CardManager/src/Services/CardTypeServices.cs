@@ -178,7 +178,7 @@ namespace CardManager.Services
 			}
 
 			//add/update in local db
-			var dbSuccess = await DbManager.Instance?.AddUpdateCardTypeAsync(cardType, changesSyncedWithServer: true);
+			var dbSuccess = await DbManager.Instance?.AddUpdateCardTypeAsync(cardType, changesSynchedWithServer: true);
 
 			var syncModel = new SyncModel()
 			{
@@ -199,7 +199,7 @@ namespace CardManager.Services
 				var result = await taskWebServiceRemoveCardType;
 				if (result.Success)
 				{
-					var sqlSuccess = await DbManager.Instance.DeleteCardTypeAsync(CardType);
+					var sqlSuccess = await DbManager.Instance.DeleteCardTypeAsync(CardType, false);
 					return new SyncModel { LocalDbSyncSuccess = sqlSuccess, ServerSyncSuccess = true };
 				}
 
@@ -210,7 +210,7 @@ namespace CardManager.Services
 				// item was not on the server, so just remove the CardType locally
 				if (exceptionMessage == CommonMessagesEnum.IdNotFound)
 				{
-					var sqlSuccess = await DbManager.Instance.DeleteCardTypeAsync(CardType);
+					var sqlSuccess = await DbManager.Instance.DeleteCardTypeAsync(CardType, false);
 					return new SyncModel { LocalDbSyncSuccess = sqlSuccess, ServerSyncSuccess = true };
 				}
 

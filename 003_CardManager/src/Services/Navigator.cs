@@ -8,6 +8,7 @@ using CardManager.Extensions;
 using CardManager.Models;
 using CardManager.Pages.Places;
 using CardManager.ViewModels;
+using CardManager.Views.Cards;
 using CardManager.Views.Purchases;
 using Xamarin.Forms;
 

@@ -89,12 +89,12 @@ namespace CardManager.Services
             var fields = new List<ExtendedPassField>
             {
                 new ExtendedPassField(
-                    systemName: "notes",
-                    displayName: AppResources.Notes,
+                    key: "notes",
+                    label: AppResources.Notes,
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntry,
-                    order: 1,
-                    type: AcFieldType.Text
+                    row: 1,
+                    fieldType: AcFieldType.Text
                 )
             };
 
@@ -134,44 +134,44 @@ namespace CardManager.Services
             var fields = new List<ExtendedPassField>
             {
                 new ExtendedPassField(
-                    systemName: "fullName",
-                    displayName: "Name and Surname",
+                    key: "fullName",
+                    label: "Name and Surname",
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntry,
-                    order: 1,
-                    type: AcFieldType.Text
+                    row: 1,
+                    fieldType: AcFieldType.Text
                 ),
                 new ExtendedPassField(
-                    systemName: "birthDate",
-                    displayName: "Date of Birth",
+                    key: "birthDate",
+                    label: "Date of Birth",
                     PassFieldType.SecondaryField,
                     PassControlType.DatePicker,
-                    order: 2,
-                    type: AcFieldType.Date
+                    row: 2,
+                    fieldType: AcFieldType.Date
                 ),
                 new ExtendedPassField(
-                    systemName: "vaccinationDate",
-                    displayName: "Date of Vaccination",
+                    key: "vaccinationDate",
+                    label: "Date of Vaccination",
                     PassFieldType.SecondaryField,
                     PassControlType.DatePicker,
-                    order: 3,
-                    type: AcFieldType.Date
+                    row: 3,
+                    fieldType: AcFieldType.Date
                 ),
                 new ExtendedPassField(
-                    systemName: "doses",
-                    displayName: "doses",
+                    key: "doses",
+                    label: "doses",
                     PassFieldType.AuxiliaryField,
                     PassControlType.Numeric,
-                    order: 4,
-                    type: AcFieldType.Numeric
+                    row: 4,
+                    fieldType: AcFieldType.Numeric
                 ),
                 new ExtendedPassField(
-                    systemName: "vaccineName",
-                    displayName: "Vaccine Name",
+                    key: "vaccineName",
+                    label: "Vaccine Name",
                     PassFieldType.AuxiliaryField,
                     PassControlType.StandardEntry,
-                    order: 6,
-                    type: AcFieldType.Text
+                    row: 6,
+                    fieldType: AcFieldType.Text
                 )
             };
 
@@ -208,37 +208,37 @@ namespace CardManager.Services
             var fields = new List<ExtendedPassField>
             {
                 new ExtendedPassField(
-                    systemName: "name",
-                    displayName: "Full Name",
+                    key: "name",
+                    label: "Full Name",
                     PassFieldType.HeaderField,
                     PassControlType.StandardEntry,
-                    order: 1,
-                    type: AcFieldType.Text,
-                    codeName: "Name and Surname"
+                    row: 1,
+                    fieldType: AcFieldType.Text,
+                    hintText: "Name and Surname"
                 ),
                 new ExtendedPassField(
-                    systemName: "doses",
-                    displayName: "Doses",
+                    key: "doses",
+                    label: "Doses",
                     PassFieldType.AuxiliaryField,
                     PassControlType.Numeric,
-                    order: 4,
-                    type: AcFieldType.Numeric
+                    row: 4,
+                    fieldType: AcFieldType.Numeric
                 ),
                 new ExtendedPassField(
-                    systemName: "manufacturer",
-                    displayName: "Manufacturer",
+                    key: "manufacturer",
+                    label: "Manufacturer",
                     PassFieldType.AuxiliaryField,
                     PassControlType.StandardEntry,
-                    order: 6,
-                    type: AcFieldType.Text
+                    row: 6,
+                    fieldType: AcFieldType.Text
                 ),
                 new ExtendedPassField(
-                    systemName: "vaccinationDate",
-                    displayName: "Vaccine Date",
+                    key: "vaccinationDate",
+                    label: "Vaccine Date",
                     PassFieldType.AuxiliaryField,
                     PassControlType.DatePicker,
-                    order: 3,
-                    type: AcFieldType.Date
+                    row: 3,
+                    fieldType: AcFieldType.Date
                 )
             };
 
@@ -267,34 +267,34 @@ namespace CardManager.Services
             var fields = new List<ExtendedPassField>
             {
                 new ExtendedPassField(
-                    systemName: "date",
-                    displayName: "Date",
+                    key: "date",
+                    label: "Date",
                     PassFieldType.PrimaryField,
                     PassControlType.DatePicker,
-                    order: 1,
-                    type: AcFieldType.Date
+                    row: 1,
+                    fieldType: AcFieldType.Date
                 ),
                 new ExtendedPassField(
-                    systemName: "time",
-                    displayName: "Time",
+                    key: "time",
+                    label: "Time",
                     PassFieldType.PrimaryField,
                     PassControlType.TimePicker,
-                    order: 1,
-                    type: AcFieldType.Time),
+                    row: 1,
+                    fieldType: AcFieldType.Time),
                 new ExtendedPassField(
-                    systemName: "seat",
-                    displayName: "Place/Seat",
+                    key: "seat",
+                    label: "Place/Seat",
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntryKeyboardSelector,
-                    order: 1,
-                    type: AcFieldType.Text),
+                    row: 1,
+                    fieldType: AcFieldType.Text),
                 new ExtendedPassField(
-                    systemName: "class",
-                    displayName: "Class",
+                    key: "class",
+                    label: "Class",
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntryKeyboardSelector,
-                    order: 1,
-                    type: AcFieldType.Text)
+                    row: 1,
+                    fieldType: AcFieldType.Text)
             };
 
             card.PassFields = fields.ToObservable();

@@ -348,7 +348,7 @@ namespace CardManager.Services
                 {
                     // Didn't purchase
                     await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(Standard.Resx.AppResources.PurchasedItemNotFoundBody + " " + Standard.Resx.AppResources.TryAgainLater, Standard.Resx.AppResources.PurchaseNotCompleted);
-                    DbManager.Instance.LogWarning("Purchase item was null in PurchaseItem method in SystemServices", sendAnalytics: false).Forget();
+                    DbManager.Instance.LogWarning("Purchase item was null in PurchaseItem method in SystemServices").Forget();
                 }
                 else
                 {

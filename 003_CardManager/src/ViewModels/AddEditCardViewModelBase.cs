@@ -5,11 +5,12 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
-using CardManager.Config.AppData;
+using CardManager.Config;
 using CardManager.Extensions;
 using CardManager.Models;
 using CardManager.Services;
 using CardManager.Standard.Resx;
+using CardManager.Views.Cards;
 using CardManager.Views.Cards.AddEditPages;
 using CardManager.Views.Cards.DisplayPages.ListPages;
 using Cm.Common;
@@ -983,7 +984,7 @@ namespace CardManager.ViewModels
         {
             // The shared card is reset before the new arguments are applied, so nothing from the
             // last card carries over when no card is passed in.
-            AppExtensions.ResetDefaultValues(ActiveCard);
+            ActiveCard.ResetDefaultValues();
             PlacesResults.Clear();
             Args = args as AddEditCardArgs;
             // Args is read with no null check, so the arguments passed in must be an

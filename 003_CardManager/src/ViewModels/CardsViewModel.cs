@@ -268,7 +268,7 @@ namespace CardManager.ViewModels
                     var searchResult = itemsSource
                         .Where(e => e.Merchant is not null
                                     && AppData.CultureInfo.CompareInfo
-                                        .IndexOf(input: e.Merchant,
+                                        .IndexOf(source: e.Merchant,
                                                  value: SearchTextCard,
                                                  options: CompareOptions.IgnoreCase) != -1)?.ToList();
 
@@ -294,6 +294,25 @@ namespace CardManager.ViewModels
                 AppExtensions.DebugIt($"Available cards count: {itemsSource?.Count()}");
 
                 return itemsSource;
+            }
+        }
+
+        /// <summary>Banner ads show under cards, unless hidden by a promotion or a Pro purchase.</summary>
+        public bool ShouldDisplayAdsMainPage =>
+            !AppData.ShouldHideBannerAds && !PurchasesService.Instance.HasProVersion() && AvailableCardsDisplay.Any();
+
+        private bool _initialAddButtonVisible;
+
+        public bool InitialAddButtonVisible
+        {
+            get => _initialAddButtonVisible;
+            set
+            {
+                if (_initialAddButtonVisible == value)
+                    return;
+
+                _initialAddButtonVisible = value;
+                OnPropertyChanged(nameof(InitialAddButtonVisible));
             }
         }
 
@@ -1028,12 +1047,12 @@ namespace CardManager.ViewModels
             // add/edit page in edit mode.
             if (card.PassTypeId is (int)PassType.Template or (int)PassType.Original)
             {
-                var args = new DefaultArgs(source: SourcePage, card: card);
+                var args = new DefaultArgs(source: SourcePage, currentCard: card);
                 await AppExtensions.PopToOrCreateAsync<DisplayCardPage, DisplayCardViewModel>(args, null, null, false);
             }
             else
             {
-                await Navigator.NavigateToAddEditPage(barSource: SourcePage, isEditMode: true, templateId: card.TemplateId, card: card);
+                await Navigator.NavigateToAddEditPage(sourcePage: SourcePage, isReadOnly: false, templateId: card.TemplateId, currentCard: card);
             }
         }
 

@@ -222,6 +222,12 @@ namespace CardManager.ViewModels
 
 
 
+        /// <summary>Set while the merchant map is open to pick the wallet pass's location; the map's return continues it.</summary>
+        public CurrentActionEnum CurrentAction { get; set; }
+
+        /// <summary>Banner ads are hidden by a promotion or a Pro purchase.</summary>
+        public bool ShouldHideBannerAds => AppData.ShouldHideBannerAds || PurchasesService.Instance.HasProVersion();
+
         /// <summary>
         /// Balance updating is for gift cards only, and Edit is for every other type. Once the card
         /// IsCompleted, both are false.

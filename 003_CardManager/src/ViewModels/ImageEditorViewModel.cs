@@ -66,7 +66,7 @@ namespace CardManager.ViewModels
             
             // Checked before the card is changed. A card not yet stored is only modified in memory
             // here.
-            bool cardPreviouslySaved = await Db.CardExists(CurrentCard.CardGuidDevice);
+            bool cardPreviouslySaved = await Db.CardIsPresent(CurrentCard.CardGuidDevice);
 
             // Logo path: the image is resized to a LogoWidth × LogoWidth square and stored as
             // base64. The page is popped before the copy prompt, so the dialog shows over the
@@ -171,7 +171,7 @@ namespace CardManager.ViewModels
                     if (logoResize != null
                         && string.IsNullOrWhiteSpace(CurrentCard.LogoSource))
                     {
-                        logoResize = imgConverter?.RotateImage(logoResize);
+                        logoResize = imgConverter?.RotateImage(logoResize, -90);
                         var logoSource = Convert.ToBase64String(logoResize);
                         CurrentCard.LogoSource = logoSource;
                     }

@@ -250,7 +250,7 @@ namespace CardManager.ViewModels
                 // The overlay covers the screen for the whole purchase. The reload afterwards runs
                 // without the store spinner.
                 ShowLoadingOverlay();
-                await PurchasesService.Instance.PerformPurchaseItemAsync(productId, Source);
+                await PurchasesService.Instance.PerformPurchaseItemAsync(productId, Source, ItemType.InAppPurchase, Constants.NonConsumables.Contains(productId));
                 IsLoadingOverlay = false;
                 PurchaseCompleted();
             });
