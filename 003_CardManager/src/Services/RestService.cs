@@ -60,9 +60,11 @@ namespace CardManager.Services
         {
             get
             {
-                return "api.cardservice.example";
+                return ApiUrl?.Host ?? "api.cardservice.example";
             }
         }
+
+        protected static Uri ApiUrl => Uri.TryCreate(Environment.GetEnvironmentVariable("CARDMANAGER_API_URL"), UriKind.Absolute, out var u) ? u : null;
 
         protected string RestClientURL { get; set; }
         protected int RestClientPort { get; set; }

@@ -33,9 +33,9 @@ namespace CardManager.Services
 		{
             // 50000 ms is 50 seconds.
             TimeOutMilliSeconds = 50000;
-            RestClientPort = 443;
+            RestClientPort = ApiUrl?.Port ?? 443;
             RestClientURL = "";
-            RestClientScheme = "https";
+            RestClientScheme = ApiUrl?.Scheme ?? "https";
             RestClientUri = RestClientScheme + "://" + RestClientServerName;
         }
 
