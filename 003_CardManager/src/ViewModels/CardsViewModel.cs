@@ -24,6 +24,7 @@ using CardManager.Views.TemplateSearch;
 using CardManager.Views.Wrappers;
 using CardManager.Config;
 using Syncfusion.ListView.XForms;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 using Acr.UserDialogs;
 using Syncfusion.XForms.Buttons;
 using Xamarin.CommunityToolkit.Extensions;

@@ -16,6 +16,7 @@ using static Cm.Common.ErrorLogService;
 using static Cm.Common.Extensions;
 using Cm.Common.CardServices;
 using Syncfusion.ListView.XForms;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 
 namespace CardManager.ViewModels
 {

@@ -12,7 +12,6 @@ using Xamarin.Forms.CommonCore.Helpers;
 using Xamarin.Forms.CommonCore.ViewModels;
 using Xamarin.Forms.Xaml;
 using ZXing.Net.Mobile.Forms;
-using ZXingMobile.Forms.Views;
 using TextInputLayout = Syncfusion.XForms.TextInputLayout.SfTextInputLayout;
 
 namespace CardManager.Views.Cards.AddEditPages
