@@ -4,6 +4,7 @@ using CardManager.Standard.Resx;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.TextInputLayout;
 using Xamarin.Forms;
+using Xamarin.Forms.CommonCore;
 
 namespace CardManager
 {

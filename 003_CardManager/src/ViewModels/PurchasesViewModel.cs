@@ -13,6 +13,7 @@ using CardManager.ViewModels.Base;
 using Config.CardManager;
 using Plugin.InAppBilling;
 using Xamarin.Forms;
+using Xamarin.Forms.CommonCore;
 
 namespace CardManager.ViewModels
 {
