@@ -1,5 +1,4 @@
 using CardManager.CustomControls;
-using CardManager.Renderers;
 using CardManager.Standard.Resx;
 using Syncfusion.XForms.Buttons;
 using Syncfusion.XForms.TextInputLayout;

@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
 using CardManager;
-using CardManager.Behaviors;
 using CardManager.Config;
 using CardManager.Database;
-using CardManager.Events;
 using CardManager.Extensions;
-using CardManager.Helpers;
 using CardManager.Standard.Resx;
 using CardManager.ViewModels;
 using CardManager.Views.Cards;

@@ -516,7 +516,7 @@ namespace CardManager
 
                     CardRulesModel rules = null;
                     // The default is the CODE_32 entry of the known barcode formats.
-                    var defaultBarCodeEnum = AppData.BarCodeEnums.SingleOrDefault(arg => arg.Item1 == (int)BarcodeFormatEnum.CODE_32);
+                    var defaultBarCodeEnum = AppData.BarCodeEnums.SingleOrDefault(arg => arg.Item1 == (int)ZXing.BarcodeFormat.CODE_128);
 
                     //Set defaults if found
                     if (cardToAddOrUpdate.MerchantId != null)
@@ -900,7 +900,7 @@ namespace CardManager
             // stored card with the same merchant name and a non-zero id.
             if (merchantId == null && !string.IsNullOrWhiteSpace(card.Merchant))
             {
-                var cardResponse = await Db.GetCardsListByQueryEncryptedAsync(x => x.Merchant == card.Merchant && x.MerchantId != null && x.MerchantId != 0).FirstOrDefault();
+                var cardResponse = (await Db.GetCardsListByQueryEncryptedAsync(x => x.Merchant == card.Merchant && x.MerchantId != null && x.MerchantId != 0)).FirstOrDefault();
                 if(cardResponse !=  null) 
                 { 
                     merchantId = cardResponse?.MerchantId; 
@@ -914,7 +914,7 @@ namespace CardManager
         {
             // Rules apply only to mobile passes. Every other pass type gets null without any
             // lookup.
-            if (card.PassTypeId != (int)CardTypeCategoryEnum.MobilePass)
+            if (card.PassTypeId != (int)Cm.Common.CardServices.PassType.StoreCardOriginal)
             {
                 return null;
             }

@@ -1,5 +1,4 @@
 using System;
-using CardManager.Standard.Models;
 using CardManager.Standard.Resx;
 using Xamarin.Forms;
 

@@ -1,6 +1,5 @@
 using System;
 using CardManager.Services;
-using CardManager.Standard.Helpers;
 using CardManager.Standard.Resx;
 using Syncfusion.SfPicker.XForms;
 using Syncfusion.XForms.TextInputLayout;

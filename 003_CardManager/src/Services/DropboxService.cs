@@ -1,4 +1,3 @@
-using CardManager.Collections;
 using CardManager.Database;
 using CardManager.Extensions;
 using CardManager.Services.FileServices;

@@ -4,7 +4,6 @@ using CardManager.Database;
 using CardManager.Dependencies;
 using CardManager.Extensions;
 using CardManager.Models;
-using CardManager.Standard.Helpers;
 using CardManager.Views.Purchases;
 using Config.CardManager;
 using Plugin.InAppBilling;

@@ -23,7 +23,7 @@ namespace CardManager.Services
         #region properties
 
         AuthenticationToken _tokenBearer;
-        static readonly SafeSemaphore _semaphore = new SafeSemaphore(1, 1);
+        static readonly System.Threading.SemaphoreSlim _semaphore = new System.Threading.SemaphoreSlim(1, 1);
         /// <summary>
         /// Shared by every instance; see RestClientBaseUrl.
         /// </summary>

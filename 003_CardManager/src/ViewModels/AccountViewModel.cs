@@ -1,6 +1,8 @@
 using CardManager.Config;
 using CardManager.Extensions;
+using CardManager.Features.LogOn;
 using CardManager.Models;
+using CardManager.Standard.Resx;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.CommonCore;
@@ -38,10 +40,18 @@ namespace CardManager.ViewModels
         ICommand _sendPassResetEmail;
         public ICommand SendPassResetEmail { get { return _sendPassResetEmail; } set { if (Equals(_sendPassResetEmail, value)) { return; } _sendPassResetEmail = value; OnPropertyChanged("SendPassResetEmail"); } }
 
+        ICommand _loginCommand;
+        public ICommand LoginCommand { get { return _loginCommand; } set { if (Equals(_loginCommand, value)) { return; } _loginCommand = value; OnPropertyChanged("LoginCommand"); } }
+
+        /// <summary>True while signing in: the login choices hide and the spinner shows.</summary>
+        bool _hideLoginObjects;
+        public bool HideLoginObjects { get { return _hideLoginObjects; } set { if (Equals(_hideLoginObjects, value)) { return; } _hideLoginObjects = value; OnPropertyChanged("HideLoginObjects"); } }
+
         public AccountViewModel()
         {
             ContinueNoSigninCommand = new CoreCommand(async obj => await PerformContinueNoSignIn(), null, null);
             ClearDataReturnToLogin = new CoreCommand(async obj => await PerformClearDataReturnToLoginAsync(), null, null);
+            LoginCommand = new CoreCommand(async obj => await PerformLoginAndNavigate(), null, null);
 
             ReturnToLogin = new CoreCommand(async obj => await AppExtensions.PopToOrCreateAsync<AzureLoginPage>(false, null, true, null), null, null);
         }
@@ -72,6 +82,44 @@ namespace CardManager.ViewModels
 
             // The null checks make this a no-op when the view model or its callback is absent.
             CoreDependencyService.GetViewModel<CardsViewModel>(false)?.OnCardTypesRefreshed?.Invoke();
+        }
+
+        /// <summary>
+        /// Signs in with the B2C account, then works as the continue-without-sign-in path does, but
+        /// under server backup, and loads the profile's cards from the server.
+        /// </summary>
+        public async Task PerformLoginAndNavigate()
+        {
+            if (!AppData.IsConnected)
+            {
+                ShowNetworkConnectionErrorMessageDoNothing();
+                return;
+            }
+
+            HideLoginObjects = true;
+            try
+            {
+                await B2CAuthenticationService.Instance.SignInAsync();
+                if (!await B2CAuthenticationService.Instance.CanGetToken())
+                {
+                    ShowMessage(AppResources.UnableToContinueTitle, AppResources.LoginRequiredBody);
+                    return;
+                }
+
+                Db.CurrentBackupStrategy = BackupStrategyEnum.ServerBackup;
+                AppData.AppHistory.AcceptedEULA = true;
+                if (string.IsNullOrWhiteSpace(await SystemServices.GetPassPhrase()))
+                {
+                    await SystemServices.SavePassPhrase(Guid.NewGuid().ToString());
+                }
+                Device.BeginInvokeOnMainThread(() => Application.Current.MainPage = new AppShell());
+                SystemServices.LogLoginEvent(BackupStrategyEnum.ServerBackup);
+                await SystemServices.RefreshAllDataFromServer();
+            }
+            finally
+            {
+                HideLoginObjects = false;
+            }
         }
 
         public async Task PerformClearDataReturnToLoginAsync()

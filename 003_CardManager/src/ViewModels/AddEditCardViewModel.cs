@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using CardManager.Database;
 using CardManager.Extensions;
-using CardManager.Jobs;
 using CardManager.Models;
 using CardManager.Services;
 using CardManager.Views.Cards.AddEditPages;

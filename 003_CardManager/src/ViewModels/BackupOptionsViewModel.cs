@@ -457,10 +457,10 @@ public class BackupOptionsViewModel : CoreViewModel
                     AppData.AppHistory.CurrentBackupStrategy = BackupStrategyEnum.LocalBackup;
                     break;
                 case (int)SyncTypeEnum.DropboxSync:
-                    AppData.AppHistory.CurrentBackupStrategy = BackupStrategyEnum.DropboxSync;
+                    AppData.AppHistory.CurrentBackupStrategy = (int)BackupStrategyEnum.DropboxSync;
                     break;
                 case (int)SyncTypeEnum.iCloudSync:
-                    AppData.AppHistory.CurrentBackupStrategy = BackupStrategyEnum.iCloudSync;
+                    AppData.AppHistory.CurrentBackupStrategy = (int)BackupStrategyEnum.iCloudSync;
                     break;
             }
 
@@ -474,7 +474,7 @@ public class BackupOptionsViewModel : CoreViewModel
     /// </summary>
     private static int ConvertBackupStrategyToSycType()
     {
-        return AppData.AppHistory.CurrentBackupStrategy switch
+        return (BackupStrategyEnum)AppData.AppHistory.CurrentBackupStrategy switch
         {
             BackupStrategyEnum.LocalBackup => (int)SyncTypeEnum.NoSync,
             BackupStrategyEnum.DropboxSync => (int)SyncTypeEnum.DropboxSync,

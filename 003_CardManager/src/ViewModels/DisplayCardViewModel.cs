@@ -15,21 +15,16 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.CommonCore;
 using static Config.CardManager.Constants;
-using static Cm.Common.Constants;
-using static Cm.Common.Enums;
 using CardManager.Services;
 using Config.CardManager;
 using CardManager.Standard.Resx;
 using static CardManager.Services.ImageService;
 using Xamarin.Essentials;
 using CardManager.Database;
-using CardManager.Serializers;
 using CardManager.Views.Cards.DisplayPages;
 using CardManager.Enums;
 using CardManager.Views.Cards.ListPages;
-using CardManager.Services.Location;
 using CardManager.Views.TemplateSearch;
-using CardManager.Web.Handlers;
 
 namespace CardManager.ViewModels
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using CardManager.Django.Models;
 using CardManager.Models;
 using CardManager.Services;
 using Xamarin.Forms.CommonCore;
@@ -9,7 +8,6 @@ using CardManager.Extensions;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using System.Runtime.CompilerServices;
-using CardManager.Django;
 using CardManager.Pages;
 using ZXing.Client.Result;
 using CardManager.Config;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using CardManager.Django.Models;
 using CardManager.Models;
 using CardManager.Services;
 using Xamarin.Forms.CommonCore;
@@ -8,7 +7,6 @@ using System.Threading.Tasks;
 using CardManager.Extensions;
 using System.Windows.Input;
 using System.Runtime.CompilerServices;
-using CardManager.Django;
 using CardManager.Pages;
 using ZXing.Client.Result;
 using CardManager.Config;
@@ -85,8 +83,8 @@ namespace CardManager.ViewModels
                 {
                     // Store and gift card passes copy the logo to other cards without asking.
                     // Other pass types ask first.
-                    if (CurrentCard.PassTypeId != PassTypeEnum.Store
-                        && CurrentCard.PassTypeId != PassTypeEnum.GiftCard)
+                    if (CurrentCard.PassTypeId != (int)Cm.Common.CardServices.PassType.StoreCard
+                        && CurrentCard.PassTypeId != (int)Cm.Common.CardServices.PassType.StoreCardOriginal)
                     {
                         shouldCopyLogo = await UserDialogs.Instance.ConfirmAsync($"Would you like to copy Logo to Other Passes", "Copy Logo", AppResources.Yes, AppResources.No);
                     }
@@ -123,7 +121,7 @@ namespace CardManager.ViewModels
                 {
                     // Only store and gift card passes notify DisplayCardViewModel, and only if
                     // that view model already exists.
-                    if (CurrentCard.PassTypeId == PassTypeEnum.Store || CurrentCard.PassTypeId == PassTypeEnum.GiftCard)
+                    if (CurrentCard.PassTypeId == (int)Cm.Common.CardServices.PassType.StoreCard || CurrentCard.PassTypeId == (int)Cm.Common.CardServices.PassType.StoreCardOriginal)
                     {
                         CoreDependencyService.GetViewModel<DisplayCardViewModel>(false)?.OnLogoChangedAction?.Invoke(CurrentCard);
                     }

@@ -1,5 +1,4 @@
 using System;
-using CardManager.Django.Models;
 using CardManager.Models;
 using CardManager.Services;
 using Xamarin.Forms.CommonCore;
@@ -7,7 +6,6 @@ using CardManager.Extensions;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using System.Runtime.CompilerServices;
-using CardManager.Django;
 using CardManager.Pages;
 using ZXing.Client.Result;
 using CardManager.Config;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using CardManager.Database.Helpers;
 using CardManager.Dependencies;
 using CardManager.Extensions;
 using CardManager.Models;

@@ -10,6 +10,7 @@ using System.ComponentModel;
 
 using CardManager.Models;
 using CardManager.Config;
+using CardManager.Database;
 using CardManager.Standard.Resx;
 using CardManager.Services;
 using Cm.Common;

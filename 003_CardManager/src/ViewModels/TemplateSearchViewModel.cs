@@ -12,7 +12,6 @@ using CardManager.Config;
 using CardManager.Models;
 using CardManager.Standard.Resx;
 using Cm.Common;
-using static Cm.Common.ErrorLogService;
 using static Cm.Common.Extensions;
 using Cm.Common.CardServices;
 using Syncfusion.ListView.XForms;

@@ -187,13 +187,9 @@ namespace Xamarin.Forms.CommonCore
                 File.WriteAllLines(path, lines);
                 await Share.RequestAsync(new ShareFileRequest { Title = shown.Merchant, File = new ShareFile(path) });
             }
-            catch (FeatureNotSupportedException)
-            {
-                ShowMessage(AppResources.ShareNotSupportedTitle, AppResources.ShareNotSupportedBody);
-            }
             catch (Exception ex)
             {
-                Db.LogError(ex).Forget();
+                Db.LogAsync(ex).Forget();
                 ShowMessage(AppResources.UnableToContinueTitle, AppResources.ShareErrorBody);
             }
         }

@@ -1,9 +1,7 @@
 using System;
 using System.Threading.Tasks;
 using CardManager.Dependencies;
-using CardManager.Resx;
 using CardManager.ViewModels;
-using CardSmash.Utils.Repository;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.CommonCore;

@@ -1,9 +1,6 @@
-using CardManager.Constants;
 using CardManager.CustomControls;
 using CardManager.Services;
 using CardManager.ViewModels;
-using CardManager.Views.ModalPages.CardImages;
-using Cm.Common.Essentials;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Essentials;
 using Xamarin.Forms;

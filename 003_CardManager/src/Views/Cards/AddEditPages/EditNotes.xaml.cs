@@ -1,10 +1,8 @@
-using CardManager.Common;
 using CardManager.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.CommonCore;
 using Xamarin.Forms.Xaml;
 using CardManager.Standard.Resx;
-using CardManager.Standard.Helpers;
 
 namespace CardManager.Views.Cards.AddEditPages
 {

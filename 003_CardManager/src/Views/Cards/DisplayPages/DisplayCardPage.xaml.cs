@@ -69,7 +69,7 @@ namespace CardManager.Views.Cards.DisplayPages
                     ToolBarItemIsVisible = true
                 }
                     .SetBinding(HideableToolbarItem.ToolBarItemIsVisibleProperty,
-                        nameof(ResponsiveTextViewModelBase.IsSmallScreen));
+                        nameof(DisplayCardViewModel.IsSmallScreen));
         }
 
         protected override void OnDisappearing()

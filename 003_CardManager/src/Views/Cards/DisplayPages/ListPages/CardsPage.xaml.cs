@@ -9,8 +9,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.CommonCore;
 using Xamarin.Forms.Xaml;
 using CardManager.CustomControls;
-using CardManager.DataServices;
-using CardManager.Standard.ViewModels.Base.BaseCards.Cards;
 using CardManager.Views.Cards.ListPages.Base;
 
 namespace CardManager.Views.Cards.DisplayPages.ListPages
