@@ -11,7 +11,9 @@ namespace Cm.Common {
             Loyalty = 1,
             Membership = 2,
             All = 3,
-            Selected = 4
+            Selected = 4,
+            Template = 5,
+            None = -1
         }
 
         /// <summary>
@@ -62,12 +64,15 @@ namespace Cm.Common {
         }
 
         public enum PassType {
+            Unknown = 0,
             StoreCardOriginal = 1,
             StoreCard = 2,
             Coupon = 3,
             BoardingPass = 4,
             EventTicket = 5,
-            Generic = 6
+            Generic = 6,
+            Template = 7,
+            AppleMemberCard = 8
         }
     }
 }

@@ -367,7 +367,7 @@ namespace CardManager
             Task.Run(async () =>
             {
                 // With AppHistory null the comparison is true, so unsent data is still synced.
-                if (AppData.AppHistory?.CurrentBackupStrategy != BackupStrategy.OnDemandOnly)
+                if (AppData.AppHistory?.CurrentBackupStrategy != (int)BackupStrategyEnum.NoBackup)
                 {
                     await SystemServices.SendUnsynchedDataForProfile();
                 }

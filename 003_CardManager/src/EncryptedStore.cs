@@ -80,7 +80,7 @@ namespace CardManager
 			}
 			catch (Exception ex)
 			{
-				Database.DbManager.Instance.LogError(ex, false).Forget();
+				Database.DbManager.Instance.LogAsync(ex, false).Forget();
 			}
 			return false;
 		}
@@ -100,7 +100,7 @@ namespace CardManager
 			}
 			catch (Exception ex)
 			{
-				Database.DbManager.Instance.LogError(ex, false).Forget();
+				Database.DbManager.Instance.LogAsync(ex, false).Forget();
 			}
 			return false;
 		}

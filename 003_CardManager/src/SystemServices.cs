@@ -65,7 +65,7 @@ namespace CardManager
             }
             catch (Exception ex)
             {
-                Db.LogError(ex, false).Forget();
+                Db.LogAsync(ex, false).Forget();
             }
         }
         
@@ -392,7 +392,7 @@ namespace CardManager
             var changesSyncedWithServer = false;
 
             // A failed local removal shows an alert. The server send below is started either way.
-            success = await Db.RemoveCardAsync(card, true);
+            success = await Db.DeleteCardModel(card, true);
             
             SyncModel retVal = new SyncModel()
             {
@@ -430,7 +430,7 @@ namespace CardManager
                 // Both call RemoveCardAsync with false.
                 if (response.Success)
                 {
-                    success = await Db.RemoveCardAsync(card, false);
+                    success = await Db.DeleteCardModel(card, false);
 
                     changesSyncedWithServer = true;
                 }
@@ -441,13 +441,13 @@ namespace CardManager
 
                     if (dbMessage == CommonMessagesEnum.CardNotFoundInProfile)
                     {
-                        success = await Db.RemoveCardAsync(card, false);
+                        success = await Db.DeleteCardModel(card, false);
 
                         changesSyncedWithServer = true;
                     }
                     else
                     {
-                        success = await Db.RemoveCardAsync(card, true);
+                        success = await Db.DeleteCardModel(card, true);
                     }
                 }
 
@@ -485,7 +485,7 @@ namespace CardManager
             {
                 // The stored card is found by CardGuidDevice. If it cannot be decrypted, the save
                 // fails with a null Response and no Error.
-                var cardToAddOrUpdate = await Db.GetCardEncrypted(cardToSave.CardGuidDevice);
+                var cardToAddOrUpdate = await Db.GetCardModel(cardToSave.CardGuidDevice);
                 
                 if (cardToAddOrUpdate != null)
                 {
@@ -599,7 +599,7 @@ namespace CardManager
             }
             catch (Exception ex)
             {
-                Db.LogError(ex, false).Forget();
+                Db.LogAsync(ex, false).Forget();
 
                 var response = new WebApiResponseModel<CardModel>()
                 {
@@ -637,10 +637,10 @@ namespace CardManager
             if (Db.CurrentBackupStrategy == BackupStrategyEnum.DropboxBackup ||
                 Db.CurrentBackupStrategy == BackupStrategyEnum.DropboxSync)
             {
-                var cards = await Db.GetDropboxUnSyncedEncryptedCardsForProfile();
+                var cards = await Db.GetCardsNotSyncedWithDropbox();
                 var cardsMerchantInfo = await Db.GetDropboxUnSyncedEncryptedCardsMerchantInfoForProfile();
                 var cardTypes = await Db.GetDropboxUnSyncedCardTypesForProfile();
-                var cardsSoftDeleted = await Db.GetSoftDeletedEncryptedCardsForProfile();
+                var cardsSoftDeleted = await Db.LocalDeletions();
 
                 // Any one non-empty list means unsynched data. Soft-deleted cards count whatever
                 // their sync flags are.
@@ -657,10 +657,10 @@ namespace CardManager
             }
             else if (Db.CurrentBackupStrategy == BackupStrategyEnum.iCloudSync)
             {
-                var cards = await Db.GetiCloudUnSyncedEncryptedCardsForProfile();
+                var cards = await Db.LocalChanges();
                 var cardsMerchantInfo = await Db.GetiCloudUnSyncedEncryptedCardsMerchantInfoForProfile();
                 var cardTypes = await Db.GetiCloudUnSyncedCardTypesForProfile();
-                var cardsSoftDeleted = await Db.GetSoftDeletedEncryptedCardsForProfile();
+                var cardsSoftDeleted = await Db.LocalDeletions();
 
                 if ((cards?.Any() != true) &&
                     (cardsMerchantInfo?.Any() != true) &&
@@ -684,19 +684,19 @@ namespace CardManager
 
             if ((BackupStrategyEnum)AppData.AppHistory?.CurrentBackupStrategy != BackupStrategyEnum.ServerBackup)
             {
-                var cardsSoftDeleted = await Db.GetSoftDeletedEncryptedCardsForProfile();
+                var cardsSoftDeleted = await Db.LocalDeletions();
 
                 if (cardsSoftDeleted?.Any() == true)
                 {
                     foreach (var card in cardsSoftDeleted)
                     {
-                        await Db.RemoveCardAsync(card, false);
+                        await Db.DeleteCardModel(card, false);
                     }
 
                     isCardsDeleted = true;
                 }
 
-                var cardsMerchantInfoSoftDeleted = await Db.GetSoftDeletedEncryptedCardsMerchantInfoForProfile();
+                var cardsMerchantInfoSoftDeleted = await Db.GetCardMerchantDBS();
 
                 if (cardsMerchantInfoSoftDeleted?.Any() == true)
                 {
@@ -764,7 +764,7 @@ namespace CardManager
             // Background tasks are cancelled before the unsynced rows are read for sending.
             await AppData.CancelTasks();
 
-            var cards = await Db.GetServerUnSyncedEncryptedCardsForProfile();
+            var cards = await Db.GetCardsNotSyncedWithServer();
             var cardsMerchantInfo = await Db.GetServerUnSyncedCardsMerchantInfo();
             var cardTypes = await Db.GetServerUnSynchedCardTypes();
 
@@ -820,7 +820,7 @@ namespace CardManager
 
             // Soft-deleted cards are pushed as removals even when there were no changed cards to
             // send.
-            var cardsSoftDeleted = await Db.GetSoftDeletedEncryptedCardsForProfile();
+            var cardsSoftDeleted = await Db.LocalDeletions();
 
             if (cardsSoftDeleted?.Any() == true)
             {

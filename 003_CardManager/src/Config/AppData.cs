@@ -8,7 +8,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using CardManager.Database;
 using CardManager.Extensions;
-using CardManager.Interfaces;
 using CardManager.Models;
 using CardManager.Services;
 using Newtonsoft.Json.Linq;
@@ -188,7 +187,7 @@ namespace CardManager.Config
                     catch (Exception e)
                     {
                         // The log call is not awaited, so logging cannot hold up or fail the wait.
-                        Db.LogError(e, false).Forget();
+                        Db.LogAsync(e, false).Forget();
                     }
                 }
                 // Both lists are cleared only when nothing on the stack is still running. A task
@@ -297,7 +296,7 @@ namespace CardManager.Config
         {
             var exception = unobservedTaskExceptionEventArgs.Exception;
             // The error is logged before being rethrown.
-            await Db.LogError(exception, true);
+            await Db.LogAsync(exception, true);
             throw exception;
         }
 
@@ -305,7 +304,7 @@ namespace CardManager.Config
             UnhandledExceptionEventArgs args)
         {
             var exception = (Exception)args.ExceptionObject;
-            await Db.LogError(exception, true);
+            await Db.LogAsync(exception, true);
             throw exception;
         }
 

@@ -23,7 +23,7 @@ namespace CardManager.Database
             var allDbModels = await GetAll<CardTypeModel>(Instance.Connection, false);
 
             // Filter out the CardTypeModel objects that are not present in the modelsToKeep list
-            IEnumerable<CardTypeModel> modelsToRemove = allDbModels.Except(modelsToKeep, new CardTypeModelEqualityComparer());
+            IEnumerable<CardTypeModel> modelsToRemove = allDbModels.Except(modelsToKeep, new CardTypeEqualityComparer());
 
             // Iterate over the CardTypeModel objects to be removed
             foreach (var model in modelsToRemove)

@@ -1,12 +1,11 @@
 using PCLStorage;
 using System;
 using System.Threading.Tasks;
-using CardManager.Config.AppData;
+using static CardManager.Config.AppData;
 using System.IO;
 using System.Collections.Generic;
 using SQLite;
 using CardManager.Models;
-using CardManager.Resources;
 using CardManager.Extensions;
 using static CardManager.Extensions.AppExtensions;
 using static Xamarin.Essentials.VersionTracking;

@@ -416,7 +416,7 @@ namespace CardManager.Database
             // strategy. Under any other strategy the row is stored with the empty id.
             if (b2cId == Guid.Empty)
             {
-                if (CardManager.Config.AppData.AppHistory?.CurrentBackupStrategy == CardManager.Config.BackupStrategyEnum.Automatic3rdPartyServer)
+                if (CardManager.Config.AppData.AppHistory?.CurrentBackupStrategy == (int)CardManager.Config.BackupStrategyEnum.ServerBackup)
                 {
                     return false;
                 }
@@ -443,7 +443,7 @@ namespace CardManager.Database
 
         internal async Task<List<CardTypeModel>> GetDropboxUnSyncedCardTypesForProfile()
         {
-            List<CardTypeModel> unSyncedEncryptedCardTypes = await GetDropboxUnSyncedEncryptedCardTypes();
+            List<CardTypeModel> unSyncedEncryptedCardTypes = await GetCardTypesWithoutB2CIdAndNotShowingWithDropbox();
             var profileName = DbManager.CurrentProfile;
 
             var cardTypes = unSyncedEncryptedCardTypes.Where(c => c.ChangesSyncedWithDropbox == false
@@ -453,7 +453,7 @@ namespace CardManager.Database
 
         internal async Task<List<CardTypeModel>> GetiCloudUnSyncedCardTypesForProfile()
         {
-            List<CardTypeModel> unSyncedEncryptedCardTypes = await GetiCloudUnSyncedEncryptedCardTypes();
+            List<CardTypeModel> unSyncedEncryptedCardTypes = await GetCardTypesWithoutB2CIdAndNotShowingLocally();
             var profileName = DbManager.CurrentProfile;
 
             var cardTypes = unSyncedEncryptedCardTypes.Where(c => c.ChangesSyncedWithiCloud == false
@@ -466,7 +466,7 @@ namespace CardManager.Database
         /// </summary>
         internal async Task<List<CardTypeModel>> GetSoftDeletedCardTypesForProfile()
         {
-            List<CardTypeModel> deletedCardTypes = await GetSoftDeletedCardTypes();
+            List<CardTypeModel> deletedCardTypes = await GetCardTypesWithoutB2CIdAndNotSoftDeleted();
             var profileName = DbManager.CurrentProfile;
 
             var cardTypes = deletedCardTypes.Where(c => c.EncryptProfileDropbox && c.ProfileNameDropbox == profileName);
@@ -529,7 +529,7 @@ namespace CardManager.Database
         /// <summary>
         /// A null type returns false. A single type goes through the list delete.
         /// </summary>
-        internal async Task<bool> DeleteCardTypeAsync(CardTypeModel cardType, bool softDelete)
+        internal async Task<bool> DeleteCardTypeAsync(CardTypeModel cardType, bool softDelete = false)
         {
             if (cardType == null)
             {

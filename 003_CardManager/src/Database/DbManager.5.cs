@@ -151,49 +151,5 @@ namespace CardManager.Database
 
             }
         }
-        public async Task<bool> DuplicateCardSaveAsync(Guid? cardMerchantInfoGuid)
-        {
-            try
-            {                
-                CardMerchantInfo cardMerchantInfo = await DbCardMerchantInfo.Instance.GetAsync(cardMerchantInfoGuid);
-                if(cardMerchantInfo == null)
-                {
-                    await Instance.LogAsync(new Exception("Card with merchant id: "+ cardMerchantInfoGuid + " not found."));
-                    return false;
-                }
-                if (cardMerchantInfo.HasOfflineCard)
-                {
-                    if(AppData.CardList == null)
-                        await AppData.LoadCardsAsync();
-                    // The copy source is the first loaded card whose MerchantId matches the
-                    // merchant info.
-                    CardModel card = AppData.CardList.Where(c => c.MerchantId == cardMerchantInfo.MerchantId).FirstOrDefault();
-                    if (card != null)
-                    {
-                        CardModel newCard = card.DeepCopy();
-                        newCard.Guid = Guid.NewGuid();
-                        newCard.Added = DateTime.Now;
-                        // New id is the highest MerchantId among this merchant's cards plus one,
-                        // e.g. ids 40 and 41 give 42. Max throws on an empty result, and the catch
-                        // turns that into a false return.
-                        newCard.MerchantId = (await GetCardsByMerchant(cardMerchantInfo.MerchantName)).Max(c => c.MerchantId) + 1;
-                        newCard.B2CId = await SystemServices.GetB2CId();
-                        AppData.CardList.Add(newCard);
-                        // The cache is refreshed from the source card, not from the copy.
-                        cardMerchantInfo.UpdateCachedData(card);
-                        await Instance.SaveItemAsync(newCard); // new card to local database (shouldn't need to worry about default list)
-                        return true;
-                    }
-                    else
-                        return false;
-                }
-                return false;
-            }
-            catch(Exception ex)
-            {
-                await Instance.LogAsync(ex);
-            }
-            return false;
-        }
     }
 }

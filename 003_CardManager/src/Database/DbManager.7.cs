@@ -10,25 +10,6 @@ namespace CardManager.Database
     public partial class DbManager : DbBase
     {
         /// <summary>
-        /// Compares merchant links by CardMerchantInfoGuid alone, so two records with the same guid
-        /// count as the same link even if other fields differ.
-        /// </summary>
-        public class CardMerchantInfoEqualityComparer : IEqualityComparer<CardMerchantInfo>
-        {
-            public bool Equals(CardMerchantInfo x, CardMerchantInfo y)
-            {
-                return x.CardMerchantInfoGuid == y.CardMerchantInfoGuid;
-            }
-
-            /// <summary>
-            /// Must hash the same field Equals compares, or Except would miss matches.
-            /// </summary>
-            public int GetHashCode(CardMerchantInfo obj)
-            {
-                return obj.CardMerchantInfoGuid.GetHashCode();
-            }
-        }
-        /// <summary>
         /// An empty keep list removes every stored merchant link; returns true whatever the delete
         /// calls report.
         /// </summary>
@@ -115,21 +96,6 @@ namespace CardManager.Database
             }
 
             return null;
-        }
-
-        public async Task<bool> DeleteCardTypes(List<CardTypeModel> cardTypesToDelete, bool softDelete)
-        {
-            // Keeps going after a failed delete, so one failure does not stop the rest; the result
-            // is false if any failed.
-            bool allDeleted = true;
-            foreach (var cardType in cardTypesToDelete)
-            {
-                if (!await DeleteByQuery<CardTypeModel>(m => m.CardTypeGuid == cardType.CardTypeGuid, Instance.Connection, softDelete))
-                {
-                    allDeleted = false;
-                }
-            }
-            return allDeleted;
         }
 
         public async Task<bool> DeleteCardTypes(CardTypeModel cardType, bool softDelete)

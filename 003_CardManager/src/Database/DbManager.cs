@@ -10,7 +10,6 @@ using CardManager.Database.Base;
 using CardManager.Extensions;
 using CardManager.Models;
 using CardManager.Services;
-using CardManager.Views.PlusCode;
 using Xamarin.Forms;
 using Xamarin.Forms.CommonCore;
 
@@ -339,7 +338,7 @@ namespace CardManager.Database
             var success = true;
             foreach (var card in cardsToDelete)
             {
-                var result = await RemoveCardAsync(card, softDelete);
+                var result = await DeleteCardModel(card, softDelete);
                 if (result == false) success = false;
             }
             
@@ -442,7 +441,7 @@ namespace CardManager.Database
             var cards = await GetAll<CardModel>(Instance.Connection, false);
 
             // if we have any cards locally not marked as synced with server don't delete as we could be in the middle of a sync process
-            var allCardsToSyncWithServer = await GetServerUnSyncedEncryptedCardsForProfile();
+            var allCardsToSyncWithServer = await GetCardsNotSyncedWithServer();
             if (allCardsToSyncWithServer != null && allCardsToSyncWithServer.Count > 0)
                 return false;
 

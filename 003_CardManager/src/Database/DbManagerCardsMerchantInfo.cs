@@ -5,10 +5,8 @@ using System.Linq;
 using System.Threading.Tasks;
 using CardManager.Models;
 using CardManager.Config;
-using CardManager.Config.AppData;
+using static CardManager.Config.AppData;
 using System.Linq.Expressions;
-using CardManager.Resources;
-using CardManager.BaseClass;
 using CardManager.Database.Base;
 using System.Collections.ObjectModel;
 using Xamarin.Forms.CommonCore;
@@ -43,7 +41,7 @@ namespace CardManager.Database
             Guid b2CId = await SystemServices.GetB2CId();
             if(b2CId == Guid.Empty)
             {
-                if (AppData.AppHistory?.CurrentBackupStrategy == BackupStrategyEnum.Saas)
+                if (AppData.AppHistory?.CurrentBackupStrategy == (int)BackupStrategyEnum.ServerBackup)
                     return false;
             }
             cardMerchantInfo.ChangesSyncedWithServer = changesSynchedWithServer;

@@ -1,15 +1,13 @@
 using CardManager.Config;
-using CardManager.Config.AppData;
+using static CardManager.Config.AppData;
 using CardManager.Database.Base;
 using CardManager.Extensions;
 using CardManager.Models;
-using CardManager.Resources;
 using Xamarin.Essentials;
 using System.Threading.Tasks;
 using System;
 using static Xamarin.Essentials.DeviceInfo;
 using static Xamarin.Essentials.VersionTracking;
-using CardManager.Config.AppData.ApiService;
 using Cm.Common;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -74,7 +72,7 @@ namespace CardManager.Database
                 return;
             }
 
-            ServiceResponseBool response = await AppData.ApiService.SendFeedbackAsync(feedbackModel);
+            WebApiResponseModel<string> response = await AppData.ApiService.SendFeedbackAsync(feedbackModel);
 
             if (!response.Success)
                 await LogFeedbackToDatabase(feedbackModel);
@@ -123,7 +121,7 @@ namespace CardManager.Database
         /// </summary>
         public async Task LogWarning(String message, Boolean databaseOnly = false)
         {
-            if (AppData.AppHistory.CurrentBackupStrategy != BackupStrategyEnum.Saas)
+            if (AppData.AppHistory.CurrentBackupStrategy != (int)BackupStrategyEnum.ServerBackup)
                 return;
 
             Guid b2cid = await SystemServices.GetB2CId();
@@ -185,7 +183,7 @@ namespace CardManager.Database
                 await LogToDatabase(logModel);
                 return;
             }
-            ServiceResponseLog logSuccess = await SystemServices.PostLogAsync(logModel);
+            WebApiResponseModel<string> logSuccess = await SystemServices.PostLogAsync(logModel);
             // A null response does not equal false, so nothing is stored in that case.
             if (logSuccess?.Success == false)
                 await LogToDatabase(logModel);
@@ -196,10 +194,10 @@ namespace CardManager.Database
         /// </summary>
         public async Task SendDatabaseObjectsToService()
         {
-            if (AppData.AppHistory.CurrentBackupStrategy != Config.BackupStrategyEnum.Saas)
+            if (AppData.AppHistory.CurrentBackupStrategy != (int)Config.BackupStrategyEnum.ServerBackup)
                 return;
-            await SendDbLogToService();
-            await SendFeedbackDbToService();
+            await LogForStrategyAsync();
+            await UploadFeedbackAsync();
 
             return;
         }

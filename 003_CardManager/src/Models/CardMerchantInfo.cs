@@ -258,6 +258,19 @@ namespace CardManager.Models
             }
         }
 
+        /// <summary>
+        /// Whether this row is kept encrypted for a Dropbox or iCloud profile, and that profile's
+        /// name (compared with DbManager.CurrentProfile).
+        /// </summary>
+        [JsonIgnore]
+        public bool EncryptProfileDropbox { get; set; }
+        [JsonIgnore]
+        public string ProfileNameDropbox { get; set; }
+        [JsonIgnore]
+        public bool EncryptProfileIcloud { get; set; }
+        [JsonIgnore]
+        public string ProfileNameIcloud { get; set; }
+
         string _logoSource;
         public string LogoSource
         {

@@ -1,8 +1,10 @@
+using CardManager.Config;
 using CardManager.Extensions;
 using CardManager.Models;
+using CardManager.Security;
 using CardManager.Standard.Resx;
 using Cm.Common;
-using Cm.Common.CardServices;
+using static Cm.Common.CardServices;
 using FFImageLoading.Transformations;
 using FFImageLoading.Work;
 using Newtonsoft.Json;
@@ -10,7 +12,9 @@ using SQLite;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 using Xamarin.Forms.CommonCore;
 using Helpers = Cm.Common.Helpers;
@@ -699,6 +703,13 @@ namespace CardManager.Models
             }
         }
 
+        /// <summary>
+        /// The card's merchant info, held in memory once looked up.
+        /// </summary>
+        [SQLite.Ignore]
+        [JsonIgnore]
+        public CardMerchantInfo CardMerchantInfo { get; set; }
+
         [JsonIgnore]
         public string CardTypeImage
         {
@@ -710,11 +721,11 @@ namespace CardManager.Models
                 // way.
                 switch (CardTypeId)
                 {
-                    case (int)Category.Debit:
+                    case (int)Category.Gift:
                         return "\uDB81\uDD85";
-                    case (int)Category.Point:
+                    case (int)Category.Loyalty:
                         return "\uDB84\uDE18";
-                    case (int)Category.Credit:
+                    case (int)Category.Membership:
                         return "\uDB81\uDD86";
                     default:
                         return "\uDB81\uDD84";
@@ -729,11 +740,11 @@ namespace CardManager.Models
             {
                 switch (CardTypeId)
                 {
-                    case (int)Category.Debit:
+                    case (int)Category.Gift:
                         return Color.FromHex("#b3b3b3");
-                    case (int)Category.Point:
+                    case (int)Category.Loyalty:
                         return Color.FromHex("#990000");
-                    case (int)Category.Credit:
+                    case (int)Category.Membership:
                         return Color.FromHex("#99cc99");
                     default:
                         return Color.Green;
@@ -775,11 +786,11 @@ namespace CardManager.Models
 			{
 				switch (cardType)
 				{
-					case Category.Debit:
+					case Category.Gift:
 						return "#f0f4f7";
-					case Category.Point:
+					case Category.Loyalty:
 						return "#990000";
-					case Category.Credit:
+					case Category.Membership:
 						return "#99cc99";
 					default:
 						return "#008000";
@@ -789,11 +800,11 @@ namespace CardManager.Models
             {
                 switch (cardType)
                 {
-                    case Category.Debit:
+                    case Category.Gift:
                         return "#4f4e4e";
-                    case Category.Point:
+                    case Category.Loyalty:
                         return "#611c14";
-                    case Category.Credit:
+                    case Category.Membership:
                         return "#466346";
                     default:
                         return "#008000";
@@ -845,6 +856,114 @@ namespace CardManager.Models
         public CardModel CloneCard()
         {
             return (CardModel)MemberwiseClone();
+        }
+
+        /// <summary>
+        /// A client-encrypted card comes back as a decrypted copy under the stored passphrase;
+        /// any other card comes back as itself. Null when decryption fails.
+        /// </summary>
+        public async Task<CardModel> DecryptCard()
+        {
+            return PerformDecryptCard(IsClientEncrypted ? await SystemServices.GetPassPhrase() : null);
+        }
+
+        public CardModel PerformDecryptCard(string passPhrase)
+        {
+            if (!IsClientEncrypted)
+                return this;
+            try
+            {
+                var card = CloneCard();
+                using (var crypto = new Crypto())
+                {
+                    card.CardNumber = crypto.DecryptString(CardNumber, passPhrase);
+                    card.CardNumberScanned = crypto.DecryptString(CardNumberScanned, passPhrase);
+                    card.Pin = crypto.DecryptString(Pin, passPhrase);
+                    card.Notes = crypto.DecryptString(Notes, passPhrase);
+                }
+                card.IsClientEncrypted = false;
+                card.ClientEncryptionVersion = 0;
+                return card;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        public async Task<string> DecryptCardNumber()
+        {
+            return IsClientEncrypted ? (await DecryptCard())?.CardNumber : CardNumber;
+        }
+
+        /// <summary>
+        /// Every settable property goes back to the value of a new card.
+        /// </summary>
+        public void ResetDefaultValues()
+        {
+            new CardModel().CopyAll(this);
+        }
+
+        /// <summary>
+        /// A barcode card (store card or no pass type) needs a merchant and a number; a pass needs
+        /// its logo text.
+        /// </summary>
+        public bool ValidateInput()
+        {
+            switch ((PassType)PassTypeId)
+            {
+                case PassType.Unknown:
+                case PassType.StoreCardOriginal:
+                case PassType.StoreCard:
+                    return !string.IsNullOrWhiteSpace(Merchant) && !string.IsNullOrWhiteSpace(CardNumber);
+                default:
+                    return !string.IsNullOrWhiteSpace(LogoText);
+            }
+        }
+
+        /// <summary>
+        /// The next format after the current one, in AppData.BarCodeEnums order and wrapping
+        /// round, whose rule the card number meets; null when no other format fits.
+        /// </summary>
+        public ZXing.BarcodeFormat? GetNextAllowedBarCodeEnum()
+        {
+            var formats = BarcodeRules().Select(r => r.Item1).ToList();
+            var start = formats.IndexOf(BarcodeFormat);
+            for (var i = 1; i <= formats.Count; i++)
+            {
+                var format = formats[(start + i) % formats.Count];
+                if (format != BarcodeFormat && MeetsBarcodeRule(format))
+                    return (ZXing.BarcodeFormat)format;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// The current format when the card number meets its rule; otherwise the next format that
+        /// fits, which becomes the card's format. Null when none fits.
+        /// </summary>
+        public ZXing.BarcodeFormat? ValidateOrSetNextBarCodeEnum()
+        {
+            if (MeetsBarcodeRule(BarcodeFormat))
+                return (ZXing.BarcodeFormat)BarcodeFormat;
+            var next = GetNextAllowedBarCodeEnum();
+            if (next != null)
+                BarcodeFormat = (int)next;
+            return next;
+        }
+
+        static List<Tuple<int, string>> BarcodeRules()
+        {
+            if (AppData.BarCodeEnums == null)
+                AppData.LoadBarCodeEnums();
+            return AppData.BarCodeEnums;
+        }
+
+        bool MeetsBarcodeRule(int format)
+        {
+            var rule = BarcodeRules().FirstOrDefault(r => r.Item1 == format);
+            return rule != null && CardNumber != null
+                && Regex.IsMatch(CardNumber.CleanBarcode((ZXing.BarcodeFormat)format), rule.Item2);
         }
 
 		#endregion

@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Linq.Expressions;
 using CardManager.Models.Base;
 using Newtonsoft.Json;
@@ -197,6 +199,31 @@ namespace CardManager.Models
             }
         }
 
+
+        /// <summary>
+        /// Whether this row is kept encrypted for a Dropbox or iCloud profile, and that profile's
+        /// name (compared with DbManager.CurrentProfile).
+        /// </summary>
+        [JsonIgnore]
+        public bool EncryptProfileDropbox { get; set; }
+        [JsonIgnore]
+        public string ProfileNameDropbox { get; set; }
+        [JsonIgnore]
+        public bool EncryptProfileIcloud { get; set; }
+        [JsonIgnore]
+        public string ProfileNameIcloud { get; set; }
+
+        /// <summary>
+        /// Names of the stored properties whose values differ from the original's; every one of
+        /// them when there is no original.
+        /// </summary>
+        public List<string> GetChangedProperties(CardTypeModel original)
+        {
+            return typeof(CardTypeModel).GetProperties()
+                .Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0)
+                .Where(p => original == null || !Equals(p.GetValue(this), p.GetValue(original)))
+                .Select(p => p.Name).ToList();
+        }
 
         /// <summary>
         /// Shallow copy. Fields declared here are values or strings, so edits to the copy leave the

@@ -1,5 +1,7 @@
 using CardManager.Models.Base;
+using CardManager.Security;
 using System;
+using System.Threading.Tasks;
 
 namespace CardManager.Models
 {
@@ -238,6 +240,27 @@ namespace CardManager.Models
                 clientEncryptionVersion = value;
                 OnPropertyChanged<int>(nameof(ClientEncryptionVersion));
             }
+        }
+
+        /// <summary>
+        /// A client-encrypted entry has its user fields decrypted in place under the stored
+        /// passphrase; a plain entry is returned as it is.
+        /// </summary>
+        public async Task<FeedbackModel> DecryptFeedback()
+        {
+            if (!IsClientEncrypted)
+                return this;
+            var passPhrase = await SystemServices.GetPassPhrase();
+            using (var crypto = new Crypto())
+            {
+                UserName = crypto.DecryptString(UserName, passPhrase);
+                EmailAddress = crypto.DecryptString(EmailAddress, passPhrase);
+                PhoneNumber = crypto.DecryptString(PhoneNumber, passPhrase);
+                Comments = crypto.DecryptString(Comments, passPhrase);
+            }
+            IsClientEncrypted = false;
+            ClientEncryptionVersion = 0;
+            return this;
         }
     }
 }

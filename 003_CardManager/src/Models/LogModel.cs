@@ -255,5 +255,13 @@ namespace CardManager.Models
             }
         }
 
+        /// <summary>
+        /// Log rows carry no client encryption, so the entry is already plain.
+        /// </summary>
+        public LogModel DecryptLog()
+        {
+            return this;
+        }
+
     }
 }

@@ -690,7 +690,7 @@ namespace CardManager.Models
     public class ExtendedPassField : AcField
     {
         public ExtendedPassField() { }
-        public ExtendedPassField(string key, string label, PassFieldType passFieldType, PassControlType passControlType, int row, AcFieldType fieldType = AcFieldType.Text, string hintText = null, bool isRequired = false, int? maxLength = null)
+        public ExtendedPassField(string key, string label, PassFieldType passFieldType, PassControlType passControlType, int row, AcFieldType fieldType = AcFieldType.StandardField, string hintText = null, bool isRequired = false, int? maxLength = null)
         {
             Key = key;
             Label = label;
@@ -707,19 +707,19 @@ namespace CardManager.Models
             // leaves DateStyle and TimeStyle at whatever AcField gives them.
             switch (fieldType)
             {
-                case AcFieldType.DateTime:
-                    DateStyle = AcFieldDateTimeStyle.Full;
-                    TimeStyle = AcFieldDateTimeStyle.Short;
+                case AcFieldType.DateTimeField:
+                    DateStyle = AcFieldDateTimeStyle.PKDateStyleFull;
+                    TimeStyle = AcFieldDateTimeStyle.PKDateStyleShort;
                     break;
 
-                case AcFieldType.Date:
-                    DateStyle = AcFieldDateTimeStyle.Short;
-                    TimeStyle = AcFieldDateTimeStyle.Full;
+                case AcFieldType.DateOnlyField:
+                    DateStyle = AcFieldDateTimeStyle.PKDateStyleShort;
+                    TimeStyle = AcFieldDateTimeStyle.PKDateStyleFull;
                     break;
 
-                case AcFieldType.Time:
-                    DateStyle = AcFieldDateTimeStyle.Full;
-                    TimeStyle = AcFieldDateTimeStyle.Full;
+                case AcFieldType.TimeOnlyField:
+                    DateStyle = AcFieldDateTimeStyle.PKDateStyleFull;
+                    TimeStyle = AcFieldDateTimeStyle.PKDateStyleFull;
                     break;
             }
         }

@@ -1,4 +1,5 @@
 using CardManager.Models.Base;
+using Cm.Common;
 using System;
 
 namespace CardManager.Models
@@ -46,6 +47,14 @@ namespace CardManager.Models
                 pin = value;
                 OnPropertyChanged<string>(nameof(Pin));
             }
+        }
+
+        /// <summary>
+        /// Every settable property goes back to the value of a new profile.
+        /// </summary>
+        public void ResetDefaultValues()
+        {
+            new SecureNonDbProfileModel().CopyAll(this);
         }
     }
 }

@@ -131,7 +131,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                Db.LogError(ex, false).Forget();
+                Db.LogAsync(ex, false).Forget();
                 return false;
             }
         }
@@ -336,7 +336,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                Db.LogError(ex, false).Forget();
+                Db.LogAsync(ex, false).Forget();
                 return false;
             }
         }

@@ -65,7 +65,7 @@ namespace CardManager.Services
                 }
 
                 // Not awaited, so the reply is handled without waiting for the write.
-                DbManager.Instance.LogError(exception, true).Forget();
+                DbManager.Instance.LogAsync(exception, true).Forget();
 
             }
             catch (Exception)

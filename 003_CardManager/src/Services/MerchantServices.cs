@@ -125,7 +125,7 @@ namespace CardManager.Services
                 }
             }
 
-            var deletedCardsMerchantInfo = await DbManager.Instance?.GetSoftDeletedEncryptedCardsMerchantInfoForProfile();
+            var deletedCardsMerchantInfo = await DbManager.Instance?.GetCardMerchantDBS();
             if (deletedCardsMerchantInfo != null && deletedCardsMerchantInfo.Any())
             {
 

@@ -11,7 +11,7 @@ using CardManager.Features.LogOn;
 using CardManager.Localized;
 using CardManager.Models;
 using Cm.Common;
-using Cm.Common.CardServices;
+using static Cm.Common.CardServices;
 using Java.IO;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
@@ -123,7 +123,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<string> { Error = ex, Response = "" };
             }
         }
@@ -140,7 +140,7 @@ namespace CardManager.Services
                 return new WebApiResponseModel<SignInStatusEnum>() { Response = UserContext.User.SignInStatus, Success = true };
 
 
-            SignInStatusEnum result = SignInStatusEnum.InvalidCredentials;
+            SignInStatusEnum result = SignInStatusEnum.UnsuccessfulSignIn;
             // A locked account skips the retry. Its status is still overwritten with
             // InvalidCredentials below, and the login page is opened.
             if (UserContext.User.SignInStatus != SignInStatusEnum.AccountLocked)
@@ -153,14 +153,14 @@ namespace CardManager.Services
                 {
                     var userContext = await MainApp.SecurityServices.AuthenticateAsync(userName, password);
                     if (userContext.User != null && userContext.User.IsAuthenticated)
-                        result = SignInStatusEnum.Success;
+                        result = SignInStatusEnum.SuccessfulSignIn;
                 }
             }
 
             UserContext.User.SignInStatus = result;
 
             // retry login
-            if (result == SignInStatusEnum.InvalidCredentials)
+            if (result == SignInStatusEnum.UnsuccessfulSignIn)
             {
                 // Navigation is queued on the UI thread and not awaited, so this method returns
                 // before the login page appears.
@@ -200,7 +200,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 // Every failure path returns an empty model as Response, so callers should check
                 // Error rather than test Response for null.
                 return new WebApiResponseModel<CardUpdateResult> { Error = ex, Response = new CardUpdateResult() };
@@ -223,7 +223,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<CardMerchantInfoUpdateResult> { Error = ex, Response = new CardMerchantInfoUpdateResult() };
             }
         }
@@ -244,7 +244,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<CardTypeUpdateResult> { Error = ex, Response = new CardTypeUpdateResult() };
             }
         }
@@ -270,7 +270,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<string> { Error = ex, Response = "" };
             }
         }
@@ -294,7 +294,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<string> { Error = ex, Response = "" };
             }
         }
@@ -318,7 +318,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<string> { Error = ex, Response = "" };
             }
         }
@@ -338,7 +338,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<List<CardModel>> { Error = ex, Response = new List<CardModel>() };
             }
         }
@@ -358,7 +358,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<CardDataGroup> { Error = ex, Response = new CardDataGroup() };
             }
         }
@@ -385,7 +385,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<List<CompanyInfoModel>> { Error = ex, Response = new List<CompanyInfoModel>() };
             }
         }
@@ -411,7 +411,7 @@ namespace CardManager.Services
             {
                 // Logging is fire-and-forget here, so a failure in the log write does not delay
                 // this result.
-                Db.LogError(ex).Forget();
+                Db.LogAsync(ex).Forget();
                 return new WebApiResponseModel<TimeZoneModel> { Error = ex, Response = new TimeZoneModel() };
             }
         }
@@ -433,7 +433,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<List<string>> { Error = ex, Response = new List<string>() };
             }
         }
@@ -475,7 +475,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<List<CardRulesModel>> { Error = ex, Response = new List<CardRulesModel>() };
             }
         }
@@ -499,7 +499,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<MerchantGroupCardUrls> { Error = ex, Response = new MerchantGroupCardUrls() };
             }
         }
@@ -542,7 +542,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 // Unlike the other methods, the failure response here carries a null Response, not
                 // an empty model.
                 return new WebApiResponseModel<PassResponseModel> { Error = ex, Response = null };
@@ -566,7 +566,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<SecureNonDbProfileModel> { Error = ex, Response = new SecureNonDbProfileModel() };
             }
         }
@@ -586,7 +586,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                Db.LogError(ex).Forget();
+                Db.LogAsync(ex).Forget();
                 return new WebApiResponseModel<InitialLoadModel> { Error = ex, Response = new InitialLoadModel() };
             }
         }
@@ -612,7 +612,7 @@ namespace CardManager.Services
                 ex.Source = Source;
                 // Fire-and-forget logging, so a failed log write never replaces the result being
                 // returned.
-                Db.LogError(ex, true).Forget();
+                Db.LogAsync(ex, true).Forget();
                 return new WebApiResponseModel<T> { Error = new ApplicationException(result?.ResultMessage), Response = default(T), Success = false };
             }
         }
@@ -626,7 +626,7 @@ namespace CardManager.Services
         /// </summary>
         private WebApiResponseModel<T> HandleCurrentException<T>(Exception currentException)
         {
-            Db.LogError(currentException, true).Forget();
+            Db.LogAsync(currentException, true).Forget();
             
             // 69 = Token has expired
             if (currentException.Message == CommonMessagesEnum.TokenExpiredMessage.ToString())

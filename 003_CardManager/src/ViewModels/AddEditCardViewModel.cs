@@ -85,7 +85,7 @@ namespace CardManager.ViewModels
             {
                 // The qualifier comes from the app-wide filter and not from this card, so it
                 // reflects whichever list the user came from.
-                var qualifierText = Config.AppData.AppHistory.CurrentAvailableCardsFilter == AvailableFilterEnum.Active
+                var qualifierText = Config.AppData.AppHistory.CurrentAvailableCardsFilter == (int)AvailableCardsFilterEnum.ShowActiveOnly
                     ? Resx.AppResources.Active
                     : Resx.AppResources.Archived;
 

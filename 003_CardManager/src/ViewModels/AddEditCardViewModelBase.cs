@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
-using CardManager.Config.AppData;
+using static CardManager.Config.AppData;
 using CardManager.Extensions;
 using CardManager.Models;
 using CardManager.Services;
@@ -683,7 +683,7 @@ namespace CardManager.ViewModels
             bool isValid = true;
             switch ((CardServices.PassType)ActiveCard.PassTypeId)
             {
-                case CardServices.PassType.AppleStoreCard:
+                case CardServices.PassType.StoreCard:
                 {
                     if (string.IsNullOrWhiteSpace(ActiveCardMerchant))
                     {
@@ -707,11 +707,11 @@ namespace CardManager.ViewModels
 
                     break;
                 }
-                case CardServices.PassType.AppleCouponCard:
-                case CardServices.PassType.AppleEventCard:
-                case CardServices.PassType.AppleBoardingPass:
+                case CardServices.PassType.Coupon:
+                case CardServices.PassType.EventTicket:
+                case CardServices.PassType.BoardingPass:
                 case CardServices.PassType.AppleMemberCard:
-                case CardServices.PassType.AppleGenericCard:
+                case CardServices.PassType.Generic:
                 {
                     if (string.IsNullOrWhiteSpace(ActiveCardLogoText))
                     {

@@ -454,7 +454,7 @@ public class BackupOptionsViewModel : CoreViewModel
             switch (value)
             {
                 case (int)SyncTypeEnum.NoSync:
-                    AppData.AppHistory.CurrentBackupStrategy = BackupStrategyEnum.LocalBackup;
+                    AppData.AppHistory.CurrentBackupStrategy = (int)BackupStrategyEnum.NoBackup;
                     break;
                 case (int)SyncTypeEnum.DropboxSync:
                     AppData.AppHistory.CurrentBackupStrategy = BackupStrategyEnum.DropboxSync;
@@ -476,7 +476,7 @@ public class BackupOptionsViewModel : CoreViewModel
     {
         return AppData.AppHistory.CurrentBackupStrategy switch
         {
-            BackupStrategyEnum.LocalBackup => (int)SyncTypeEnum.NoSync,
+            BackupStrategyEnum.NoBackup => (int)SyncTypeEnum.NoSync,
             BackupStrategyEnum.DropboxSync => (int)SyncTypeEnum.DropboxSync,
             BackupStrategyEnum.iCloudSync => (int)SyncTypeEnum.iCloudSync,
             _ => (int)SyncTypeEnum.NoSync

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Config.CardManager;
 using Cm.Common;
-using Cm.Common.CardServices;
+using static Cm.Common.CardServices;
 using CardManager.Database;
 using CardManager.Extensions;
 using CardManager.Helpers.UserDialogsHelpers;
@@ -211,7 +211,7 @@ namespace CardManager.ViewModels
                 var availableCards = (CardManagerTypes)CardTypeFilter switch
                 {
                     CardManagerTypes.All => new ObservableCollection<CardModel>(Db.AvailableCards),
-                    CardManagerTypes.Payment => new ObservableCollection<CardModel>(Db.AvailableCards?.Where(arg => arg.CardTypeId == (int)CardManagerTypes.Payment).ToList()),
+                    CardManagerTypes.Gift => new ObservableCollection<CardModel>(Db.AvailableCards?.Where(arg => arg.CardTypeId == (int)CardManagerTypes.Gift).ToList()),
                     CardManagerTypes.Loyalty => new ObservableCollection<CardModel>(Db.AvailableCards?.Where(arg => arg.CardTypeId == (int)CardManagerTypes.Loyalty).ToList()),
                     CardManagerTypes.Membership => new ObservableCollection<CardModel>(Db.AvailableCards?.Where(arg => arg.CardTypeId == (int)CardManagerTypes.Membership).ToList()),
                     _ => new ObservableCollection<CardModel>(Db.AvailableCards)
@@ -245,7 +245,7 @@ namespace CardManager.ViewModels
                                 LogoSource = g.FirstOrDefault()?.LogoSource,
                                 Merchant = g.FirstOrDefault()?.Merchant,
                                 Balance = g.Any(c => !string.IsNullOrWhiteSpace(c.Balance))
-                                    ? g.Where(c => c.CardTypeId == (int) CardManagerTypes.Payment)
+                                    ? g.Where(c => c.CardTypeId == (int) CardManagerTypes.Gift)
                                         .Sum(c => c.Balance.ToSafeDecimalUniversalCulture()).ToString()
                                     : null,
                                 ExpirationDate = g.FirstOrDefault()?.ExpirationDate,
@@ -253,7 +253,7 @@ namespace CardManager.ViewModels
                                 CardGuidDevice = g.FirstOrDefault().CardGuidDevice,
                                 CardCount = g.Count(),
                                 IsCompleted = g.FirstOrDefault().IsCompleted,
-                                CardTypeId = g.FirstOrDefault(c => c.CardTypeId == (int) CardManagerTypes.Payment)?.CardTypeId ?? (int) CardManagerTypes.None
+                                CardTypeId = g.FirstOrDefault(c => c.CardTypeId == (int) CardManagerTypes.Gift)?.CardTypeId ?? (int) CardManagerTypes.None
                             })
                         .ToObservableCollection();
 
@@ -550,7 +550,7 @@ namespace CardManager.ViewModels
         {
             // The label follows the whole list filter: an archived list offers Activate, any other
             // list offers Archive.
-            get => AppData.AppHistory.CurrentAvailableCardsFilter == (int)AvailableCardsFilterEnum.Archived
+            get => AppData.AppHistory.CurrentAvailableCardsFilter == (int)AvailableCardsFilterEnum.ShowCompletedOnly
                 ? AppResources.Activate
                 : AppResources.Archive;
         }
@@ -579,7 +579,7 @@ namespace CardManager.ViewModels
         {
             get
             {
-                var isActive = AppData.AppHistory.CurrentAvailableCardsFilter == (int)AvailableCardsFilterEnum.Active
+                var isActive = AppData.AppHistory.CurrentAvailableCardsFilter == (int)AvailableCardsFilterEnum.ShowActiveOnly
                     ? "active"
                     : "archived";
 
@@ -953,10 +953,10 @@ namespace CardManager.ViewModels
             var category = (CardManagerTypes)CardTypeFilter;
 
             if (category == CardManagerTypes.All)
-                category = CardManagerTypes.Payment;
+                category = CardManagerTypes.Gift;
 
             await PerformAddPassAsync(
-                    passType: PassType.Original,
+                    passType: PassType.StoreCardOriginal,
                     category: category,
                     source: SourceEnum.CardsPage,
                     guid: templateId,
@@ -1026,7 +1026,7 @@ namespace CardManager.ViewModels
 
             // Template and Original passes open the display page. Every other pass type opens the
             // add/edit page in edit mode.
-            if (card.PassTypeId is (int)PassType.Template or (int)PassType.Original)
+            if (card.PassTypeId is (int)PassType.Template or (int)PassType.StoreCardOriginal)
             {
                 var args = new DefaultArgs(source: SourcePage, card: card);
                 await AppExtensions.PopToOrCreateAsync<DisplayCardPage, DisplayCardViewModel>(args, null, null, false);

@@ -4,7 +4,7 @@ using CardManager.Extensions;
 using CardManager.Models;
 using CardManager.ViewModels.Base;
 using Cm.Common;
-using Cm.Common.CardServices;
+using static Cm.Common.CardServices;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -193,7 +193,7 @@ namespace CardManager.ViewModels
             {
                 // Reads the app-wide filter, but the text is only re-raised when DisplayedCard is
                 // assigned, so a filter change alone does not refresh it.
-                var current = AppData.AppHistory.CurrentAvailableCardsFilter == AvailableCardsFilterEnum.Active ? AppResources.Active : AppResources.Archived;
+                var current = AppData.AppHistory.CurrentAvailableCardsFilter == (int)AvailableCardsFilterEnum.ShowActiveOnly ? AppResources.Active : AppResources.Archived;
                 return $"Other {current} {DisplayedCard?.Merchant} Cards";
             }
         }
@@ -896,10 +896,10 @@ namespace CardManager.ViewModels
             if (DisplayedCard.PassTypeId == 0)
             {
                 //assume Apple pass
-                DisplayedCard.PassTypeId = (int)PassType.Apple;
+                DisplayedCard.PassTypeId = (int)PassType.StoreCard;
             }
             // Any pass type other than Apple goes to template search instead of adding a pass.
-            if (DisplayedCard.PassTypeId != (int)PassType.Apple)
+            if (DisplayedCard.PassTypeId != (int)PassType.StoreCard)
             {
                 await AppExtensions.PopToOrCreateAsync<TemplateSearchPage>();
                 return;
@@ -1022,7 +1022,7 @@ namespace CardManager.ViewModels
 
             // Unknown and Apple pass types use the info page. Other types open the add/edit page
             // with true as the second argument, where PerformEditCard passes false.
-            if (DisplayedCard.PassTypeId == (int)PassType.Unknown || DisplayedCard.PassTypeId == (int)PassType.Apple)
+            if (DisplayedCard.PassTypeId == (int)PassType.Unknown || DisplayedCard.PassTypeId == (int)PassType.StoreCard)
             {
                 await AppExtensions.PopToOrCreateAsync<CardInfoPage>();
             }

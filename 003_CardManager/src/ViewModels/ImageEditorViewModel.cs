@@ -66,7 +66,7 @@ namespace CardManager.ViewModels
             
             // Checked before the card is changed. A card not yet stored is only modified in memory
             // here.
-            bool cardPreviouslySaved = await Db.CardExists(CurrentCard.CardGuidDevice);
+            bool cardPreviouslySaved = await Db.CardIsPresent(CurrentCard.CardGuidDevice);
 
             // Logo path: the image is resized to a LogoWidth × LogoWidth square and stored as
             // base64. The page is popped before the copy prompt, so the dialog shows over the

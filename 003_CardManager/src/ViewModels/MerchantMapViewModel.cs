@@ -413,7 +413,7 @@ namespace CardManager.ViewModels
                 
                 // Only a merchant already in the local database is sent to the service; otherwise
                 // only the AddEditCardPage hand-back below applies.
-                if (await Db.MerchantExists(_currentCardMerchantInfo.CardMerchantInfoGuid))
+                if (await Db.TryGetExistingFavoriteAsync(_currentCardMerchantInfo.CardMerchantInfoGuid))
                 {
 
                     var response = await MerchantServices.Instance.SaveCardMerchantInfo(CurrentCardMerchantInfo);

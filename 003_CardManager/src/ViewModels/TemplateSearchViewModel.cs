@@ -14,7 +14,7 @@ using CardManager.Standard.Resx;
 using Cm.Common;
 using static Cm.Common.ErrorLogService;
 using static Cm.Common.Extensions;
-using Cm.Common.CardServices;
+using static Cm.Common.CardServices;
 using Syncfusion.ListView.XForms;
 
 namespace CardManager.ViewModels

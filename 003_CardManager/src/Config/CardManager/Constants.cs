@@ -76,9 +76,9 @@ namespace Config.CardManager
         public static string IsPromotionActive = "is_promotion_active";
         public static string IsRemoveAdsPurchaseAvailable = "is_remove_ads_purchase_available";
         public static string AppResumed = "app_resumed";
-        public static string Complete = "complete";
-        public static string Sync = "sync";
-        public static string Start = "start";
+        public const string Complete = "complete";
+        public const string Sync = "sync";
+        public const string Start = "start";
         public static string RemoteConfig = "remote_config";
         public static string Purchase = "purchase";
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using CardManager.Extensions;
+using Newtonsoft.Json;
 using SQLite;
 
 namespace CardManager.Models.Base
@@ -20,6 +21,12 @@ namespace CardManager.Models.Base
             get { return _internalId; }
             set { SetProperty(ref _internalId, value); }
         }
+
+        /// <summary>
+        /// In memory only. NotifyChanges false silences PropertyChanged for this record.
+        /// </summary>
+        [Ignore, JsonIgnore]
+        public LocalPropertiesModel LocalProperties { get; } = new LocalPropertiesModel();
 
         bool _softDeleted;
 
@@ -41,7 +48,7 @@ namespace CardManager.Models.Base
 
             backingStore = value;
             onChanged?.Invoke();
-            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            OnPropertyChanged(propertyName);
             return true;
         }
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
@@ -60,16 +67,26 @@ namespace CardManager.Models.Base
             {
                 throw new ArgumentException("The body must be a member expression");
             }
-            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(body.Member.Name));
+            OnPropertyChanged(body.Member.Name);
         }
         /// <summary>
         /// T is not used and can't be inferred, so callers must name it.
         /// </summary>
         public void OnPropertyChanged<T>([CallerMemberName] string propertyName = " ")
         {
-            PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
+            OnPropertyChanged(propertyName);
+        }
+
+        public void OnPropertyChanged([CallerMemberName] string propertyName = null)
+        {
+            if (LocalProperties.NotifyChanges)
+                PropertyChanged?.Invoke(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
 
     }
 
+    public class LocalPropertiesModel
+    {
+        public bool NotifyChanges { get; set; } = true;
+    }
 }

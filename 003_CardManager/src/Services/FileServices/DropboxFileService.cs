@@ -1,4 +1,4 @@
-using CardManager.Config.AppData;
+using static CardManager.Config.AppData;
 using CardManager.Models;
 using Dropbox.Api;
 using Dropbox.Api.Files;

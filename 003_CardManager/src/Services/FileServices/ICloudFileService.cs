@@ -1,4 +1,4 @@
-using CardManager.Config.AppData;
+using static CardManager.Config.AppData;
 using CardManager.Dependencies;
 using CardManager.Models;
 using System;

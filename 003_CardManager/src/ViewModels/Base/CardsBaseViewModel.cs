@@ -7,7 +7,7 @@ using CardManager.Standard.Resx;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.CommonCore;
-using Cm.Common.CardServices;
+using static Cm.Common.CardServices;
 
 namespace CardManager.ViewModels.Base
 {

@@ -1,5 +1,5 @@
 using System;
-using Cm.Common.CardServices;
+using static Cm.Common.CardServices;
 using CardManager.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
