@@ -94,7 +94,7 @@ namespace CardManager.Services
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntry,
                     order: 1,
-                    type: AcFieldType.StandardField
+                    type: AcFieldType.Text
                 )
             };
 
@@ -139,7 +139,7 @@ namespace CardManager.Services
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntry,
                     order: 1,
-                    type: AcFieldType.StandardField
+                    type: AcFieldType.Text
                 ),
                 new ExtendedPassField(
                     systemName: "birthDate",
@@ -147,7 +147,7 @@ namespace CardManager.Services
                     PassFieldType.SecondaryField,
                     PassControlType.DatePicker,
                     order: 2,
-                    type: AcFieldType.DateOnlyField
+                    type: AcFieldType.Date
                 ),
                 new ExtendedPassField(
                     systemName: "vaccinationDate",
@@ -155,7 +155,7 @@ namespace CardManager.Services
                     PassFieldType.SecondaryField,
                     PassControlType.DatePicker,
                     order: 3,
-                    type: AcFieldType.DateOnlyField
+                    type: AcFieldType.Date
                 ),
                 new ExtendedPassField(
                     systemName: "doses",
@@ -163,7 +163,7 @@ namespace CardManager.Services
                     PassFieldType.AuxiliaryField,
                     PassControlType.Numeric,
                     order: 4,
-                    type: AcFieldType.NumberField
+                    type: AcFieldType.Numeric
                 ),
                 new ExtendedPassField(
                     systemName: "vaccineName",
@@ -171,7 +171,7 @@ namespace CardManager.Services
                     PassFieldType.AuxiliaryField,
                     PassControlType.StandardEntry,
                     order: 6,
-                    type: AcFieldType.StandardField
+                    type: AcFieldType.Text
                 )
             };
 
@@ -213,7 +213,7 @@ namespace CardManager.Services
                     PassFieldType.HeaderField,
                     PassControlType.StandardEntry,
                     order: 1,
-                    type: AcFieldType.StandardField,
+                    type: AcFieldType.Text,
                     codeName: "Name and Surname"
                 ),
                 new ExtendedPassField(
@@ -222,7 +222,7 @@ namespace CardManager.Services
                     PassFieldType.AuxiliaryField,
                     PassControlType.Numeric,
                     order: 4,
-                    type: AcFieldType.NumberField
+                    type: AcFieldType.Numeric
                 ),
                 new ExtendedPassField(
                     systemName: "manufacturer",
@@ -230,7 +230,7 @@ namespace CardManager.Services
                     PassFieldType.AuxiliaryField,
                     PassControlType.StandardEntry,
                     order: 6,
-                    type: AcFieldType.StandardField
+                    type: AcFieldType.Text
                 ),
                 new ExtendedPassField(
                     systemName: "vaccinationDate",
@@ -238,7 +238,7 @@ namespace CardManager.Services
                     PassFieldType.AuxiliaryField,
                     PassControlType.DatePicker,
                     order: 3,
-                    type: AcFieldType.DateOnlyField
+                    type: AcFieldType.Date
                 )
             };
 
@@ -272,7 +272,7 @@ namespace CardManager.Services
                     PassFieldType.PrimaryField,
                     PassControlType.DatePicker,
                     order: 1,
-                    type: AcFieldType.DateOnlyField
+                    type: AcFieldType.Date
                 ),
                 new ExtendedPassField(
                     systemName: "time",
@@ -280,21 +280,21 @@ namespace CardManager.Services
                     PassFieldType.PrimaryField,
                     PassControlType.TimePicker,
                     order: 1,
-                    type: AcFieldType.TimeOnlyField),
+                    type: AcFieldType.Time),
                 new ExtendedPassField(
                     systemName: "seat",
                     displayName: "Place/Seat",
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntryKeyboardSelector,
                     order: 1,
-                    type: AcFieldType.StandardField),
+                    type: AcFieldType.Text),
                 new ExtendedPassField(
                     systemName: "class",
                     displayName: "Class",
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntryKeyboardSelector,
                     order: 1,
-                    type: AcFieldType.StandardField)
+                    type: AcFieldType.Text)
             };
 
             card.PassFields = fields.ToObservable();
@@ -325,7 +325,7 @@ namespace CardManager.Services
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntryKeyboardSelector,
                      1,
-                    AcFieldType.StandardField
+                    AcFieldType.Text
                 ),
                 new ExtendedPassField(
                     "discount",
@@ -333,7 +333,7 @@ namespace CardManager.Services
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntryKeyboardSelector,
                      1,
-                    AcFieldType.StandardField
+                    AcFieldType.Text
                 )
             };
 

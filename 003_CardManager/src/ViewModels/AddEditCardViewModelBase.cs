@@ -5,7 +5,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Acr.UserDialogs;
-using static CardManager.Config.AppData;
+using CardManager.Config.AppData;
 using CardManager.Extensions;
 using CardManager.Models;
 using CardManager.Services;
