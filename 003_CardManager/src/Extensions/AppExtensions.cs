@@ -4,7 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
+using CardManager.Security;
 using Xamarin.Forms;
 
 namespace CardManager.Extensions
@@ -146,27 +146,12 @@ namespace CardManager.Extensions
 
         #endregion
 
-        #region Json
-
-        public static string SerializeToJson(this object value) => JsonConvert.SerializeObject(value);
-
-        /// <summary>The object from its JSON text; default for empty or unreadable text.</summary>
-        public static T DeserializeToObject<T>(this string json)
+        /// <summary>Text encrypted under the passphrase (Crypto), back in plain text.</summary>
+        public static string DecryptString(string encrypted, string passPhrase)
         {
-            if (string.IsNullOrWhiteSpace(json))
-                return default;
-            try
-            {
-                return JsonConvert.DeserializeObject<T>(json);
-            }
-            catch (JsonException ex)
-            {
-                ex.Message.DebugIt();
-                return default;
-            }
+            using var crypto = new Crypto();
+            return crypto.DecryptString(encrypted, passPhrase);
         }
-
-        #endregion
 
         #region Numbers
 

@@ -94,7 +94,7 @@ namespace CardManager.Services
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntry,
                     row: 1,
-                    fieldType: AcFieldType.Text
+                    fieldType: AcFieldType.StandardField
                 )
             };
 
@@ -139,7 +139,7 @@ namespace CardManager.Services
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntry,
                     row: 1,
-                    fieldType: AcFieldType.Text
+                    fieldType: AcFieldType.StandardField
                 ),
                 new ExtendedPassField(
                     key: "birthDate",
@@ -147,7 +147,7 @@ namespace CardManager.Services
                     PassFieldType.SecondaryField,
                     PassControlType.DatePicker,
                     row: 2,
-                    fieldType: AcFieldType.Date
+                    fieldType: AcFieldType.DateOnlyField
                 ),
                 new ExtendedPassField(
                     key: "vaccinationDate",
@@ -155,7 +155,7 @@ namespace CardManager.Services
                     PassFieldType.SecondaryField,
                     PassControlType.DatePicker,
                     row: 3,
-                    fieldType: AcFieldType.Date
+                    fieldType: AcFieldType.DateOnlyField
                 ),
                 new ExtendedPassField(
                     key: "doses",
@@ -163,7 +163,7 @@ namespace CardManager.Services
                     PassFieldType.AuxiliaryField,
                     PassControlType.Numeric,
                     row: 4,
-                    fieldType: AcFieldType.Numeric
+                    fieldType: AcFieldType.NumberField
                 ),
                 new ExtendedPassField(
                     key: "vaccineName",
@@ -171,7 +171,7 @@ namespace CardManager.Services
                     PassFieldType.AuxiliaryField,
                     PassControlType.StandardEntry,
                     row: 6,
-                    fieldType: AcFieldType.Text
+                    fieldType: AcFieldType.StandardField
                 )
             };
 
@@ -213,7 +213,7 @@ namespace CardManager.Services
                     PassFieldType.HeaderField,
                     PassControlType.StandardEntry,
                     row: 1,
-                    fieldType: AcFieldType.Text,
+                    fieldType: AcFieldType.StandardField,
                     hintText: "Name and Surname"
                 ),
                 new ExtendedPassField(
@@ -222,7 +222,7 @@ namespace CardManager.Services
                     PassFieldType.AuxiliaryField,
                     PassControlType.Numeric,
                     row: 4,
-                    fieldType: AcFieldType.Numeric
+                    fieldType: AcFieldType.NumberField
                 ),
                 new ExtendedPassField(
                     key: "manufacturer",
@@ -230,7 +230,7 @@ namespace CardManager.Services
                     PassFieldType.AuxiliaryField,
                     PassControlType.StandardEntry,
                     row: 6,
-                    fieldType: AcFieldType.Text
+                    fieldType: AcFieldType.StandardField
                 ),
                 new ExtendedPassField(
                     key: "vaccinationDate",
@@ -238,7 +238,7 @@ namespace CardManager.Services
                     PassFieldType.AuxiliaryField,
                     PassControlType.DatePicker,
                     row: 3,
-                    fieldType: AcFieldType.Date
+                    fieldType: AcFieldType.DateOnlyField
                 )
             };
 
@@ -272,7 +272,7 @@ namespace CardManager.Services
                     PassFieldType.PrimaryField,
                     PassControlType.DatePicker,
                     row: 1,
-                    fieldType: AcFieldType.Date
+                    fieldType: AcFieldType.DateOnlyField
                 ),
                 new ExtendedPassField(
                     key: "time",
@@ -280,21 +280,21 @@ namespace CardManager.Services
                     PassFieldType.PrimaryField,
                     PassControlType.TimePicker,
                     row: 1,
-                    fieldType: AcFieldType.Time),
+                    fieldType: AcFieldType.TimeOnlyField),
                 new ExtendedPassField(
                     key: "seat",
                     label: "Place/Seat",
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntryKeyboardSelector,
                     row: 1,
-                    fieldType: AcFieldType.Text),
+                    fieldType: AcFieldType.StandardField),
                 new ExtendedPassField(
                     key: "class",
                     label: "Class",
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntryKeyboardSelector,
                     row: 1,
-                    fieldType: AcFieldType.Text)
+                    fieldType: AcFieldType.StandardField)
             };
 
             card.PassFields = fields.ToObservable();
@@ -325,7 +325,7 @@ namespace CardManager.Services
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntryKeyboardSelector,
                      1,
-                    AcFieldType.Text
+                    AcFieldType.StandardField
                 ),
                 new ExtendedPassField(
                     "discount",
@@ -333,7 +333,7 @@ namespace CardManager.Services
                     PassFieldType.PrimaryField,
                     PassControlType.StandardEntryKeyboardSelector,
                      1,
-                    AcFieldType.Text
+                    AcFieldType.StandardField
                 )
             };
 

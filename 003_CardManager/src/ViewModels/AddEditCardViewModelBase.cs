@@ -684,7 +684,7 @@ namespace CardManager.ViewModels
             bool isValid = true;
             switch ((CardServices.PassType)ActiveCard.PassTypeId)
             {
-                case CardServices.PassType.AppleStoreCard:
+                case CardServices.PassType.StoreCard:
                 {
                     if (string.IsNullOrWhiteSpace(ActiveCardMerchant))
                     {
@@ -708,11 +708,11 @@ namespace CardManager.ViewModels
 
                     break;
                 }
-                case CardServices.PassType.AppleCouponCard:
-                case CardServices.PassType.AppleEventCard:
-                case CardServices.PassType.AppleBoardingPass:
+                case CardServices.PassType.Coupon:
+                case CardServices.PassType.EventTicket:
+                case CardServices.PassType.BoardingPass:
                 case CardServices.PassType.AppleMemberCard:
-                case CardServices.PassType.AppleGenericCard:
+                case CardServices.PassType.Generic:
                 {
                     if (string.IsNullOrWhiteSpace(ActiveCardLogoText))
                     {

@@ -13,7 +13,7 @@ using CardManager.Models;
 using CardManager.Standard.Resx;
 using Cm.Common;
 using static Cm.Common.Extensions;
-using Cm.Common.CardServices;
+using static Cm.Common.CardServices;
 using Syncfusion.ListView.XForms;
 using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 
