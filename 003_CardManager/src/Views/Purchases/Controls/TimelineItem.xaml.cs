@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using CardManager.ViewModels.Purchases.Controls;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
