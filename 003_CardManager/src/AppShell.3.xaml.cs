@@ -1,19 +1,11 @@
 using System;
 
-using CardManager.ViewModels.FileInfoViewModels.Uploaders;
 using CardManager.Views.Cards.DisplayPages.ListPages;
-using CardManager.Views.FileServices.FileDownloaders.Recovery;
-using CardManager.Views.FileServices.FileUploaders.Recovery;
-using CardManager.Views.FileServices.FileUploaders.XmlUploaders;
 using System.Globalization;
 using CardManager.Extensions;
-using CardManager.Views.MainPages;
 using CardManager.Standard.Resx;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CardManager.Views.MoneyManager.DisplayPages.ListPages;
-using CardManager.Views.MoneyManager.FilterManagers;
-using CardManager.Standard.Services.SettingsServices;
 
 namespace CardManager
 {
