@@ -32,9 +32,9 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
             };
             // MaxLength is bound one way from the view model, so the entry caps input at the
             // field's own limit.
-            entry.SetBinding(Entry.MaxLengthProperty, nameof(PassFieldViewModel.MaxLength), BindingMode.OneWay);
+            entry.SetBinding(Entry.MaxLengthProperty, nameof(ExtendedPassField.MaxLength), BindingMode.OneWay);
             // Two-way, so typed text is written back to the field's AttributedValue.
-            entry.SetBinding(Entry.TextProperty, nameof(PassFieldViewModel.AttributedValue), BindingMode.TwoWay);
+            entry.SetBinding(Entry.TextProperty, nameof(ExtendedPassField.AttributedValue), BindingMode.TwoWay);
             // Both the entry and its surrounding layout are locked together, so read-only mode
             // greys out the label as well as the text.
             entry.SetBinding(VisualElement.IsEnabledProperty, CreateReadOnlyBinding());
@@ -47,7 +47,7 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
                 InputView = entry,
             };
             // The per-field hint from the view model replaces the generic PassName hint set above.
-            sfTextInputLayout.SetBinding(Syncfusion.XForms.TextInputLayout.SfTextInputLayout.HintProperty, nameof(PassFieldViewModel.HintText), BindingMode.OneWay);
+            sfTextInputLayout.SetBinding(Syncfusion.XForms.TextInputLayout.SfTextInputLayout.HintProperty, nameof(ExtendedPassField.HintText), BindingMode.OneWay);
             sfTextInputLayout.SetBinding(VisualElement.IsEnabledProperty, CreateReadOnlyBinding());
             return sfTextInputLayout;
         });
@@ -62,8 +62,8 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
                 Style = (Style)Application.Current.Resources["entryStyle"],
                 ReturnType = ControlReturnType
         };
-            entry.SetBinding(Entry.MaxLengthProperty, nameof(PassFieldViewModel.MaxLength), BindingMode.OneWay);
-            entry.SetBinding(Entry.TextProperty, nameof(PassFieldViewModel.AttributedValue), BindingMode.TwoWay);
+            entry.SetBinding(Entry.MaxLengthProperty, nameof(ExtendedPassField.MaxLength), BindingMode.OneWay);
+            entry.SetBinding(Entry.TextProperty, nameof(ExtendedPassField.AttributedValue), BindingMode.TwoWay);
             entry.SetBinding(VisualElement.IsEnabledProperty, CreateReadOnlyBinding());
             var sfTextInputLayout = new Syncfusion.XForms.TextInputLayout.SfTextInputLayout()
             {
@@ -73,7 +73,7 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
                 ErrorText = AppResources.FieldRequired,
                 InputView = entry,
             };
-            sfTextInputLayout.SetBinding(Syncfusion.XForms.TextInputLayout.SfTextInputLayout.HintProperty, nameof(PassFieldViewModel.HintText), BindingMode.OneWay);
+            sfTextInputLayout.SetBinding(Syncfusion.XForms.TextInputLayout.SfTextInputLayout.HintProperty, nameof(ExtendedPassField.HintText), BindingMode.OneWay);
             sfTextInputLayout.SetBinding(VisualElement.IsEnabledProperty, CreateReadOnlyBinding());
             return sfTextInputLayout;
         });
@@ -86,8 +86,8 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
                 Style = (Style)Application.Current.Resources["entryStyle"],
                 ReturnType = ControlReturnType
             };
-            entry.SetBinding(Entry.MaxLengthProperty, nameof(PassFieldViewModel.MaxLength), BindingMode.OneWay);
-            entry.SetBinding(Entry.TextProperty, nameof(PassFieldViewModel.AttributedValue), BindingMode.TwoWay);
+            entry.SetBinding(Entry.MaxLengthProperty, nameof(ExtendedPassField.MaxLength), BindingMode.OneWay);
+            entry.SetBinding(Entry.TextProperty, nameof(ExtendedPassField.AttributedValue), BindingMode.TwoWay);
             entry.SetBinding(VisualElement.IsEnabledProperty, CreateReadOnlyBinding());
             // The error state applies only while the entry's text length is 0. Typing any
             // character clears it.
@@ -116,7 +116,7 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
                 InputView = entry,
                 Triggers = {trigger}
             };
-            sfTextInputLayout.SetBinding(Syncfusion.XForms.TextInputLayout.SfTextInputLayout.HintProperty, nameof(PassFieldViewModel.HintText), BindingMode.OneWay);
+            sfTextInputLayout.SetBinding(Syncfusion.XForms.TextInputLayout.SfTextInputLayout.HintProperty, nameof(ExtendedPassField.HintText), BindingMode.OneWay);
             sfTextInputLayout.SetBinding(VisualElement.IsEnabledProperty, CreateReadOnlyBinding());
             return sfTextInputLayout;
         });
@@ -129,7 +129,7 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
             };
             // The nullable date is bound two way to AttributedValue, so a cleared date can be
             // stored as no value.
-            dt.SetBinding(NullableDatePicker.NullableDateProperty, nameof(PassFieldViewModel.AttributedValue), BindingMode.TwoWay);
+            dt.SetBinding(NullableDatePicker.NullableDateProperty, nameof(ExtendedPassField.AttributedValue), BindingMode.TwoWay);
             dt.SetBinding(VisualElement.IsEnabledProperty, CreateReadOnlyBinding());
             var sfTextInputLayout = new Syncfusion.XForms.TextInputLayout.SfTextInputLayout()
             {
@@ -139,7 +139,7 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
                 ErrorText = AppResources.FieldRequired,
                 InputView = dt,
             };
-            sfTextInputLayout.SetBinding(Syncfusion.XForms.TextInputLayout.SfTextInputLayout.HintProperty, nameof(PassFieldViewModel.HintText), BindingMode.OneWay);
+            sfTextInputLayout.SetBinding(Syncfusion.XForms.TextInputLayout.SfTextInputLayout.HintProperty, nameof(ExtendedPassField.HintText), BindingMode.OneWay);
             sfTextInputLayout.SetBinding(VisualElement.IsEnabledProperty, CreateReadOnlyBinding());
             return sfTextInputLayout;
         });
@@ -155,7 +155,7 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
                 ErrorText = AppResources.FieldRequired,
                 InputView = tp,
             };
-            sfTextInputLayout.SetBinding(Syncfusion.XForms.TextInputLayout.SfTextInputLayout.HintProperty, nameof(PassFieldViewModel.HintText), BindingMode.OneWay);
+            sfTextInputLayout.SetBinding(Syncfusion.XForms.TextInputLayout.SfTextInputLayout.HintProperty, nameof(ExtendedPassField.HintText), BindingMode.OneWay);
             sfTextInputLayout.SetBinding(VisualElement.IsEnabledProperty, CreateReadOnlyBinding());
             return sfTextInputLayout;
         });
@@ -169,7 +169,7 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
                 Style = (Style)Application.Current.Resources["numberUpDownStyle"]
             };
             // Two-way, so the spinner value is written back to AttributedValue.
-            updown.SetBinding(SfNumericUpDown.ValueProperty, nameof(PassFieldViewModel.AttributedValue), BindingMode.TwoWay);
+            updown.SetBinding(SfNumericUpDown.ValueProperty, nameof(ExtendedPassField.AttributedValue), BindingMode.TwoWay);
             updown.SetBinding(VisualElement.IsEnabledProperty, CreateReadOnlyBinding());
             // A dynamic resource rather than a fixed color, so the text color follows changes to
             // the app's resource dictionary at runtime.
@@ -182,7 +182,7 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
                 ErrorText = AppResources.FieldRequired,
                 InputView = updown,
             };
-            sfTextInputLayout.SetBinding(Syncfusion.XForms.TextInputLayout.SfTextInputLayout.HintProperty, nameof(PassFieldViewModel.HintText), BindingMode.OneWay);
+            sfTextInputLayout.SetBinding(Syncfusion.XForms.TextInputLayout.SfTextInputLayout.HintProperty, nameof(ExtendedPassField.HintText), BindingMode.OneWay);
             sfTextInputLayout.SetBinding(VisualElement.IsEnabledProperty, CreateReadOnlyBinding());
             return sfTextInputLayout;
         });
