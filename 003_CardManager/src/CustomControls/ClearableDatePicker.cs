@@ -1,4 +1,3 @@
-using CardManager.AppSettings;
 
 using Syncfusion.XForms.TextInputLayout;
 
