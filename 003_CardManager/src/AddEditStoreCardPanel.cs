@@ -106,7 +106,7 @@ namespace CardManager
                     Color = Color.White
                 },
                 Command = new Command((obj) => VM.BeginEditNotesAsync().ConfigureAwait(false))
-            }.SetDynamicResource(BackgroundColorProperty, "primaryColor")
+            }.DynamicResource(BackgroundColorProperty, "primaryColor")
                 .SetBinding(IsVisibleProperty, "IsReadOnly", converter: new InvertBoolConverter(), mode: BindingMode.OneWay);
 
             // Column 1 is fixed at XfxEntryIconSize for the edit button. Column 0 takes the
@@ -126,7 +126,7 @@ namespace CardManager
                 Keyboard = Keyboard.Numeric,
                 Style = (Style)Application.Current.Resources["entryStyle"],
                 ReturnType = ReturnType.Next
-            }.SetDynamicResource(Entry.TextColorProperty, "textColorPrimary")
+            }.DynamicResource(Entry.TextColorProperty, "textColorPrimary")
             .SetBinding(Entry.TextProperty, "ActiveCard.BalanceEdit", converter: new DecimalCultureConverter())
             .Invoke(entry =>
             {
@@ -189,7 +189,7 @@ namespace CardManager
                 DisplayMode = SegmentDisplayMode.ImageWithText,
                 FontIconFontFamily = Device.RuntimePlatform == Device.iOS ? "Material Design Icons" : "materialdesignicons-webfont.ttf",
                 VisibleSegmentsCount = 4
-            }.SetDynamicResource(SfSegmentedControl.BorderColorProperty, "textColorPrimary")
+            }.DynamicResource(SfSegmentedControl.BorderColorProperty, "textColorPrimary")
             .SetBinding(SfSegmentedControl.ItemsSourceProperty, "CardTypeSegments")
             .SetBinding(SfSegmentedControl.SelectedIndexProperty, "SelectedSegment");
 

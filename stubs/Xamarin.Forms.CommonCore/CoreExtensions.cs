@@ -25,6 +25,25 @@ namespace Xamarin.Forms.CommonCore
         public static T ToEnum<T>(this string value) where T : struct =>
             Enum.TryParse(value, true, out T result) ? result : default;
 
+        // Fluent forms for views built in code: each returns the view it was called on.
+        public static T SetBinding<T>(this T self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, string stringFormat = null) where T : BindableObject
+        {
+            BindableObjectExtensions.SetBinding(self, targetProperty, path, mode, converter, stringFormat);
+            return self;
+        }
+
+        public static T DynamicResource<T>(this T self, BindableProperty property, string key) where T : Element
+        {
+            self.SetDynamicResource(property, key);
+            return self;
+        }
+
+        public static T Invoke<T>(this T self, Action<T> action)
+        {
+            action(self);
+            return self;
+        }
+
         public static void PopNonAwaited(this INavigation navigation, bool animated = true) => navigation.PopAsync(animated);
     }
 
