@@ -1,0 +1,13 @@
+using System;
+using Xamarin.Forms;
+
+namespace CardManager.AppSettings
+{
+    /// <summary>
+    /// A date picker that a platform renderer can open on request through ShowPicker.
+    /// </summary>
+    public class DatePickerExt : DatePicker
+    {
+        public Action ShowPicker { get; set; }
+    }
+}
