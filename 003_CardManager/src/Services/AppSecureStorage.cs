@@ -152,12 +152,12 @@ namespace CardManager.Services
                 var value =  GetStorageItem("OneTimePurchases");
                 // A missing key gives a new empty list. Each read deserializes a fresh list, so
                 // adding to the returned list is not saved until the list is assigned back.
-                return value?.ToSafeString().DeserializeToObject<List<string>>() ?? new List<string>();
+                return Helpers.DeserializeToObject<List<string>>(value?.ToSafeString()) ?? new List<string>();
             }
             set
             {
                 // The whole list is replaced with its JSON form on every assignment.
-                var strVal = value.SerializeToJson();
+                var strVal = Helpers.SerializeToJson(value);
                 SetStorageItem("OneTimePurchases", strVal);
             }
         }
@@ -169,11 +169,11 @@ namespace CardManager.Services
                 var value =  GetStorageItem("PurchasedEntitlements");
                 // There is no empty-list fallback here, so callers can receive null when the key
                 // is absent.
-                return value?.ToSafeString().DeserializeToObject<List<string>>();
+                return Helpers.DeserializeToObject<List<string>>(value?.ToSafeString());
             }
             set
             {
-                var strVal = value.SerializeToJson();
+                var strVal = Helpers.SerializeToJson(value);
                 SetStorageItem("PurchasedEntitlements", strVal);
             }
         }

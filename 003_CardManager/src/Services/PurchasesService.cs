@@ -4,7 +4,6 @@ using CardManager.Database;
 using CardManager.Dependencies;
 using CardManager.Extensions;
 using CardManager.Models;
-using CardManager.Standard.Helpers;
 using CardManager.Views.Purchases;
 using Config.CardManager;
 using Plugin.InAppBilling;
@@ -348,7 +347,7 @@ namespace CardManager.Services
                 {
                     // Didn't purchase
                     await Acr.UserDialogs.UserDialogs.Instance.AlertAsync(Standard.Resx.AppResources.PurchasedItemNotFoundBody + " " + Standard.Resx.AppResources.TryAgainLater, Standard.Resx.AppResources.PurchaseNotCompleted);
-                    DbManager.Instance.LogWarning("Purchase item was null in PurchaseItem method in SystemServices", sendAnalytics: false).Forget();
+                    DbManager.Instance.LogWarning("Purchase item was null in PurchaseItem method in SystemServices").Forget();
                 }
                 else
                 {

@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using CardManager.Database;
 using CardManager.Extensions;
-using CardManager.Jobs;
 using CardManager.Models;
 using CardManager.Services;
 using CardManager.Views.Cards.AddEditPages;
@@ -85,7 +84,7 @@ namespace CardManager.ViewModels
             {
                 // The qualifier comes from the app-wide filter and not from this card, so it
                 // reflects whichever list the user came from.
-                var qualifierText = Config.AppData.AppHistory.CurrentAvailableCardsFilter == (int)AvailableCardsFilterEnum.ShowActiveOnly
+                var qualifierText = Config.AppData.AppHistory.CurrentAvailableCardsFilter == (int)Config.AvailableCardsFilterEnum.ShowActiveOnly
                     ? Resx.AppResources.Active
                     : Resx.AppResources.Archived;
 

@@ -11,17 +11,12 @@ using Cm.Common;
 using static Cm.Common.CardServices;
 using CardManager.Database;
 using CardManager.Extensions;
-using CardManager.Helpers.UserDialogsHelpers;
-using CardManager.Localization;
 using CardManager.Models;
 using CardManager.Services;
 using CardManager.Standard.Resx;
 using CardManager.ViewModels.Base;
-using CardManager.Views.AddEdit.BasicCardForm;
 using CardManager.Views.Cards.DisplayPages;
-using CardManager.Views.Purchase;
 using CardManager.Views.TemplateSearch;
-using CardManager.Views.Wrappers;
 using CardManager.Config;
 using Syncfusion.ListView.XForms;
 using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
@@ -269,7 +264,7 @@ namespace CardManager.ViewModels
                     var searchResult = itemsSource
                         .Where(e => e.Merchant is not null
                                     && AppData.CultureInfo.CompareInfo
-                                        .IndexOf(input: e.Merchant,
+                                        .IndexOf(source: e.Merchant,
                                                  value: SearchTextCard,
                                                  options: CompareOptions.IgnoreCase) != -1)?.ToList();
 
@@ -295,6 +290,25 @@ namespace CardManager.ViewModels
                 AppExtensions.DebugIt($"Available cards count: {itemsSource?.Count()}");
 
                 return itemsSource;
+            }
+        }
+
+        /// <summary>Banner ads show under cards, unless hidden by a promotion or a Pro purchase.</summary>
+        public bool ShouldDisplayAdsMainPage =>
+            !AppData.ShouldHideBannerAds && !PurchasesService.Instance.HasProVersion() && AvailableCardsDisplay.Any();
+
+        private bool _initialAddButtonVisible;
+
+        public bool InitialAddButtonVisible
+        {
+            get => _initialAddButtonVisible;
+            set
+            {
+                if (_initialAddButtonVisible == value)
+                    return;
+
+                _initialAddButtonVisible = value;
+                OnPropertyChanged(nameof(InitialAddButtonVisible));
             }
         }
 
@@ -1029,12 +1043,12 @@ namespace CardManager.ViewModels
             // add/edit page in edit mode.
             if (card.PassTypeId is (int)PassType.Template or (int)PassType.StoreCardOriginal)
             {
-                var args = new DefaultArgs(source: SourcePage, card: card);
+                var args = new DefaultArgs(source: SourcePage, currentCard: card);
                 await AppExtensions.PopToOrCreateAsync<DisplayCardPage, DisplayCardViewModel>(args, null, null, false);
             }
             else
             {
-                await Navigator.NavigateToAddEditPage(barSource: SourcePage, isEditMode: true, templateId: card.TemplateId, card: card);
+                await Navigator.NavigateToAddEditPage(sourcePage: SourcePage, isReadOnly: false, templateId: card.TemplateId, currentCard: card);
             }
         }
 

@@ -5,8 +5,8 @@ using System.Runtime.Serialization;
 namespace CardManager.Views.OnBoarding
 {
     /// <summary>
-    /// A plain view model base for data read from JSON (FAQViewModel); a data contract itself so
-    /// its subclasses can be read by DataContractJsonSerializer.
+    /// A plain observable base for the FAQ view model, which is read from JSON with a data
+    /// contract serializer, so the base is a data contract too.
     /// </summary>
     [DataContract]
     public class BaseViewModel : INotifyPropertyChanged
