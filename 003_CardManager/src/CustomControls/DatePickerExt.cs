@@ -1,7 +1,7 @@
 using System;
 using Xamarin.Forms;
 
-namespace CardManager.AppSettings
+namespace CardManager.CustomControls
 {
     /// <summary>
     /// A date picker that a platform renderer can open on request through ShowPicker.
