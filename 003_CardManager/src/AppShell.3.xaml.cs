@@ -9,7 +9,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CardManager
 {
-    [XamlFilePath("AppShell.xaml")]
     public partial class AppShell : Shell
     {
         private object FindResource(string key)
