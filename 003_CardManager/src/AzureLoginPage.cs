@@ -1,5 +1,4 @@
 using System;
-using CardManager.Events;
 using CardManager.Extensions;
 using CardManager.Standard.Resx;
 using CardManager.ViewModels;

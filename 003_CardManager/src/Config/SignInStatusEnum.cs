@@ -12,6 +12,7 @@ namespace CardManager.Config
         UnsuccessfulPasswordReset,
         SuccessfulSignUpNewAccount,
         UnSuccessfulSignUpNewAccount,
-        UserCancelException
+        UserCancelException,
+        AccountLocked
     }
 }

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using CardManager.Config;
 using CardManager.Extensions;
 using CardManager.Features.LogOn;
-using CardManager.Localized;
 using CardManager.Models;
 using Cm.Common;
 using Cm.Common.CardServices;
@@ -140,33 +139,33 @@ namespace CardManager.Services
                 return new WebApiResponseModel<SignInStatusEnum>() { Response = UserContext.User.SignInStatus, Success = true };
 
 
-            SignInStatusEnum result = SignInStatusEnum.InvalidCredentials;
+            SignInStatusEnum result = SignInStatusEnum.UnsuccessfulSignIn;
             // A locked account skips the retry. Its status is still overwritten with
             // InvalidCredentials below, and the login page is opened.
             if (UserContext.User.SignInStatus != SignInStatusEnum.AccountLocked)
             {
-                var userName = UserContext.User.UserModel.UserName;
-                var password = new Security().GetPasswordFromKeychain(userName);
+                var userName = UserContext.User.UserName;
+                var password = await SecureStorage.GetAsync(userName);
                 // A missing or empty keychain password leaves the result at InvalidCredentials
                 // without calling the server.
                 if (!string.IsNullOrEmpty(password))
                 {
-                    var userContext = await MainApp.SecurityServices.AuthenticateAsync(userName, password);
-                    if (userContext.User != null && userContext.User.IsAuthenticated)
-                        result = SignInStatusEnum.Success;
+                    var userContext = await B2CAuthenticationService.Instance.SignInAsync();
+                    if (userContext?.IsAuthenticated == true)
+                        result = SignInStatusEnum.SuccessfulSignIn;
                 }
             }
 
             UserContext.User.SignInStatus = result;
 
             // retry login
-            if (result == SignInStatusEnum.InvalidCredentials)
+            if (result == SignInStatusEnum.UnsuccessfulSignIn)
             {
                 // Navigation is queued on the UI thread and not awaited, so this method returns
                 // before the login page appears.
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    await App.CurrentPage.Navigation.PushModalAsync(new LoginPage(ApplicationConstants.AlertMessages.ErrorAbbreviation));                   
+                    await Application.Current.MainPage.Navigation.PushModalAsync(new AzureLoginPage());                   
                 });
             }
 
@@ -178,7 +177,7 @@ namespace CardManager.Services
         /// </summary>
         public Task<WebApiResponseModel<SignInStatusEnum>> ResetPassword()
         {
-            return Task.FromResult(new WebApiResponseModel<SignInStatusEnum>() { Response = UserContext.UserSignInStatus, Success = true });
+            return Task.FromResult(new WebApiResponseModel<SignInStatusEnum>() { Response = UserContext.User.SignInStatus, Success = true });
        
         }
 

@@ -10,7 +10,7 @@ using Newtonsoft.Json.Linq;
 
 namespace CardManager.ViewModels
 {
-    public class AccountViewModel : Xamarin.Forms.CommonCore.CoreViewModel
+    public partial class AccountViewModel : Xamarin.Forms.CommonCore.CoreViewModel
     {
         #region IVMinterfaceMethods
 
