@@ -165,7 +165,7 @@ namespace CardManager.Services
                 // before the login page appears.
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    await Application.Current.MainPage.Navigation.PushModalAsync(new AzureLoginPage());                   
+                    await Application.Current.MainPage.Navigation.PushModalAsync(new LoginPage(Standard.Resx.AppResources.Error));                   
                 });
             }
 
