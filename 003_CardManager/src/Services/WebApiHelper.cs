@@ -10,7 +10,7 @@ using CardManager.Extensions;
 using CardManager.Features.LogOn;
 using CardManager.Models;
 using Cm.Common;
-using Cm.Common.CardServices;
+using static Cm.Common.CardServices;
 using Java.IO;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
@@ -122,7 +122,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<string> { Error = ex, Response = "" };
             }
         }
@@ -199,7 +199,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 // Every failure path returns an empty model as Response, so callers should check
                 // Error rather than test Response for null.
                 return new WebApiResponseModel<CardUpdateResult> { Error = ex, Response = new CardUpdateResult() };
@@ -222,7 +222,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<CardMerchantInfoUpdateResult> { Error = ex, Response = new CardMerchantInfoUpdateResult() };
             }
         }
@@ -243,7 +243,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<CardTypeUpdateResult> { Error = ex, Response = new CardTypeUpdateResult() };
             }
         }
@@ -269,7 +269,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<string> { Error = ex, Response = "" };
             }
         }
@@ -293,7 +293,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<string> { Error = ex, Response = "" };
             }
         }
@@ -317,7 +317,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<string> { Error = ex, Response = "" };
             }
         }
@@ -337,7 +337,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<List<CardModel>> { Error = ex, Response = new List<CardModel>() };
             }
         }
@@ -357,7 +357,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<CardDataGroup> { Error = ex, Response = new CardDataGroup() };
             }
         }
@@ -384,7 +384,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<List<CompanyInfoModel>> { Error = ex, Response = new List<CompanyInfoModel>() };
             }
         }
@@ -410,7 +410,7 @@ namespace CardManager.Services
             {
                 // Logging is fire-and-forget here, so a failure in the log write does not delay
                 // this result.
-                Db.LogError(ex).Forget();
+                Db.LogAsync(ex).Forget();
                 return new WebApiResponseModel<TimeZoneModel> { Error = ex, Response = new TimeZoneModel() };
             }
         }
@@ -432,7 +432,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<List<string>> { Error = ex, Response = new List<string>() };
             }
         }
@@ -474,7 +474,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<List<CardRulesModel>> { Error = ex, Response = new List<CardRulesModel>() };
             }
         }
@@ -498,7 +498,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<MerchantGroupCardUrls> { Error = ex, Response = new MerchantGroupCardUrls() };
             }
         }
@@ -541,7 +541,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 // Unlike the other methods, the failure response here carries a null Response, not
                 // an empty model.
                 return new WebApiResponseModel<PassResponseModel> { Error = ex, Response = null };
@@ -565,7 +565,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                await Db.LogError(ex);
+                await Db.LogAsync(ex);
                 return new WebApiResponseModel<SecureNonDbProfileModel> { Error = ex, Response = new SecureNonDbProfileModel() };
             }
         }
@@ -585,7 +585,7 @@ namespace CardManager.Services
             }
             catch (Exception ex)
             {
-                Db.LogError(ex).Forget();
+                Db.LogAsync(ex).Forget();
                 return new WebApiResponseModel<InitialLoadModel> { Error = ex, Response = new InitialLoadModel() };
             }
         }
@@ -611,7 +611,7 @@ namespace CardManager.Services
                 ex.Source = Source;
                 // Fire-and-forget logging, so a failed log write never replaces the result being
                 // returned.
-                Db.LogError(ex, true).Forget();
+                Db.LogAsync(ex, true).Forget();
                 return new WebApiResponseModel<T> { Error = new ApplicationException(result?.ResultMessage), Response = default(T), Success = false };
             }
         }
@@ -625,7 +625,7 @@ namespace CardManager.Services
         /// </summary>
         private WebApiResponseModel<T> HandleCurrentException<T>(Exception currentException)
         {
-            Db.LogError(currentException, true).Forget();
+            Db.LogAsync(currentException, true).Forget();
             
             // 69 = Token has expired
             if (currentException.Message == CommonMessagesEnum.TokenExpiredMessage.ToString())
