@@ -1,8 +1,5 @@
 using System;
 using System.Linq;
-using CardManager.Common.Constants;
-using CardManager.Common.DependencyDelegates;
-using CardManager.Common.Services.DependencyInjections.CoreAbstractions;
 using CardManager.Standard.Resx;
 using CardManager.ViewModels;
 using CardManager.Views;
@@ -11,24 +8,19 @@ using Xamarin.Forms;
 using Xamarin.Forms.CommonCore;
 using Xamarin.Forms.Xaml;
 using Microsoft.AppCenter.Crashes;
-using CardManager.Logger;
 using CardManager.Views.Cards.DisplayPages.ListPages;
 using CardManager.Views.Cards.AddEditPages;
 using CardManager.Pages.Places;
 using CardManager.Pages;
-using CardManager.Views.Withdrawals;
 using CardManager.Views.Cards.DisplayPages;
 using CardManager.Views.Images;
-using Cm.Common.Extensions;
-using CardManager.Forms.Common.Controls;
-using CardManager.Views.Backups.CloudStorage.Dropbox;
+using static Cm.Common.Extensions;
 using Xamarin.CommunityToolkit;
 using CardManager.Views.Purchases;
 using Xamarin.CommunityToolkit.Extensions;
 using Xamarin.Forms.Internals;
 using CardManager.Views.OnBoarding;
 using CardManager.Views.Maps;
-using CardManager.Common.Controls.ScreenshotSharing;
 using CardManager.Views.Cards.ListPages;
 using CardManager.Views.Categories;
 using CardManager.CustomControls;
@@ -87,7 +79,7 @@ namespace CardManager
 
             Routing.RegisterRoute(nameof(CardInfoPage), typeof(CardManager.Views.Cards.ListPages.CardInfoPage));
 
-            Routing.RegisterRoute(nameof(AddEditCardPage), typeof(CardManager.AddEditCardPage));
+            Routing.RegisterRoute(nameof(AddEditCardPage), typeof(CardManager.Views.Cards.AddEditCardPage));
 
             Routing.RegisterRoute(nameof(PlacesSearchBarPage), typeof(CardManager.Pages.Places.PlacesSearchBarPage));
 

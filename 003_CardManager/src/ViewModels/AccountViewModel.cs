@@ -1,6 +1,8 @@
 using CardManager.Config;
 using CardManager.Extensions;
+using CardManager.Features.LogOn;
 using CardManager.Models;
+using CardManager.Standard.Resx;
 using System.Windows.Input;
 using Xamarin.Forms;
 using Xamarin.Forms.CommonCore;
@@ -10,7 +12,7 @@ using Newtonsoft.Json.Linq;
 
 namespace CardManager.ViewModels
 {
-    public partial class AccountViewModel : Xamarin.Forms.CommonCore.CoreViewModel
+    public class AccountViewModel : Xamarin.Forms.CommonCore.CoreViewModel
     {
         #region IVMinterfaceMethods
 
@@ -38,10 +40,18 @@ namespace CardManager.ViewModels
         ICommand _sendPassResetEmail;
         public ICommand SendPassResetEmail { get { return _sendPassResetEmail; } set { if (Equals(_sendPassResetEmail, value)) { return; } _sendPassResetEmail = value; OnPropertyChanged("SendPassResetEmail"); } }
 
+        ICommand _loginCommand;
+        public ICommand LoginCommand { get { return _loginCommand; } set { if (Equals(_loginCommand, value)) { return; } _loginCommand = value; OnPropertyChanged("LoginCommand"); } }
+
+        /// <summary>True while signing in: the login choices hide and the spinner shows.</summary>
+        bool _hideLoginObjects;
+        public bool HideLoginObjects { get { return _hideLoginObjects; } set { if (Equals(_hideLoginObjects, value)) { return; } _hideLoginObjects = value; OnPropertyChanged("HideLoginObjects"); } }
+
         public AccountViewModel()
         {
             ContinueNoSigninCommand = new CoreCommand(async obj => await PerformContinueNoSignIn(), null, null);
             ClearDataReturnToLogin = new CoreCommand(async obj => await PerformClearDataReturnToLoginAsync(), null, null);
+            LoginCommand = new CoreCommand(async obj => await PerformLoginAndNavigate(), null, null);
 
             ReturnToLogin = new CoreCommand(async obj => await AppExtensions.PopToOrCreateAsync<AzureLoginPage>(false, null, true, null), null, null);
         }
@@ -72,6 +82,48 @@ namespace CardManager.ViewModels
 
             // The null checks make this a no-op when the view model or its callback is absent.
             CoreDependencyService.GetViewModel<CardsViewModel>(false)?.OnCardTypesRefreshed?.Invoke();
+        }
+
+        /// <summary>
+        /// Signs in with the B2C account, then works as the continue-without-sign-in path does, but
+        /// under server backup with the account's B2C id and email, and loads the profile's cards
+        /// from the server. A failed sign-in shows the unable-to-log-in message; a cancel nothing.
+        /// </summary>
+        public async Task PerformLoginAndNavigate()
+        {
+            if (!AppData.IsConnected)
+            {
+                ShowNetworkConnectionErrorMessageDoNothing();
+                return;
+            }
+
+            HideLoginObjects = true;
+            try
+            {
+                var user = await B2CAuthenticationService.Instance.SignInAsync();
+                if (user?.IsAuthenticated != true)
+                {
+                    if (user?.SignInStatus != SignInStatusEnum.UserCancelException)
+                        ShowMessage(AppResources.UnableToLoginTitle, AppResources.UnableToLoginBody);
+                    return;
+                }
+
+                await SystemServices.SaveB2CID(user.UserIdentifier);
+                await SystemServices.SaveEmailAddress(user.EmailAddress);
+                Db.CurrentBackupStrategy = BackupStrategyEnum.ServerBackup;
+                AppData.AppHistory.AcceptedEULA = true;
+                Device.BeginInvokeOnMainThread(() => Application.Current.MainPage = new AppShell());
+                SystemServices.LogLoginEvent(BackupStrategyEnum.ServerBackup);
+                await SystemServices.RefreshAllDataFromServer();
+            }
+            catch (Exception)
+            {
+                ShowMessage(AppResources.UnableToLoginTitle, AppResources.UnableToLoginBody);
+            }
+            finally
+            {
+                HideLoginObjects = false;
+            }
         }
 
         public async Task PerformClearDataReturnToLoginAsync()

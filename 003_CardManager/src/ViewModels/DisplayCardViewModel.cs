@@ -15,21 +15,16 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.CommonCore;
 using static Config.CardManager.Constants;
-using static Cm.Common.Constants;
-using static Cm.Common.Enums;
 using CardManager.Services;
 using Config.CardManager;
 using CardManager.Standard.Resx;
 using static CardManager.Services.ImageService;
 using Xamarin.Essentials;
 using CardManager.Database;
-using CardManager.Serializers;
 using CardManager.Views.Cards.DisplayPages;
 using CardManager.Enums;
 using CardManager.Views.Cards.ListPages;
-using CardManager.Services.Location;
 using CardManager.Views.TemplateSearch;
-using CardManager.Web.Handlers;
 
 namespace CardManager.ViewModels
 {
@@ -221,6 +216,12 @@ namespace CardManager.ViewModels
         }
 
 
+
+        /// <summary>Set while the merchant map is open to pick the wallet pass's location; the map's return continues it.</summary>
+        public CurrentActionEnum CurrentAction { get; set; }
+
+        /// <summary>Banner ads are hidden by a promotion or a Pro purchase.</summary>
+        public bool ShouldHideBannerAds => AppData.ShouldHideBannerAds || PurchasesService.Instance.HasProVersion();
 
         /// <summary>
         /// Balance updating is for gift cards only, and Edit is for every other type. Once the card
