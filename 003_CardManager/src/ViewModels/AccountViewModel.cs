@@ -86,7 +86,8 @@ namespace CardManager.ViewModels
 
         /// <summary>
         /// Signs in with the B2C account, then works as the continue-without-sign-in path does, but
-        /// under server backup, and loads the profile's cards from the server.
+        /// under server backup with the account's B2C id and email, and loads the profile's cards
+        /// from the server. A failed sign-in shows the unable-to-log-in message; a cancel nothing.
         /// </summary>
         public async Task PerformLoginAndNavigate()
         {
@@ -99,22 +100,25 @@ namespace CardManager.ViewModels
             HideLoginObjects = true;
             try
             {
-                await B2CAuthenticationService.Instance.SignInAsync();
-                if (!await B2CAuthenticationService.Instance.CanGetToken())
+                var user = await B2CAuthenticationService.Instance.SignInAsync();
+                if (user?.IsAuthenticated != true)
                 {
-                    ShowMessage(AppResources.UnableToContinueTitle, AppResources.LoginRequiredBody);
+                    if (user?.SignInStatus != SignInStatusEnum.UserCancelException)
+                        ShowMessage(AppResources.UnableToLoginTitle, AppResources.UnableToLoginBody);
                     return;
                 }
 
+                await SystemServices.SaveB2CID(user.UserIdentifier);
+                await SystemServices.SaveEmailAddress(user.EmailAddress);
                 Db.CurrentBackupStrategy = BackupStrategyEnum.ServerBackup;
                 AppData.AppHistory.AcceptedEULA = true;
-                if (string.IsNullOrWhiteSpace(await SystemServices.GetPassPhrase()))
-                {
-                    await SystemServices.SavePassPhrase(Guid.NewGuid().ToString());
-                }
                 Device.BeginInvokeOnMainThread(() => Application.Current.MainPage = new AppShell());
                 SystemServices.LogLoginEvent(BackupStrategyEnum.ServerBackup);
                 await SystemServices.RefreshAllDataFromServer();
+            }
+            catch (Exception)
+            {
+                ShowMessage(AppResources.UnableToLoginTitle, AppResources.UnableToLoginBody);
             }
             finally
             {
