@@ -1,0 +1,271 @@
+// The stand-in phone platform: does for Xamarin.Forms what the Android head project does
+// (platform services, device info, system resources, dialogs, the app's platform dependencies),
+// with no renderer. Tests and the start both go through Init() and StartApp().
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+
+namespace CardManager.Headless
+{
+    public static class HeadlessPlatform
+    {
+        static bool initialised;
+
+        /// <summary>Every alert and action sheet shown through Forms, as "title: message".</summary>
+        public static List<string> Shown { get; } = new List<string>();
+
+        public static void Init()
+        {
+            if (initialised) return;
+            initialised = true;
+            Device.PlatformServices = new PlatformServices();
+            Device.Info = new HeadlessDeviceInfo();
+            DependencyService.Register<ISystemResourcesProvider, SystemResources>();
+            PlatformDependencies.Register();
+            MessagingCenter.Subscribe<Page, AlertArguments>(typeof(HeadlessPlatform), Page.AlertSignalName, (page, a) =>
+            {
+                Shown.Add($"{a.Title}: {a.Message}");
+                var answer = Dialogs.Next();
+                Console.WriteLine($"[alert] {a.Title}: {a.Message} [{a.Accept}/{a.Cancel}] -> {answer ?? a.Cancel ?? "dismissed"}");
+                a.SetResult(a.Accept != null && answer == a.Accept);
+            });
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(typeof(HeadlessPlatform), Page.ActionSheetSignalName, (page, a) =>
+            {
+                Shown.Add($"{a.Title}: {string.Join(", ", a.Buttons ?? Enumerable.Empty<string>())}");
+                var answer = Dialogs.Next() ?? a.Cancel;
+                Console.WriteLine($"[action sheet] {a.Title}: {string.Join(" | ", a.Buttons ?? Enumerable.Empty<string>())} -> {answer}");
+                a.SetResult(answer);
+            });
+            MessagingCenter.Subscribe<Page, bool>(typeof(HeadlessPlatform), Page.BusySetSignalName, (page, busy) => { });
+        }
+
+        /// <summary>Creates the app, sends it start as the platform does, and returns it.</summary>
+        public static Application StartApp(Func<Application> create)
+        {
+            Init();
+            var app = create();
+            Application.Current = app;
+            app.SendStart();
+            return app;
+        }
+
+        /// <summary>Waits until App's database init has created its last table (CardMerchantInfo).</summary>
+        public static async Task WaitForDatabaseAsync(TimeSpan timeout)
+        {
+            var until = DateTime.UtcNow + timeout;
+            while (DateTime.UtcNow < until)
+            {
+                try
+                {
+                    var count = await CardManager.Database.DbManager.Instance.Connection.ExecuteScalarAsync<int>(
+                        "SELECT count(*) FROM sqlite_master WHERE type = 'table' AND name = ?", "CardMerchantInfo");
+                    if (count > 0) return;
+                }
+                catch (Exception) { }
+                await Task.Delay(50);
+            }
+        }
+
+        /// <summary>The page the user sees: the top of the modal stack, else Shell's or the navigation stack's current page.</summary>
+        public static Page CurrentPage(Application app)
+        {
+            var main = app.MainPage;
+            if (main == null) return null;
+            var modal = main.Navigation.ModalStack.LastOrDefault();
+            if (modal != null) return Visible(modal);
+            return Visible(main);
+        }
+
+        static Page Visible(Page page)
+        {
+            switch (page)
+            {
+                case Shell shell:
+                    return shell.CurrentPage ?? (Page)shell;
+                case NavigationPage nav:
+                    return nav.CurrentPage != null ? Visible(nav.CurrentPage) : nav;
+                case FlyoutPage flyout:
+                    return Visible(flyout.Detail);
+                case TabbedPage tabs:
+                    return tabs.CurrentPage != null ? Visible(tabs.CurrentPage) : tabs;
+                default:
+                    return page;
+            }
+        }
+
+        /// <summary>The page's type, title and the texts of its labels, buttons and entries.</summary>
+        public static string Describe(Page page)
+        {
+            if (page == null) return "(no page)";
+            var sb = new StringBuilder();
+            sb.AppendLine($"Page: {page.GetType().FullName}");
+            if (!string.IsNullOrEmpty(page.Title)) sb.AppendLine($"Title: {page.Title}");
+            foreach (var item in page.ToolbarItems)
+                if (!string.IsNullOrEmpty(item.Text)) sb.AppendLine($"  toolbar: {item.Text}");
+            foreach (var element in Descendants(page))
+            {
+                if (element is VisualElement v && !v.IsVisible) continue;
+                switch (element)
+                {
+                    case Label l when !string.IsNullOrEmpty(l.Text ?? l.FormattedText?.ToString()):
+                        sb.AppendLine($"  label: {l.Text ?? l.FormattedText.ToString()}"); break;
+                    case Button b when !string.IsNullOrEmpty(b.Text):
+                        sb.AppendLine($"  button: {b.Text}"); break;
+                    case Entry e:
+                        sb.AppendLine($"  entry: {e.Text ?? ""} ({e.Placeholder})"); break;
+                    case Editor ed:
+                        sb.AppendLine($"  editor: {ed.Text ?? ""} ({ed.Placeholder})"); break;
+                }
+            }
+            return sb.ToString().TrimEnd();
+        }
+
+        /// <summary>Every element under the root, depth first, in order.</summary>
+        public static IEnumerable<Element> Descendants(Element root)
+        {
+            foreach (var child in LogicalChildren(root))
+            {
+                yield return child;
+                foreach (var d in Descendants(child)) yield return d;
+            }
+        }
+
+        static IEnumerable<Element> LogicalChildren(Element e)
+        {
+            if (e is IElementController c) return c.LogicalChildren.ToList();
+            return Enumerable.Empty<Element>();
+        }
+    }
+
+    /// <summary>The answers that the next dialogs take; shared with the Acr.UserDialogs stand-in.</summary>
+    public static class Dialogs
+    {
+        public static void Enqueue(string answer) => Acr.UserDialogs.UserDialogs.Answers.Enqueue(answer);
+
+        internal static string Next() =>
+            Acr.UserDialogs.UserDialogs.Answers.TryDequeue(out var answer) ? answer : null;
+    }
+
+    class PlatformServices : IPlatformServices
+    {
+        static readonly HttpClient http = new HttpClient();
+
+        public bool IsInvokeRequired => false;
+
+        public OSAppTheme RequestedTheme => OSAppTheme.Light;
+
+        public string RuntimePlatform => Device.Android;
+
+        public void BeginInvokeOnMainThread(Action action)
+        {
+            try { action(); }
+            catch (Exception ex) { Console.Error.WriteLine($"[main thread] {ex}"); }
+        }
+
+        public Ticker CreateTicker() => new HeadlessTicker();
+
+        public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
+
+        public string GetHash(string input) => GetMD5Hash(input);
+
+        public string GetMD5Hash(string input)
+        {
+            using (var md5 = MD5.Create())
+                return string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(input)).Select(b => b.ToString("x2")));
+        }
+
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes)
+        {
+            switch (size)
+            {
+                case NamedSize.Micro: return 10;
+                case NamedSize.Small: return 14;
+                case NamedSize.Medium: return 17;
+                case NamedSize.Large: return 22;
+                case NamedSize.Body: return 16;
+                case NamedSize.Header: return 14;
+                case NamedSize.Title: return 24;
+                case NamedSize.Subtitle: return 16;
+                case NamedSize.Caption: return 12;
+                default: return 14;
+            }
+        }
+
+        public Color GetNamedColor(string name) => Color.Default;
+
+        public async Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
+        {
+            var response = await http.GetAsync(uri, cancellationToken);
+            response.EnsureSuccessStatusCode();
+            return await response.Content.ReadAsStreamAsync();
+        }
+
+        public IIsolatedStorageFile GetUserStoreForApplication() => new FolderStorage();
+
+        public void OpenUriAction(Uri uri) => Console.WriteLine($"[open] {uri}");
+
+        public void StartTimer(TimeSpan interval, Func<bool> callback)
+        {
+            Timer timer = null;
+            timer = new Timer(_ =>
+            {
+                bool again;
+                try { again = callback(); }
+                catch (Exception ex) { Console.Error.WriteLine($"[timer] {ex}"); again = false; }
+                if (!again) timer.Dispose();
+            }, null, interval, interval);
+        }
+
+        public void QuitApplication() => Console.WriteLine("[quit]");
+
+        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) =>
+            new SizeRequest(new Size(Math.Min(widthConstraint, 100), Math.Min(heightConstraint, 40)));
+    }
+
+    /// <summary>No screen refreshes here, so animations jump to their end.</summary>
+    class HeadlessTicker : Ticker
+    {
+        public HeadlessTicker() => SystemEnabled = false;
+        protected override void EnableTimer() { }
+        protected override void DisableTimer() { }
+    }
+
+    class HeadlessDeviceInfo : DeviceInfo
+    {
+        public override Size PixelScreenSize => new Size(1080, 2160);
+        public override Size ScaledScreenSize => new Size(360, 720);
+        public override double ScalingFactor => 3;
+    }
+
+    class SystemResources : ISystemResourcesProvider
+    {
+        public IResourceDictionary GetSystemResources() => new ResourceDictionary();
+    }
+
+    /// <summary>Forms' image cache, kept in a folder under the app's data home.</summary>
+    class FolderStorage : IIsolatedStorageFile
+    {
+        static string Root => Path.Combine(PlatformDependencies.Home, "forms-store");
+        static string Full(string path) => Path.Combine(Root, path);
+
+        public Task CreateDirectoryAsync(string path) { Directory.CreateDirectory(Full(path)); return Task.CompletedTask; }
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Full(path)));
+            return Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
+        }
+    }
+}
