@@ -234,7 +234,7 @@ namespace CardManager.Headless
     /// <summary>No screen refreshes here, so animations jump to their end.</summary>
     class HeadlessTicker : Ticker
     {
-        public HeadlessTicker() => SystemEnabled = false;
+        public override bool SystemEnabled => false;
         protected override void EnableTimer() { }
         protected override void DisableTimer() { }
     }

@@ -161,7 +161,7 @@ namespace CardManager.Headless
             using (var img = Image.Load(imageData))
             {
                 if (img.Width > width || img.Height > height)
-                    img.Mutate(x => x.Resize(new ResizeOptions { Size = new Size((int)width, (int)height), Mode = ResizeMode.Max }));
+                    img.Mutate(x => x.Resize(new ResizeOptions { Size = new SixLabors.ImageSharp.Size((int)width, (int)height), Mode = ResizeMode.Max }));
                 return Png(img);
             }
         }
