@@ -54,8 +54,76 @@ namespace CardManager.Headless
             Init();
             var app = create();
             Application.Current = app;
+            app.DescendantAdded += (s, e) => Enable(e.Element);
+            app.ModalPushing += (s, e) => EnableTree(e.Modal);
+            app.ModalPushed += (s, e) => Present(app);
+            app.ModalPopped += (s, e) => Present(app);
+            app.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName != nameof(Application.MainPage)) return;
+                EnableTree(app.MainPage);
+                Present(app);
+            };
+            EnableTree(app.MainPage);
             app.SendStart();
+            Present(app);
             return app;
+        }
+
+        static readonly object presenting = new object();
+        static Page presented;
+
+        /// <summary>
+        /// What a renderer does when the shown page changes: create the Shell content's page, and
+        /// send disappearing to the page that was shown and appearing to the one that is.
+        /// </summary>
+        public static void Present(Application app)
+        {
+            lock (presenting)
+            {
+                if (app.MainPage is Shell shell && shell.CurrentItem?.CurrentItem?.CurrentItem is IShellContentController content)
+                    content.GetOrCreateContent();
+                var page = CurrentPage(app);
+                if (page == presented) return;
+                presented?.SendDisappearing();
+                presented = page;
+                page?.SendAppearing();
+            }
+        }
+
+        static readonly HashSet<Page> wired = new HashSet<Page>();
+
+        static readonly PropertyInfo platformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled",
+            BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+
+        /// <summary>A page shown on a platform runs its queued alerts; here every page the app shows counts as shown.</summary>
+        static void EnableTree(Element root)
+        {
+            if (root == null) return;
+            Enable(root);
+            foreach (var d in Descendants(root)) Enable(d);
+        }
+
+        static void Enable(Element element)
+        {
+            if (!(element is Page page) || !wired.Add(page)) return;
+            platformEnabled.SetValue(page, true);
+            var app = Application.Current;
+            switch (page)
+            {
+                case Shell shell:
+                    shell.Navigated += (s, e) => Present(app);
+                    shell.PropertyChanged += (s, e) =>
+                    {
+                        if (e.PropertyName == nameof(Shell.CurrentItem) || e.PropertyName == nameof(Shell.CurrentState)) Present(app);
+                    };
+                    break;
+                case NavigationPage nav:
+                    nav.Pushed += (s, e) => Present(app);
+                    nav.Popped += (s, e) => Present(app);
+                    nav.PoppedToRoot += (s, e) => Present(app);
+                    break;
+            }
         }
 
         /// <summary>Waits until App's database init has created its last table (CardMerchantInfo).</summary>
