@@ -25,6 +25,7 @@ using CardManager.Views.Cards.ListPages;
 using CardManager.Views.Categories;
 using CardManager.CustomControls;
 using CardManager.Views.TemplateSearch;
+using CardManager.Views.Cards;
 
 namespace CardManager
 {
