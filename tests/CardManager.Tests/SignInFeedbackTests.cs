@@ -1,5 +1,3 @@
-// PENDING (rename to .cs): needs the app to build with AccountViewModel, FeedbackViewModel, AzureLoginPage
-// and AppShell, and a ProjectReference to stubs/CardManager.Headless.
 using System;
 using System.IO;
 using System.Linq;
@@ -30,6 +28,7 @@ namespace CardManager.Tests
             Environment.SetEnvironmentVariable("CARDMANAGER_HOME", home);
             // Nothing listens on port 1, so a post fails at once.
             Environment.SetEnvironmentVariable("CARDMANAGER_API_URL", "http://127.0.0.1:1/");
+            HeadlessPlatform.Init();
             AppData.ApiService = null;
             UserDialogs.Reset();
             app = HeadlessPlatform.StartApp(() => new App());
@@ -85,18 +84,20 @@ namespace CardManager.Tests
         }
 
         [Fact]
-        public async Task FeedbackSentIsKeptWhenItCannotBePosted()
+        public async Task FeedbackSentIsKeptWhenItCannotBePostedAndThanksAreShown()
         {
-            var feedback = CoreDependencyService.GetViewModel<FeedbackViewModel>();
+            app.MainPage = new AppShell();
+            await Shell.Current.GoToAsync(nameof(FeedbackPage));
+            var feedback = ((FeedbackPage)HeadlessPlatform.CurrentPage(app)).VM;
             feedback.Rating = 4;
             feedback.Comments = "More card colours, please";
 
             feedback.SendFeedbackCommand.Execute(null);
 
-            await Until(() => Db.Connection.Table<FeedbackModel>().CountAsync().Result == 1);
-            var kept = await Db.Connection.Table<FeedbackModel>().FirstAsync();
-            Assert.Equal(4, kept.Rating);
-            Assert.Equal("More card colours, please", kept.Comments);
+            await Until(() => HeadlessPlatform.CurrentPage(app) is ConfirmationPage);
+            var kept = await Db.Connection.Table<FeedbackModel>().ToListAsync();
+            Assert.Equal(4, kept.Single().Rating);
+            Assert.Equal("More card colours, please", kept.Single().Comments);
         }
     }
 }
