@@ -25,7 +25,7 @@ namespace CardManager.Tests
         [Fact]
         public async Task EachPageIsCreatedWithItsViewModelAndTheShellRoutesResolve()
         {
-            Environment.SetEnvironmentVariable("CARDMANAGER_HOME", Path.Combine(Path.GetTempPath(), "cm-pages-" + Guid.NewGuid().ToString("N")));
+            await TestApp.NewHomeAsync();
             var logged = new List<string>();
             Log.Listeners.Add(new DelegateLogListener((category, message) => logged.Add($"{category}: {message}")));
             var app = HeadlessPlatform.StartApp(() => new App());

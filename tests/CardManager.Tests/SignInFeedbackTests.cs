@@ -19,28 +19,23 @@ namespace CardManager.Tests
     // on the headless platform and a temporary CARDMANAGER_HOME.
     public class SignInFeedbackTests : IAsyncLifetime
     {
-        readonly string home = Path.Combine(Path.GetTempPath(), "cm-auth-" + Guid.NewGuid().ToString("N"));
         static DbManager Db => DbManager.Instance;
         Application app;
 
         public async Task InitializeAsync()
         {
-            Environment.SetEnvironmentVariable("CARDMANAGER_HOME", home);
+            await TestApp.NewHomeAsync();
             // Nothing listens on port 1, so a post fails at once.
             Environment.SetEnvironmentVariable("CARDMANAGER_API_URL", "http://127.0.0.1:1/");
-            HeadlessPlatform.Init();
             AppData.ApiService = null;
-            UserDialogs.Reset();
-            app = HeadlessPlatform.StartApp(() => new App());
-            await HeadlessPlatform.WaitForDatabaseAsync(TimeSpan.FromSeconds(20));
+            app = await TestApp.StartAsync();
         }
 
-        public async Task DisposeAsync()
+        public Task DisposeAsync()
         {
             Environment.SetEnvironmentVariable("CARDMANAGER_API_URL", null);
             AppData.ApiService = null;
-            await Db.CloseConnectionAsync(Db.Connection);
-            try { Directory.Delete(home, true); } catch (IOException) { }
+            return Task.CompletedTask;
         }
 
         static async Task Until(Func<bool> done)

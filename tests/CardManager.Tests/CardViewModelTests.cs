@@ -1,5 +1,3 @@
-// PENDING (rename to .cs): needs the view models to build (B2CAuthenticationService, PlacesBar, the missing XAML
-// and controls of issues 7/10) and a ProjectReference to stubs/CardManager.Headless. Passes in a scratch build.
 using System;
 using System.IO;
 using System.Linq;
@@ -22,25 +20,20 @@ namespace CardManager.Tests
     // headless platform and a temporary CARDMANAGER_HOME.
     public class CardViewModelTests : IAsyncLifetime
     {
-        readonly string home = Path.Combine(Path.GetTempPath(), "cm-vm-" + Guid.NewGuid().ToString("N"));
+        string home;
         static DbManager Db => DbManager.Instance;
         static CardsViewModel Cards => CoreDependencyService.GetViewModel<CardsViewModel>();
 
         public async Task InitializeAsync()
         {
-            Environment.SetEnvironmentVariable("CARDMANAGER_HOME", home);
-            var shell = new Shell { Items = { new ShellContent { Route = "ActiveCards", Content = new ContentPage() } } };
-            HeadlessPlatform.StartApp(() => new Application { MainPage = shell, UserAppTheme = OSAppTheme.Dark });
+            home = await TestApp.NewHomeAsync();
+            Xamarin.Essentials.Preferences.Set("AcceptedEULA", true);
+            await TestApp.StartAsync();
             AppData.LoadBarCodeEnums();
-            await Db.Init();
             await SystemServices.FilterCardsAsync(AvailableCardsFilterEnum.ShowActiveOnly);
         }
 
-        public async Task DisposeAsync()
-        {
-            await Db.CloseConnectionAsync(Db.Connection);
-            try { Directory.Delete(home, true); } catch (IOException) { }
-        }
+        public Task DisposeAsync() => Task.CompletedTask;
 
         static async Task Until(Func<bool> done)
         {

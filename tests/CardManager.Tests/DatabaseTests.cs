@@ -24,22 +24,16 @@ namespace CardManager.Tests
     // logs, and the encrypted working file.
     public class DatabaseTests : IAsyncLifetime
     {
-        readonly string home = Path.Combine(Path.GetTempPath(), "cm-db-" + Guid.NewGuid().ToString("N"));
+        string home;
         static DbManager Db => DbManager.Instance;
 
         public async Task InitializeAsync()
         {
-            Environment.SetEnvironmentVariable("CARDMANAGER_HOME", home);
-            TestForms.Init();
-            await Db.Init();
+            home = await TestApp.NewHomeAsync();
+            await TestApp.StartAsync();
         }
 
-        public async Task DisposeAsync()
-        {
-            await Db.FilterAvailableCards(AvailableCardsFilterEnum.ShowActiveOnly);
-            await Db.CloseConnectionAsync(Db.Connection);
-            try { Directory.Delete(home, true); } catch (IOException) { }
-        }
+        public Task DisposeAsync() => Task.CompletedTask;
 
         static string Header(byte[] bytes) => Encoding.ASCII.GetString(bytes, 0, 15);
 
@@ -136,46 +130,4 @@ namespace CardManager.Tests
         }
     }
 
-    // Until the headless platform is shared: the Forms statics that the database code reads
-    // (Device.RuntimePlatform in AppData, the colour resources the seeded card types take).
-    static class TestForms
-    {
-        public static void Init()
-        {
-            try { _ = Device.RuntimePlatform; }
-            catch (InvalidOperationException) { Device.PlatformServices = new Platform(); }
-            if (Application.Current != null)
-                return;
-            DependencyService.Register<ISystemResourcesProvider, Resources>();
-            Application.Current = new Application();
-            Application.Current.Resources["blueDark"] = Color.DarkBlue;
-            Application.Current.Resources["violet"] = Color.Violet;
-            Application.Current.Resources["green"] = Color.Green;
-        }
-
-        class Resources : ISystemResourcesProvider
-        {
-            public IResourceDictionary GetSystemResources() => new ResourceDictionary();
-        }
-
-        class Platform : IPlatformServices
-        {
-            public bool IsInvokeRequired => false;
-            public OSAppTheme RequestedTheme => OSAppTheme.Light;
-            public string RuntimePlatform => Device.Android;
-            public void BeginInvokeOnMainThread(Action action) => action();
-            public Ticker CreateTicker() => throw new NotSupportedException();
-            public Assembly[] GetAssemblies() => AppDomain.CurrentDomain.GetAssemblies();
-            public string GetHash(string input) => input.GetHashCode().ToString();
-            public string GetMD5Hash(string input) => GetHash(input);
-            public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => 14;
-            public Color GetNamedColor(string name) => Color.Default;
-            public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
-            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
-            public void OpenUriAction(Uri uri) { }
-            public void StartTimer(TimeSpan interval, Func<bool> callback) { }
-            public void QuitApplication() { }
-            public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => new SizeRequest();
-        }
-    }
 }

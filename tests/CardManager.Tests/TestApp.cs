@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using CardManager.Config;
+using CardManager.Database;
+using CardManager.Headless;
+using Xamarin.Forms;
+
+namespace CardManager.Tests
+{
+    // Each test gets its own data folder (CARDMANAGER_HOME) and starts the app as the
+    // headless platform does; the database connection of the last test is closed first.
+    static class TestApp
+    {
+        public static async Task<string> NewHomeAsync()
+        {
+            // The last test's app may still be loading (a page's appearing starts work it does
+            // not await): let it finish before its database is closed.
+            var home = Path.Combine(Path.GetTempPath(), "cm-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(home);
+            Environment.SetEnvironmentVariable("CARDMANAGER_HOME", home);
+            await Task.Delay(300);
+            var db = DbManager.Instance;
+            try { await db.CloseConnectionAsync(db.Connection); } catch (Exception) { }
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+
+            Acr.UserDialogs.UserDialogs.Reset();
+            HeadlessPlatform.Init();
+            return home;
+        }
+
+        /// <summary>Starts the real App on the headless platform and waits for its database.</summary>
+        public static async Task<Application> StartAsync()
+        {
+            var app = HeadlessPlatform.StartApp(() => new App());
+            await HeadlessPlatform.WaitForDatabaseAsync(TimeSpan.FromSeconds(20));
+            // The app rethrows unobserved task errors, which ends the process as on a phone.
+            // Tests close the database under work the app left running, so once the app has
+            // registered that handler, the tests take it off again.
+            var handlers = typeof(TaskScheduler).GetField(nameof(TaskScheduler.UnobservedTaskException), BindingFlags.Static | BindingFlags.NonPublic);
+            for (var i = 0; i < 250 && !(((Delegate)handlers.GetValue(null))?.GetInvocationList()
+                     .Any(h => h.Method.Name == nameof(AppData.TaskSchedulerOnUnobservedTaskException)) ?? false); i++)
+                await Task.Delay(20);
+            TaskScheduler.UnobservedTaskException -= AppData.TaskSchedulerOnUnobservedTaskException;
+            return app;
+        }
+
+        public static Page CurrentPage => HeadlessPlatform.CurrentPage(Application.Current);
+    }
+}
