@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using CardManager.Config;
 using CardManager.Database;
@@ -14,6 +15,10 @@ namespace CardManager.Tests
     // headless platform does; the database connection of the last test is closed first.
     static class TestApp
     {
+        // The app rethrows unobserved task errors, which ends the process as on a phone. Tests
+        // close the database under work the app left running, so they keep that handler off.
+        static Timer detacher;
+
         public static async Task<string> NewHomeAsync()
         {
             // The last test's app may still be loading (a page's appearing starts work it does
@@ -21,12 +26,14 @@ namespace CardManager.Tests
             var home = Path.Combine(Path.GetTempPath(), "cm-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
             Environment.SetEnvironmentVariable("CARDMANAGER_HOME", home);
-            await Task.Delay(300);
+            await Task.Delay(1000);
+            TaskScheduler.UnobservedTaskException -= AppData.TaskSchedulerOnUnobservedTaskException;
             var db = DbManager.Instance;
             try { await db.CloseConnectionAsync(db.Connection); } catch (Exception) { }
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
+            detacher = detacher ?? new Timer(_ => TaskScheduler.UnobservedTaskException -= AppData.TaskSchedulerOnUnobservedTaskException, null, 0, 5);
             Acr.UserDialogs.UserDialogs.Reset();
             HeadlessPlatform.Init();
             return home;
@@ -37,9 +44,7 @@ namespace CardManager.Tests
         {
             var app = HeadlessPlatform.StartApp(() => new App());
             await HeadlessPlatform.WaitForDatabaseAsync(TimeSpan.FromSeconds(20));
-            // The app rethrows unobserved task errors, which ends the process as on a phone.
-            // Tests close the database under work the app left running, so once the app has
-            // registered that handler, the tests take it off again.
+            // Once the app has registered that handler, take it off at once.
             var handlers = typeof(TaskScheduler).GetField(nameof(TaskScheduler.UnobservedTaskException), BindingFlags.Static | BindingFlags.NonPublic);
             for (var i = 0; i < 250 && !(((Delegate)handlers.GetValue(null))?.GetInvocationList()
                      .Any(h => h.Method.Name == nameof(AppData.TaskSchedulerOnUnobservedTaskException)) ?? false); i++)
