@@ -1,7 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using CardManager.Config;
@@ -21,19 +19,18 @@ namespace CardManager.Tests
 
         public static async Task<string> NewHomeAsync()
         {
+            detacher = detacher ?? new Timer(_ => TaskScheduler.UnobservedTaskException -= AppData.TaskSchedulerOnUnobservedTaskException, null, 0, 5);
             // The last test's app may still be loading (a page's appearing starts work it does
             // not await): let it finish before its database is closed.
             var home = Path.Combine(Path.GetTempPath(), "cm-test-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(home);
             Environment.SetEnvironmentVariable("CARDMANAGER_HOME", home);
             await Task.Delay(1000);
-            TaskScheduler.UnobservedTaskException -= AppData.TaskSchedulerOnUnobservedTaskException;
             var db = DbManager.Instance;
             try { await db.CloseConnectionAsync(db.Connection); } catch (Exception) { }
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
-            detacher = detacher ?? new Timer(_ => TaskScheduler.UnobservedTaskException -= AppData.TaskSchedulerOnUnobservedTaskException, null, 0, 5);
             Acr.UserDialogs.UserDialogs.Reset();
             HeadlessPlatform.Init();
             return home;
@@ -44,12 +41,6 @@ namespace CardManager.Tests
         {
             var app = HeadlessPlatform.StartApp(() => new App());
             await HeadlessPlatform.WaitForDatabaseAsync(TimeSpan.FromSeconds(20));
-            // Once the app has registered that handler, take it off at once.
-            var handlers = typeof(TaskScheduler).GetField(nameof(TaskScheduler.UnobservedTaskException), BindingFlags.Static | BindingFlags.NonPublic);
-            for (var i = 0; i < 250 && !(((Delegate)handlers.GetValue(null))?.GetInvocationList()
-                     .Any(h => h.Method.Name == nameof(AppData.TaskSchedulerOnUnobservedTaskException)) ?? false); i++)
-                await Task.Delay(20);
-            TaskScheduler.UnobservedTaskException -= AppData.TaskSchedulerOnUnobservedTaskException;
             return app;
         }
 
