@@ -515,7 +515,7 @@ namespace CardManager
                     cardToAddOrUpdate = cardToSave;
 
                     CardRulesModel rules = null;
-                    // The default is the CODE_32 entry of the known barcode formats.
+                    // The default is the CODE_128 entry of the known barcode formats (they hold no CODE_32).
                     var defaultBarCodeEnum = AppData.BarCodeEnums.SingleOrDefault(arg => arg.Item1 == (int)ZXing.BarcodeFormat.CODE_128);
 
                     //Set defaults if found

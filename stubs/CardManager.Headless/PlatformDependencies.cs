@@ -1,3 +1,4 @@
+// Part of the stand-in phone platform (see HeadlessPlatform.cs):
 // Plain implementations of the app's platform interfaces (Dependencies/I*), as the phone's head
 // project would register them; each works on this machine or keeps what it was told.
 using System;
