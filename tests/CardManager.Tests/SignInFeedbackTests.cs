@@ -25,18 +25,10 @@ namespace CardManager.Tests
         public async Task InitializeAsync()
         {
             await TestApp.NewHomeAsync();
-            // Nothing listens on port 1, so a post fails at once.
-            Environment.SetEnvironmentVariable("CARDMANAGER_API_URL", "http://127.0.0.1:1/");
-            AppData.ApiService = null;
             app = await TestApp.StartAsync();
         }
 
-        public Task DisposeAsync()
-        {
-            Environment.SetEnvironmentVariable("CARDMANAGER_API_URL", null);
-            AppData.ApiService = null;
-            return Task.CompletedTask;
-        }
+        public Task DisposeAsync() => Task.CompletedTask;
 
         static async Task Until(Func<bool> done)
         {

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using CardManager.Config;
 using CardManager.Database;
 using CardManager.Headless;
+using CardManager.Services;
 using Xamarin.Forms;
 
 namespace CardManager.Tests
@@ -29,6 +30,8 @@ namespace CardManager.Tests
 
             Acr.UserDialogs.UserDialogs.Reset();
             HeadlessPlatform.Init();
+            // Nothing listens on port 1, so a call to the web API fails at once unless a test serves it.
+            UseApi("http://127.0.0.1:1/");
             return home;
         }
 
@@ -46,6 +49,14 @@ namespace CardManager.Tests
                 await Task.Delay(20);
             TaskScheduler.UnobservedTaskException -= AppData.TaskSchedulerOnUnobservedTaskException;
             return app;
+        }
+
+        /// <summary>Points the app's web API at url; RestService caches its base address in a static nothing in the app resets.</summary>
+        public static void UseApi(string url)
+        {
+            Environment.SetEnvironmentVariable("CARDMANAGER_API_URL", url);
+            AppData.ApiService = null;
+            typeof(RestService).GetField("_restClientBaseUrl", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         public static Page CurrentPage => HeadlessPlatform.CurrentPage(Application.Current);
