@@ -28,6 +28,7 @@ namespace CardManager.Tests
             GC.Collect();
             GC.WaitForPendingFinalizers();
 
+            RemoveAppHandlers();
             Acr.UserDialogs.UserDialogs.Reset();
             HeadlessPlatform.Init();
             // Nothing listens on port 1, so a call to the web API fails at once unless a test serves it.
@@ -43,12 +44,20 @@ namespace CardManager.Tests
             // The app rethrows unobserved task errors, which ends the process as on a phone.
             // Tests close the database under work the app left running, so once the app has
             // registered that handler, the tests take it off again.
-            var handlers = typeof(TaskScheduler).GetField(nameof(TaskScheduler.UnobservedTaskException), BindingFlags.Static | BindingFlags.NonPublic);
-            for (var i = 0; i < 250 && !(((Delegate)handlers.GetValue(null))?.GetInvocationList()
-                     .Any(h => h.Method.Name == nameof(AppData.TaskSchedulerOnUnobservedTaskException)) ?? false); i++)
+            for (var i = 0; i < 250 && !AppHandlerRegistered(); i++)
                 await Task.Delay(20);
-            TaskScheduler.UnobservedTaskException -= AppData.TaskSchedulerOnUnobservedTaskException;
+            RemoveAppHandlers();
             return app;
+        }
+
+        static bool AppHandlerRegistered() => ((Delegate)typeof(TaskScheduler).GetField(nameof(TaskScheduler.UnobservedTaskException), BindingFlags.Static | BindingFlags.NonPublic)
+            .GetValue(null))?.GetInvocationList().Any(h => h.Method.Name == nameof(AppData.TaskSchedulerOnUnobservedTaskException)) ?? false;
+
+        // Also those of apps a test started without StartAsync (PagesTests).
+        static void RemoveAppHandlers()
+        {
+            while (AppHandlerRegistered())
+                TaskScheduler.UnobservedTaskException -= AppData.TaskSchedulerOnUnobservedTaskException;
         }
 
         /// <summary>Points the app's web API at url; RestService caches its base address in a static nothing in the app resets.</summary>
