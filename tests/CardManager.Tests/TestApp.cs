@@ -1,10 +1,13 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using CardManager.Config;
 using CardManager.Database;
 using CardManager.Headless;
+using CardManager.Services;
 using Xamarin.Forms;
 
 namespace CardManager.Tests
@@ -19,7 +22,7 @@ namespace CardManager.Tests
 
         public static async Task<string> NewHomeAsync()
         {
-            detacher = detacher ?? new Timer(_ => TaskScheduler.UnobservedTaskException -= AppData.TaskSchedulerOnUnobservedTaskException, null, 0, 5);
+            detacher = detacher ?? new Timer(_ => RemoveAppHandlers(), null, 0, 5);
             // The last test's app may still be loading (a page's appearing starts work it does
             // not await): let it finish before its database is closed.
             var home = Path.Combine(Path.GetTempPath(), "cm-test-" + Guid.NewGuid().ToString("N"));
@@ -33,6 +36,8 @@ namespace CardManager.Tests
 
             Acr.UserDialogs.UserDialogs.Reset();
             HeadlessPlatform.Init();
+            // Nothing listens on port 1, so a call to the web API fails at once unless a test serves it.
+            UseApi("http://127.0.0.1:1/");
             return home;
         }
 
@@ -42,6 +47,24 @@ namespace CardManager.Tests
             var app = HeadlessPlatform.StartApp(() => new App());
             await HeadlessPlatform.WaitForDatabaseAsync(TimeSpan.FromSeconds(20));
             return app;
+        }
+
+        static bool AppHandlerRegistered() => ((Delegate)typeof(TaskScheduler).GetField(nameof(TaskScheduler.UnobservedTaskException), BindingFlags.Static | BindingFlags.NonPublic)
+            .GetValue(null))?.GetInvocationList().Any(h => h.Method.Name == nameof(AppData.TaskSchedulerOnUnobservedTaskException)) ?? false;
+
+        // Every app a test started registered it once.
+        static void RemoveAppHandlers()
+        {
+            while (AppHandlerRegistered())
+                TaskScheduler.UnobservedTaskException -= AppData.TaskSchedulerOnUnobservedTaskException;
+        }
+
+        /// <summary>Points the app's web API at url; RestService caches its base address in a static nothing in the app resets.</summary>
+        public static void UseApi(string url)
+        {
+            Environment.SetEnvironmentVariable("CARDMANAGER_API_URL", url);
+            AppData.ApiService = null;
+            typeof(RestService).GetField("_restClientBaseUrl", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
         }
 
         public static Page CurrentPage => HeadlessPlatform.CurrentPage(Application.Current);
