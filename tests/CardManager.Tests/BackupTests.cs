@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using CardManager.Config;
+using CardManager.Database;
+using CardManager.Models;
+using CardManager.Services.FileServices;
+using CardManager.Standard.Resx;
+using CardManager.ViewModels;
+using Xamarin.Forms.CommonCore;
+using Xunit;
+using static Cm.Common.CardServices;
+using UserDialogs = Acr.UserDialogs.UserDialogs;
+
+namespace CardManager.Tests
+{
+    // The backup jobs driven through BackupOptionsViewModel's commands, as the user's taps would.
+    public class BackupTests : IAsyncLifetime
+    {
+        string home;
+        static DbManager Db => DbManager.Instance;
+        static BackupOptionsViewModel Backup => CoreDependencyService.GetViewModel<BackupOptionsViewModel>();
+        static readonly string[] EncFiles = { AppData.Strings.databaseFileNameEnc, AppData.Strings.databaseWalNameEnc, AppData.Strings.databaseShmNameEnc };
+
+        public async Task InitializeAsync()
+        {
+            home = await TestApp.NewHomeAsync();
+            Xamarin.Essentials.Preferences.Set("AcceptedEULA", true);
+            await TestApp.StartAsync();
+            AppData.LoadBarCodeEnums();
+            await SystemServices.FilterCardsAsync(AvailableCardsFilterEnum.ShowActiveOnly);
+        }
+
+        public Task DisposeAsync() => Task.CompletedTask;
+
+        static async Task Until(Func<bool> done)
+        {
+            for (var i = 0; i < 200 && !done(); i++)
+                await Task.Delay(50);
+            Assert.True(done());
+        }
+
+        static bool Saved() => UserDialogs.Shown.Any(d => d.Title == AppResources.BackupSuccessTitle);
+
+        static async Task AddCardAsync(string merchant)
+        {
+            var addEdit = CoreDependencyService.GetViewModel<AddEditCardViewModel>();
+            addEdit.SetArgs(new AddEditCardArgs(SourceEnum.CardsPage, false, null,
+                new CardModel { PassTypeId = (int)PassType.StoreCardOriginal, CardTypeId = (int)Category.Loyalty }));
+            addEdit.ActiveCardMerchant = merchant;
+            addEdit.ActiveCardCardNumber = "123456789012";
+            addEdit.SaveCardCommand.Execute(null);
+            await Until(() => Db.AvailableCards.Any(c => c.Merchant == merchant));
+        }
+
+        [Fact]
+        public async Task LocalSaveWritesTheEncryptedBackupFiles()
+        {
+            await AddCardAsync("Corner Grocer");
+            // The view model outlives the last test's data folder: the location is asked for again, as its constructor does.
+            var dir = Path.Combine(home, "data", "backup");
+            Assert.Equal(dir, await LocalFileService.Instance.GetFileBackupLocation());
+            Assert.Equal(dir, Backup.LocalFileBackupLocation);
+
+            Backup.LocalSaveCommand.Execute(null);
+            await Until(Saved);
+            Assert.True(new FileInfo(Path.Combine(dir, AppData.Strings.databaseFileNameEnc)).Length > 0);
+        }
+
+        [Fact]
+        public async Task DropboxSaveUploadsTheEncryptedBackupFiles()
+        {
+            await AddCardAsync("Shoe Shed");
+            Backup.DropboxSaveCommand.Execute(null);
+            await Until(Saved);
+
+            var dir = Path.Combine(Environment.GetEnvironmentVariable("DROPBOX_STANDIN_DIR") ?? Path.Combine(home, "data", "dropbox"), "CardSmash");
+            Assert.True(new FileInfo(Path.Combine(dir, AppData.Strings.databaseFileNameEnc)).Length > 0);
+        }
+    }
+}
