@@ -75,7 +75,7 @@ namespace CardManager.Tests
             Backup.DropboxSaveCommand.Execute(null);
             await Until(Saved);
 
-            var dir = Path.Combine(Environment.GetEnvironmentVariable("DROPBOX_STANDIN_DIR") ?? Path.Combine(home, "data", "dropbox"), Config.CardManager.Constants.AppName);
+            var dir = Path.Combine(Environment.GetEnvironmentVariable("DROPBOX_STANDIN_DIR") ?? Path.Combine(home, "data", "dropbox"), global::Config.CardManager.Constants.AppName);
             Assert.True(new FileInfo(Path.Combine(dir, AppData.Strings.databaseFileNameEnc)).Length > 0);
         }
     }
