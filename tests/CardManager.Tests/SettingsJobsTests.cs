@@ -1,0 +1,88 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using CardManager.Database;
+using CardManager.Models;
+using CardManager.Views.Purchases;
+using CardManager.Services;
+using CardManager.ViewModels;
+using Plugin.InAppBilling;
+using Xamarin.Forms.CommonCore;
+using Xunit;
+
+namespace CardManager.Tests
+{
+    // The settings jobs (categories, purchases, auto-lock) driven through the view models' commands.
+    public class SettingsJobsTests : IAsyncLifetime
+    {
+        static DbManager Db => DbManager.Instance;
+
+        public async Task InitializeAsync()
+        {
+            CrossInAppBilling.ClearPurchasesForTest();
+            await TestApp.NewHomeAsync();
+            Xamarin.Essentials.Preferences.Set("AcceptedEULA", true);
+            await TestApp.StartAsync();
+        }
+
+        public Task DisposeAsync()
+        {
+            CrossInAppBilling.ClearPurchasesForTest();
+            return Task.CompletedTask;
+        }
+
+        static async Task Until(Func<bool> done)
+        {
+            for (var i = 0; i < 200 && !done(); i++)
+                await Task.Delay(50);
+            Assert.True(done());
+        }
+
+        [Fact]
+        public async Task RenamedCategoryIsSaved()
+        {
+            var vm = CoreDependencyService.GetViewModel<EditCategoriesViewModel>();
+            vm.OnAppearing();
+            await Until(() => vm.AvailableCardTypes.Any());
+            var type = vm.AvailableCardTypes.First();
+            type.CardTypeName = "Gym Passes";
+
+            vm.SaveCardTypesCommand.Execute(null);
+
+            await Until(() => Db.CardTypes.Any(t => t.CardTypeGuid == type.CardTypeGuid && t.CardTypeName == "Gym Passes"));
+            Assert.Contains(await Db.GetAllCardTypes(), t => t.CardTypeGuid == type.CardTypeGuid && t.CardTypeName == "Gym Passes");
+        }
+
+        [Fact]
+        public async Task UnpaidPurchaseIsCancelledAndARecordedOneRemovesAds()
+        {
+            var vm = CoreDependencyService.GetViewModel<PurchasesViewModel>();
+            var removeAds = new InAppBillingProductModel { ProductId = "remove_ads" };
+
+            var shown = Acr.UserDialogs.UserDialogs.Shown.Count;
+            vm.PurchaseItemCommand.Execute(removeAds);
+            await Until(() => !PurchasesService.Instance.IsPurchasing && !vm.IsLoadingOverlay);
+            // Only a cancelled purchase ends without an alert or toast (the others show one after 500 ms).
+            await Task.Delay(1000);
+            Assert.Equal(shown, Acr.UserDialogs.UserDialogs.Shown.Count);
+            Assert.False(Db.RemoveAdsPurchased);
+            Assert.False(PurchasesService.Instance.HasProVersion());
+
+            CrossInAppBilling.RecordPurchaseForTest("remove_ads");
+            vm.PurchaseItemCommand.Execute(removeAds);
+            await Until(() => Db.RemoveAdsPurchased && !vm.IsLoadingOverlay);
+            Assert.True(PurchasesService.Instance.HasProVersion());
+        }
+
+        [Fact]
+        public async Task AutoLockWithoutProOpensThePurchasePage()
+        {
+            var vm = CoreDependencyService.GetViewModel<MasterDetailViewModel>();
+
+            vm.ToggleLockCommand.Execute(null);
+
+            await Until(() => TestApp.CurrentPage is PurchasesPage);
+            Assert.False(AppSecureStorage.Instance.IsBioMetricAuthEnabled);
+        }
+    }
+}
