@@ -1,0 +1,123 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using CardManager.Config;
+using CardManager.Database;
+using CardManager.Headless;
+using CardManager.Models;
+using CardManager.ViewModels;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.CommonCore;
+using Xunit;
+using static Cm.Common.CardServices;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
+
+namespace CardManager.Tests
+{
+    // Balance, copy, store location and FAQ jobs, driven through the view models as the user's taps would.
+    public class CardJobsTests : IAsyncLifetime
+    {
+        static DbManager Db => DbManager.Instance;
+        static CardsViewModel Cards => CoreDependencyService.GetViewModel<CardsViewModel>();
+        static DisplayCardViewModel Display => CoreDependencyService.GetViewModel<DisplayCardViewModel>();
+
+        public async Task InitializeAsync()
+        {
+            await TestApp.NewHomeAsync();
+            Preferences.Set("AcceptedEULA", true);
+            await TestApp.StartAsync();
+            AppData.LoadBarCodeEnums();
+            await SystemServices.FilterCardsAsync(AvailableCardsFilterEnum.ShowActiveOnly);
+        }
+
+        public Task DisposeAsync() => Task.CompletedTask;
+
+        static async Task Until(Func<bool> done)
+        {
+            for (var i = 0; i < 200 && !done(); i++)
+                await Task.Delay(50);
+            Assert.True(done());
+        }
+
+        // A card saved on the add page, then tapped in the list to open it on the display page.
+        static async Task<CardModel> AddAndOpenCardAsync(string merchant, Category category, string balance = null)
+        {
+            var addEdit = CoreDependencyService.GetViewModel<AddEditCardViewModel>();
+            addEdit.SetArgs(new AddEditCardArgs(SourceEnum.CardsPage, false, null,
+                new CardModel { PassTypeId = (int)PassType.StoreCardOriginal, CardTypeId = (int)category, Balance = balance }));
+            addEdit.ActiveCardMerchant = merchant;
+            addEdit.ActiveCardCardNumber = "123456789012";
+            addEdit.SaveCardCommand.Execute(null);
+            await Until(() => Cards.AvailableCardsDisplay.Any(c => c.Merchant == merchant));
+            var card = Db.AvailableCards.Single(c => c.Merchant == merchant);
+            Cards.DisplaySelectedCardCommand.Execute(new ItemTappedEventArgs(card));
+            await Until(() => Display.DisplayedCard?.Merchant == merchant);
+            return card;
+        }
+
+        [Fact]
+        public async Task UpdatedBalanceIsSavedWithItsHistoryEntry()
+        {
+            var card = await AddAndOpenCardAsync("Gift Hut", Category.Gift, "25");
+
+            Display.UpdateCardCommand.Execute(null);
+            await Until(() => TestApp.CurrentPage is UpdateBalancePage);
+            var addEdit = CoreDependencyService.GetViewModel<AddEditCardViewModel>();
+            addEdit.ActiveCardAmountSpent = "5";
+            addEdit.UpdateBalanceCommand.Execute(null);
+
+            CardModel saved = null;
+            await Until(() => (saved = Db.GetCardModel(card.CardGuidDevice).Result)?.Balance is { } b && decimal.Parse(b) == 20m);
+            saved.DeserializeToBalanceHistoryList();
+            Assert.Equal(5m, Assert.Single(saved.BalanceHistoryList).TransactionAmount);
+        }
+
+        [Fact]
+        public async Task CopiedCardNumberIsOnTheClipboard()
+        {
+            await AddAndOpenCardAsync("Copy Corner", Category.Loyalty);
+
+            Display.CopyBarcodeCommand.Execute(null);
+
+            await Until(() => Clipboard.GetTextAsync().Result == "123456789012");
+        }
+
+        [Fact]
+        public async Task StoreLocationFoundByAddressIsSavedForTheMerchant()
+        {
+            var card = await AddAndOpenCardAsync("Cafe Uno", Category.Loyalty);
+            lock (Geocoding.Places)
+            {
+                Geocoding.Places.Clear();
+                Geocoding.Places.Add(new Placemark { Location = new Location(40.1, -75.2), Thoroughfare = "Main St", SubThoroughfare = "12",
+                    Locality = "Springfield", CountryName = "United States" });
+            }
+
+            Display.FindAddressCommand.Execute(null);
+            await Until(() => TestApp.CurrentPage is CardManager.Views.Maps.MerchantMap);
+            var map = CoreDependencyService.GetViewModel<MerchantMapViewModel>();
+            map.Street = "Main St";
+            map.City = "Springfield";
+            map.SaveAddressCommand.Execute(null);
+
+            CardMerchantInfo info = null;
+            await Until(() => (info = Db.GetCardsMerchantInfoByQueryAsync(x => x.CardMerchantInfoGuid == map.CurrentCardMerchantInfo.CardMerchantInfoGuid, false)
+                .Result?.FirstOrDefault())?.MerchantLocationsManual != null);
+            Assert.Equal("Springfield", info.City);
+            Assert.Contains("40.1", info.MerchantLocationsManual);
+            lock (Geocoding.Places) Geocoding.Places.Clear();
+        }
+
+        [Fact]
+        public async Task FaqPageShowsTheQuestionsFromTheEmbeddedFile()
+        {
+            CoreDependencyService.GetViewModel<MasterDetailViewModel>().PushFAQPageCommand.Execute(null);
+
+            await Until(() => TestApp.CurrentPage is CardManager.Views.OnBoarding.FAQPage);
+            var faq = (FAQViewModel)TestApp.CurrentPage.BindingContext;
+            Assert.NotEmpty(faq.Questions);
+            Assert.All(faq.Questions, q => Assert.False(string.IsNullOrWhiteSpace(q.Question)));
+        }
+    }
+}
