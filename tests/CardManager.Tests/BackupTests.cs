@@ -25,55 +25,35 @@ namespace CardManager.Tests
 
         public async Task InitializeAsync()
         {
-            home = await TestApp.NewHomeAsync();
-            Xamarin.Essentials.Preferences.Set("AcceptedEULA", true);
-            await TestApp.StartAsync();
-            AppData.LoadBarCodeEnums();
-            await SystemServices.FilterCardsAsync(AvailableCardsFilterEnum.ShowActiveOnly);
+            home = await TestApp.StartOnCardListAsync();
         }
 
         public Task DisposeAsync() => Task.CompletedTask;
 
-        static async Task Until(Func<bool> done)
-        {
-            for (var i = 0; i < 200 && !done(); i++)
-                await Task.Delay(50);
-            Assert.True(done());
-        }
 
         static bool Saved() => UserDialogs.Shown.Any(d => d.Title == AppResources.BackupSuccessTitle);
 
-        static async Task AddCardAsync(string merchant)
-        {
-            var addEdit = CoreDependencyService.GetViewModel<AddEditCardViewModel>();
-            addEdit.SetArgs(new AddEditCardArgs(SourceEnum.CardsPage, false, null,
-                new CardModel { PassTypeId = (int)PassType.StoreCardOriginal, CardTypeId = (int)Category.Loyalty }));
-            addEdit.ActiveCardMerchant = merchant;
-            addEdit.ActiveCardCardNumber = "123456789012";
-            addEdit.SaveCardCommand.Execute(null);
-            await Until(() => Db.AvailableCards.Any(c => c.Merchant == merchant));
-        }
 
         [Fact]
         public async Task LocalSaveWritesTheEncryptedBackupFiles()
         {
-            await AddCardAsync("Corner Grocer");
+            await TestApp.AddCardAsync("Corner Grocer");
             // The view model outlives the last test's data folder: the location is asked for again, as its constructor does.
             var dir = Path.Combine(home, "data", "backup");
             Assert.Equal(dir, await LocalFileService.Instance.GetFileBackupLocation());
             Assert.Equal(dir, Backup.LocalFileBackupLocation);
 
             Backup.LocalSaveCommand.Execute(null);
-            await Until(Saved);
+            await TestApp.Until(Saved);
             Assert.True(new FileInfo(Path.Combine(dir, AppData.Strings.databaseFileNameEnc)).Length > 0);
         }
 
         [Fact]
         public async Task DropboxSaveUploadsTheEncryptedBackupFiles()
         {
-            await AddCardAsync("Shoe Shed");
+            await TestApp.AddCardAsync("Shoe Shed");
             Backup.DropboxSaveCommand.Execute(null);
-            await Until(Saved);
+            await TestApp.Until(Saved);
 
             var dir = Path.Combine(Environment.GetEnvironmentVariable("DROPBOX_STANDIN_DIR") ?? Path.Combine(home, "data", "dropbox"), global::Config.CardManager.Constants.AppName);
             Assert.True(new FileInfo(Path.Combine(dir, AppData.Strings.databaseFileNameEnc)).Length > 0);

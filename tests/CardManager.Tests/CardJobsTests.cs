@@ -24,35 +24,19 @@ namespace CardManager.Tests
 
         public async Task InitializeAsync()
         {
-            await TestApp.NewHomeAsync();
-            Preferences.Set("AcceptedEULA", true);
-            await TestApp.StartAsync();
-            AppData.LoadBarCodeEnums();
-            await SystemServices.FilterCardsAsync(AvailableCardsFilterEnum.ShowActiveOnly);
+            await TestApp.StartOnCardListAsync();
         }
 
         public Task DisposeAsync() => Task.CompletedTask;
 
-        static async Task Until(Func<bool> done)
-        {
-            for (var i = 0; i < 200 && !done(); i++)
-                await Task.Delay(50);
-            Assert.True(done());
-        }
 
         // A card saved on the add page, then tapped in the list to open it on the display page.
         static async Task<CardModel> AddAndOpenCardAsync(string merchant, Category category, string balance = null)
         {
-            var addEdit = CoreDependencyService.GetViewModel<AddEditCardViewModel>();
-            addEdit.SetArgs(new AddEditCardArgs(SourceEnum.CardsPage, false, null,
-                new CardModel { PassTypeId = (int)PassType.StoreCardOriginal, CardTypeId = (int)category, Balance = balance }));
-            addEdit.ActiveCardMerchant = merchant;
-            addEdit.ActiveCardCardNumber = "123456789012";
-            addEdit.SaveCardCommand.Execute(null);
-            await Until(() => Cards.AvailableCardsDisplay.Any(c => c.Merchant == merchant));
-            var card = Db.AvailableCards.Single(c => c.Merchant == merchant);
+            var card = await TestApp.AddCardAsync(merchant, category, balance);
+            await TestApp.Until(() => Cards.AvailableCardsDisplay.Any(c => c.Merchant == merchant));
             Cards.DisplaySelectedCardCommand.Execute(new ItemTappedEventArgs(card));
-            await Until(() => Display.DisplayedCard?.Merchant == merchant);
+            await TestApp.Until(() => Display.DisplayedCard?.Merchant == merchant);
             return card;
         }
 
@@ -62,13 +46,13 @@ namespace CardManager.Tests
             var card = await AddAndOpenCardAsync("Gift Hut", Category.Gift, "25");
 
             Display.UpdateCardCommand.Execute(null);
-            await Until(() => TestApp.CurrentPage is UpdateBalancePage);
+            await TestApp.Until(() => TestApp.CurrentPage is UpdateBalancePage);
             var addEdit = CoreDependencyService.GetViewModel<AddEditCardViewModel>();
             addEdit.ActiveCardAmountSpent = "5";
             addEdit.UpdateBalanceCommand.Execute(null);
 
             CardModel saved = null;
-            await Until(() => (saved = Db.GetCardModel(card.CardGuidDevice).Result)?.Balance is { } b && decimal.Parse(b) == 20m);
+            await TestApp.Until(() => (saved = Db.GetCardModel(card.CardGuidDevice).Result)?.Balance is { } b && decimal.Parse(b) == 20m);
             saved.DeserializeToBalanceHistoryList();
             Assert.Equal(5m, Assert.Single(saved.BalanceHistoryList).TransactionAmount);
         }
@@ -80,7 +64,7 @@ namespace CardManager.Tests
 
             Display.CopyBarcodeCommand.Execute(null);
 
-            await Until(() => Clipboard.GetTextAsync().Result == "123456789012");
+            await TestApp.Until(() => Clipboard.GetTextAsync().Result == "123456789012");
         }
 
         [Fact]
@@ -95,14 +79,14 @@ namespace CardManager.Tests
             }
 
             Display.FindAddressCommand.Execute(null);
-            await Until(() => TestApp.CurrentPage is CardManager.Views.Maps.MerchantMap);
+            await TestApp.Until(() => TestApp.CurrentPage is CardManager.Views.Maps.MerchantMap);
             var map = CoreDependencyService.GetViewModel<MerchantMapViewModel>();
             map.Street = "Main St";
             map.City = "Springfield";
             map.SaveAddressCommand.Execute(null);
 
             CardMerchantInfo info = null;
-            await Until(() => (info = Db.GetCardsMerchantInfoByQueryAsync(x => x.CardMerchantInfoGuid == map.CurrentCardMerchantInfo.CardMerchantInfoGuid, false)
+            await TestApp.Until(() => (info = Db.GetCardsMerchantInfoByQueryAsync(x => x.CardMerchantInfoGuid == map.CurrentCardMerchantInfo.CardMerchantInfoGuid, false)
                 .Result?.FirstOrDefault())?.MerchantLocationsManual != null);
             Assert.Equal("Springfield", info.City);
             Assert.Contains("40.1", info.MerchantLocationsManual);
@@ -114,7 +98,7 @@ namespace CardManager.Tests
         {
             CoreDependencyService.GetViewModel<MasterDetailViewModel>().PushFAQPageCommand.Execute(null);
 
-            await Until(() => TestApp.CurrentPage is CardManager.Views.OnBoarding.FAQPage);
+            await TestApp.Until(() => TestApp.CurrentPage is CardManager.Views.OnBoarding.FAQPage);
             var faq = (FAQViewModel)TestApp.CurrentPage.BindingContext;
             Assert.NotEmpty(faq.Questions);
             Assert.All(faq.Questions, q => Assert.False(string.IsNullOrWhiteSpace(q.Question)));

@@ -26,34 +26,19 @@ namespace CardManager.Tests
 
         public async Task InitializeAsync()
         {
-            home = await TestApp.NewHomeAsync();
-            Xamarin.Essentials.Preferences.Set("AcceptedEULA", true);
-            await TestApp.StartAsync();
-            AppData.LoadBarCodeEnums();
-            await SystemServices.FilterCardsAsync(AvailableCardsFilterEnum.ShowActiveOnly);
+            home = await TestApp.StartOnCardListAsync();
         }
 
         public Task DisposeAsync() => Task.CompletedTask;
 
-        static async Task Until(Func<bool> done)
-        {
-            for (var i = 0; i < 200 && !done(); i++)
-                await Task.Delay(50);
-            Assert.True(done());
-        }
 
         // A new store card filled in on the add page and saved with its Save button.
         static async Task<CardModel> AddCardAsync(string merchant)
         {
-            var addEdit = CoreDependencyService.GetViewModel<AddEditCardViewModel>();
-            addEdit.SetArgs(new AddEditCardArgs(SourceEnum.CardsPage, false, null,
-                new CardModel { PassTypeId = (int)PassType.StoreCardOriginal, CardTypeId = (int)Category.Loyalty }));
-            addEdit.ActiveCardMerchant = merchant;
-            addEdit.ActiveCardCardNumber = "123456789012";
-            addEdit.SaveCardCommand.Execute(null);
+            var card = await TestApp.AddCardAsync(merchant);
             // The save ends by opening the list filtered to the card's category.
-            await Until(() => Cards.CardTypeFilter == (int)Category.Loyalty && Cards.AvailableCardsDisplay.Any(c => c.Merchant == merchant));
-            return Db.AvailableCards.Single(c => c.Merchant == merchant);
+            await TestApp.Until(() => Cards.CardTypeFilter == (int)Category.Loyalty && Cards.AvailableCardsDisplay.Any(c => c.Merchant == merchant));
+            return card;
         }
 
         [Fact]
@@ -71,12 +56,12 @@ namespace CardManager.Tests
             var card = await AddCardAsync("Book Barn");
 
             Cards.PrimaryMenuCommand.Execute(card);
-            await Until(() => Db.AvailableCards.All(c => c.Merchant != "Book Barn"));
+            await TestApp.Until(() => Db.AvailableCards.All(c => c.Merchant != "Book Barn"));
             Assert.True((await Db.GetCardModel(card.CardGuidDevice)).IsCompleted);
 
             await SystemServices.FilterCardsAsync(AvailableCardsFilterEnum.ShowCompletedOnly);
             Cards.PrimaryMenuCommand.Execute(Db.AvailableCards.Single(c => c.Merchant == "Book Barn"));
-            await Until(() => Db.AvailableCards.All(c => c.Merchant != "Book Barn"));
+            await TestApp.Until(() => Db.AvailableCards.All(c => c.Merchant != "Book Barn"));
             Assert.False((await Db.GetCardModel(card.CardGuidDevice)).IsCompleted);
 
             await SystemServices.FilterCardsAsync(AvailableCardsFilterEnum.ShowActiveOnly);
@@ -91,7 +76,7 @@ namespace CardManager.Tests
             Dialogs.Enqueue(AppResources.Delete);
             Cards.DeleteCommand.Execute(card);
 
-            await Until(() => Db.AvailableCards.All(c => c.Merchant != "Shoe Shed"));
+            await TestApp.Until(() => Db.AvailableCards.All(c => c.Merchant != "Shoe Shed"));
             Assert.Null(await Db.GetCardModel(card.CardGuidDevice));
         }
 
@@ -103,7 +88,7 @@ namespace CardManager.Tests
             Cards.DisplaySelectedCardCommand.Execute(new ItemTappedEventArgs(card));
 
             var display = CoreDependencyService.GetViewModel<DisplayCardViewModel>();
-            await Until(() => display.DisplayedCard.Merchant == "Tea House");
+            await TestApp.Until(() => display.DisplayedCard.Merchant == "Tea House");
             Assert.Equal("123456789012", display.DisplayedCard.CardNumber);
             Assert.IsType<CardManager.Views.Cards.DisplayPages.DisplayCardPage>(HeadlessPlatform.CurrentPage(Application.Current));
         }

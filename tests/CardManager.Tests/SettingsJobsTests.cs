@@ -31,25 +31,19 @@ namespace CardManager.Tests
             return Task.CompletedTask;
         }
 
-        static async Task Until(Func<bool> done)
-        {
-            for (var i = 0; i < 200 && !done(); i++)
-                await Task.Delay(50);
-            Assert.True(done());
-        }
 
         [Fact]
         public async Task RenamedCategoryIsSaved()
         {
             var vm = CoreDependencyService.GetViewModel<EditCategoriesViewModel>();
             vm.OnAppearing();
-            await Until(() => vm.AvailableCardTypes.Any());
+            await TestApp.Until(() => vm.AvailableCardTypes.Any());
             var type = vm.AvailableCardTypes.First();
             type.CardTypeName = "Gym Passes";
 
             vm.SaveCardTypesCommand.Execute(null);
 
-            await Until(() => Db.CardTypes.Any(t => t.CardTypeGuid == type.CardTypeGuid && t.CardTypeName == "Gym Passes"));
+            await TestApp.Until(() => Db.CardTypes.Any(t => t.CardTypeGuid == type.CardTypeGuid && t.CardTypeName == "Gym Passes"));
             Assert.Contains(await Db.GetAllCardTypes(), t => t.CardTypeGuid == type.CardTypeGuid && t.CardTypeName == "Gym Passes");
         }
 
@@ -61,7 +55,7 @@ namespace CardManager.Tests
 
             var shown = Acr.UserDialogs.UserDialogs.Shown.Count;
             vm.PurchaseItemCommand.Execute(removeAds);
-            await Until(() => !PurchasesService.Instance.IsPurchasing && !vm.IsLoadingOverlay);
+            await TestApp.Until(() => !PurchasesService.Instance.IsPurchasing && !vm.IsLoadingOverlay);
             // Only a cancelled purchase ends without an alert or toast (the others show one after 500 ms).
             await Task.Delay(1000);
             Assert.Equal(shown, Acr.UserDialogs.UserDialogs.Shown.Count);
@@ -70,7 +64,7 @@ namespace CardManager.Tests
 
             CrossInAppBilling.RecordPurchaseForTest("remove_ads");
             vm.PurchaseItemCommand.Execute(removeAds);
-            await Until(() => Db.RemoveAdsPurchased && !vm.IsLoadingOverlay);
+            await TestApp.Until(() => Db.RemoveAdsPurchased && !vm.IsLoadingOverlay);
             Assert.True(PurchasesService.Instance.HasProVersion());
         }
 
@@ -81,7 +75,7 @@ namespace CardManager.Tests
 
             vm.ToggleLockCommand.Execute(null);
 
-            await Until(() => TestApp.CurrentPage is PurchasesPage);
+            await TestApp.Until(() => TestApp.CurrentPage is PurchasesPage);
             Assert.False(AppSecureStorage.Instance.IsBioMetricAuthEnabled);
         }
     }

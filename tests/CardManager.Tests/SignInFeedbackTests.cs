@@ -30,12 +30,6 @@ namespace CardManager.Tests
 
         public Task DisposeAsync() => Task.CompletedTask;
 
-        static async Task Until(Func<bool> done)
-        {
-            for (var i = 0; i < 200 && !done(); i++)
-                await Task.Delay(50);
-            Assert.True(done());
-        }
 
         AzureLoginPage ShowLoginPage()
         {
@@ -51,7 +45,7 @@ namespace CardManager.Tests
 
             page.VM.ContinueNoSigninCommand.Execute(null);
 
-            await Until(() => app.MainPage is AppShell);
+            await TestApp.Until(() => app.MainPage is AppShell);
             Assert.Equal(BackupStrategyEnum.NoBackup, Db.CurrentBackupStrategy);
             Assert.True(AppData.AppHistory.AcceptedEULA);
         }
@@ -64,7 +58,7 @@ namespace CardManager.Tests
             page.VM.LoginCommand.Execute(null);
 
             // MSAL's interactive sign-in can't run here, so B2C reports the sign-in unsuccessful.
-            await Until(() => UserDialogs.Shown.Any(d => d.Title == AppResources.UnableToLoginTitle));
+            await TestApp.Until(() => UserDialogs.Shown.Any(d => d.Title == AppResources.UnableToLoginTitle));
             Assert.Equal(SignInStatusEnum.UnsuccessfulSignIn, UserContext.User.SignInStatus);
             Assert.False(page.VM.HideLoginObjects);
             Assert.Same(page, app.MainPage);
@@ -81,7 +75,7 @@ namespace CardManager.Tests
 
             feedback.SendFeedbackCommand.Execute(null);
 
-            await Until(() => HeadlessPlatform.CurrentPage(app) is ConfirmationPage);
+            await TestApp.Until(() => HeadlessPlatform.CurrentPage(app) is ConfirmationPage);
             var kept = await Db.Connection.Table<FeedbackModel>().ToListAsync();
             Assert.Equal(4, kept.Single().Rating);
             Assert.Equal("More card colours, please", kept.Single().Comments);

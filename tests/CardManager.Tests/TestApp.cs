@@ -7,8 +7,13 @@ using System.Threading.Tasks;
 using CardManager.Config;
 using CardManager.Database;
 using CardManager.Headless;
+using CardManager.Models;
+using CardManager.ViewModels;
 using CardManager.Services;
 using Xamarin.Forms;
+using Xamarin.Forms.CommonCore;
+using Xunit;
+using static Cm.Common.CardServices;
 
 namespace CardManager.Tests
 {
@@ -65,6 +70,38 @@ namespace CardManager.Tests
             Environment.SetEnvironmentVariable("CARDMANAGER_API_URL", url);
             AppData.ApiService = null;
             typeof(RestService).GetField("_restClientBaseUrl", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+        }
+
+        /// <summary>A new data folder whose terms are accepted, the app started on it and its active cards listed.</summary>
+        public static async Task<string> StartOnCardListAsync()
+        {
+            var home = await NewHomeAsync();
+            Xamarin.Essentials.Preferences.Set("AcceptedEULA", true);
+            await StartAsync();
+            AppData.LoadBarCodeEnums();
+            await SystemServices.FilterCardsAsync(AvailableCardsFilterEnum.ShowActiveOnly);
+            return home;
+        }
+
+        /// <summary>A new store card filled in on the add page and saved with its Save button.</summary>
+        public static async Task<CardModel> AddCardAsync(string merchant, Category category = Category.Loyalty, string balance = null)
+        {
+            var addEdit = CoreDependencyService.GetViewModel<AddEditCardViewModel>();
+            addEdit.SetArgs(new AddEditCardArgs(SourceEnum.CardsPage, false, null,
+                new CardModel { PassTypeId = (int)PassType.StoreCardOriginal, CardTypeId = (int)category, Balance = balance }));
+            addEdit.ActiveCardMerchant = merchant;
+            addEdit.ActiveCardCardNumber = "123456789012";
+            addEdit.SaveCardCommand.Execute(null);
+            await Until(() => DbManager.Instance.AvailableCards.Any(c => c.Merchant == merchant));
+            return DbManager.Instance.AvailableCards.Single(c => c.Merchant == merchant);
+        }
+
+        /// <summary>Waits up to 10 s for what the app does in the background.</summary>
+        public static async Task Until(Func<bool> done)
+        {
+            for (var i = 0; i < 200 && !done(); i++)
+                await Task.Delay(50);
+            Assert.True(done());
         }
 
         public static Page CurrentPage => HeadlessPlatform.CurrentPage(Application.Current);

@@ -97,12 +97,6 @@ namespace CardManager.Tests
 
         public Task DisposeAsync() => Task.CompletedTask;
 
-        static async Task Until(Func<bool> done)
-        {
-            for (var i = 0; i < 200 && !done(); i++)
-                await Task.Delay(50);
-            Assert.True(done());
-        }
 
         [Fact]
         public async Task StartWithoutAnAccountFetchesTheCardUrls()
@@ -116,7 +110,7 @@ namespace CardManager.Tests
 
             page.VM.ContinueNoSigninCommand.Execute(null);
 
-            await Until(() => Db.CardUrls.Count == 3 && Db.MerchanIdGroupId.Count == 3);
+            await TestApp.Until(() => Db.CardUrls.Count == 3 && Db.MerchanIdGroupId.Count == 3);
             Assert.Contains(Db.CardUrls, u => u.UrlString == "https://order.contoso-coffee.example/" && u.MerchantGroupId == 2);
             Assert.Equal(3, await Db.Connection.Table<CardUrlsModel>().CountAsync());
             Assert.Equal(3, await Db.Connection.Table<MerchanIdGroupId>().CountAsync());
@@ -136,7 +130,7 @@ namespace CardManager.Tests
 
             addEdit.SaveCardCommand.Execute(null);
 
-            await Until(() => addEdit.CardRules?.CardRulesId == 1 && Db.AvailableCards.Any(c => c.Merchant == "Northwind Grocers"));
+            await TestApp.Until(() => addEdit.CardRules?.CardRulesId == 1 && Db.AvailableCards.Any(c => c.Merchant == "Northwind Grocers"));
             Assert.Equal(101, addEdit.CardRules.MerchantId);
             Assert.Contains(Db.CardRules, r => r.CardRulesId == 1 && r.BarcodeLength == 13);
             Assert.Equal(1, await Db.Connection.Table<CardRulesModel>().CountAsync());
@@ -156,7 +150,7 @@ namespace CardManager.Tests
 
             feedback.SendFeedbackCommand.Execute(null);
 
-            await Until(() => HeadlessPlatform.CurrentPage(app) is ConfirmationPage);
+            await TestApp.Until(() => HeadlessPlatform.CurrentPage(app) is ConfirmationPage);
             var posted = service.Store()?["Feedback"]?.AsArray().Select(f => f["Model"]).SingleOrDefault(m => (string)m["Comments"] == "Posted, not kept");
             Assert.NotNull(posted);
             Assert.Equal(5, (double)posted["Rating"]);
