@@ -20,9 +20,6 @@ namespace CardManager.Headless
     {
         static bool initialised;
 
-        /// <summary>Every alert and action sheet shown through Forms, as "title: message".</summary>
-        public static List<string> Shown { get; } = new List<string>();
-
         public static void Init()
         {
             if (initialised) return;
@@ -33,14 +30,12 @@ namespace CardManager.Headless
             PlatformDependencies.Register();
             MessagingCenter.Subscribe<Page, AlertArguments>(typeof(HeadlessPlatform), Page.AlertSignalName, (page, a) =>
             {
-                Shown.Add($"{a.Title}: {a.Message}");
                 var answer = Dialogs.Next();
                 Console.WriteLine($"[alert] {a.Title}: {a.Message} [{a.Accept}/{a.Cancel}] -> {answer ?? a.Cancel ?? "dismissed"}");
                 a.SetResult(a.Accept != null && answer == a.Accept);
             });
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(typeof(HeadlessPlatform), Page.ActionSheetSignalName, (page, a) =>
             {
-                Shown.Add($"{a.Title}: {string.Join(", ", a.Buttons ?? Enumerable.Empty<string>())}");
                 var answer = Dialogs.Next() ?? a.Cancel;
                 Console.WriteLine($"[action sheet] {a.Title}: {string.Join(" | ", a.Buttons ?? Enumerable.Empty<string>())} -> {answer}");
                 a.SetResult(answer);
