@@ -2,6 +2,7 @@
 // (platform services, device info, system resources, dialogs, the app's platform dependencies),
 // with no renderer. Tests and the start both go through Init() and StartApp().
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -209,6 +210,56 @@ namespace CardManager.Headless
         }
     }
 
+    /// <summary>
+    /// The phone's main thread: one thread that runs what is posted to it, in order, with itself as
+    /// the SynchronizationContext, so awaits on it come back to it. An exception escaping a posted
+    /// action is printed.
+    /// </summary>
+    public sealed class MainThread : SynchronizationContext
+    {
+        public static readonly MainThread Context = new MainThread();
+        readonly BlockingCollection<(SendOrPostCallback, object)> queue = new BlockingCollection<(SendOrPostCallback, object)>();
+        readonly Thread thread;
+
+        MainThread()
+        {
+            thread = new Thread(() =>
+            {
+                SetSynchronizationContext(this);
+                foreach (var (callback, state) in queue.GetConsumingEnumerable())
+                {
+                    try { callback(state); }
+                    catch (Exception ex) { Console.Error.WriteLine($"[main thread] {ex}"); }
+                }
+            }) { IsBackground = true, Name = "main" };
+            thread.Start();
+        }
+
+        public static bool IsCurrent => Thread.CurrentThread == Context.thread;
+
+        public override void Post(SendOrPostCallback d, object state) => queue.Add((d, state));
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (IsCurrent) { d(state); return; }
+            RunAsync(() => { d(state); return Task.CompletedTask; }).GetAwaiter().GetResult();
+        }
+
+        public override SynchronizationContext CreateCopy() => this;
+
+        /// <summary>Runs work on the main thread; the task ends when the work does.</summary>
+        public static Task RunAsync(Func<Task> work)
+        {
+            var done = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+            Context.Post(async _ =>
+            {
+                try { await work(); done.SetResult(true); }
+                catch (Exception ex) { done.SetException(ex); }
+            }, null);
+            return done.Task;
+        }
+    }
+
     /// <summary>The answers that the next dialogs take; shared with the Acr.UserDialogs stand-in.</summary>
     public static class Dialogs
     {
@@ -222,17 +273,13 @@ namespace CardManager.Headless
     {
         static readonly HttpClient http = new HttpClient();
 
-        public bool IsInvokeRequired => false;
+        public bool IsInvokeRequired => !MainThread.IsCurrent;
 
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
         public string RuntimePlatform => Device.Android;
 
-        public void BeginInvokeOnMainThread(Action action)
-        {
-            try { action(); }
-            catch (Exception ex) { Console.Error.WriteLine($"[main thread] {ex}"); }
-        }
+        public void BeginInvokeOnMainThread(Action action) => MainThread.Context.Post(_ => action(), null);
 
         public Ticker CreateTicker() => new HeadlessTicker();
 
@@ -279,13 +326,13 @@ namespace CardManager.Headless
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
-            timer = new Timer(_ =>
+            timer = new Timer(_ => MainThread.Context.Post(__ =>
             {
                 bool again;
                 try { again = callback(); }
                 catch (Exception ex) { Console.Error.WriteLine($"[timer] {ex}"); again = false; }
                 if (!again) timer.Dispose();
-            }, null, interval, interval);
+            }, null), null, interval, interval);
         }
 
         public void QuitApplication() => Console.WriteLine("[quit]");

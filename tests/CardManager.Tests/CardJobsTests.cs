@@ -52,7 +52,7 @@ namespace CardManager.Tests
             addEdit.UpdateBalanceCommand.Execute(null);
 
             CardModel saved = null;
-            await TestApp.Until(() => (saved = Db.GetCardModel(card.CardGuidDevice).Result)?.Balance is { } b && decimal.Parse(b) == 20m);
+            await TestApp.Until(async () => (saved = await Db.GetCardModel(card.CardGuidDevice))?.Balance is { } b && decimal.Parse(b) == 20m);
             saved.DeserializeToBalanceHistoryList();
             Assert.Equal(5m, Assert.Single(saved.BalanceHistoryList).TransactionAmount);
         }
@@ -64,7 +64,7 @@ namespace CardManager.Tests
 
             Display.CopyBarcodeCommand.Execute(null);
 
-            await TestApp.Until(() => Clipboard.GetTextAsync().Result == "123456789012");
+            await TestApp.Until(async () => await Clipboard.GetTextAsync() == "123456789012");
         }
 
         [Fact]
@@ -86,8 +86,8 @@ namespace CardManager.Tests
             map.SaveAddressCommand.Execute(null);
 
             CardMerchantInfo info = null;
-            await TestApp.Until(() => (info = Db.GetCardsMerchantInfoByQueryAsync(x => x.CardMerchantInfoGuid == map.CurrentCardMerchantInfo.CardMerchantInfoGuid, false)
-                .Result?.FirstOrDefault())?.MerchantLocationsManual != null);
+            await TestApp.Until(async () => (info = (await Db.GetCardsMerchantInfoByQueryAsync(x => x.CardMerchantInfoGuid == map.CurrentCardMerchantInfo.CardMerchantInfoGuid, false))
+                ?.FirstOrDefault())?.MerchantLocationsManual != null);
             Assert.Equal("Springfield", info.City);
             Assert.Contains("40.1", info.MerchantLocationsManual);
             lock (Geocoding.Places) Geocoding.Places.Clear();

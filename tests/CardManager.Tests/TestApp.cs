@@ -18,7 +18,8 @@ using static Cm.Common.CardServices;
 namespace CardManager.Tests
 {
     // Each test gets its own data folder (CARDMANAGER_HOME) and starts the app as the
-    // headless platform does; the database connection of the last test is closed first.
+    // headless platform does; the database connection of the last test is closed first. Tests
+    // run on the platform's main thread (AssemblyInfo.cs), as the app's code does on a phone.
     static class TestApp
     {
         // The app rethrows unobserved task errors, which ends the process as on a phone. Tests
@@ -97,11 +98,14 @@ namespace CardManager.Tests
         }
 
         /// <summary>Waits up to 10 s for what the app does in the background.</summary>
-        public static async Task Until(Func<bool> done)
+        public static Task Until(Func<bool> done) => Until(() => Task.FromResult(done()));
+
+        /// <summary>The same, for a check that awaits the app (tests run on its main thread, where blocking on it would hang).</summary>
+        public static async Task Until(Func<Task<bool>> done)
         {
-            for (var i = 0; i < 200 && !done(); i++)
+            for (var i = 0; i < 200 && !await done(); i++)
                 await Task.Delay(50);
-            Assert.True(done());
+            Assert.True(await done());
         }
 
         public static Page CurrentPage => HeadlessPlatform.CurrentPage(Application.Current);
