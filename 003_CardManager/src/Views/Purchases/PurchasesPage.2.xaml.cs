@@ -1,3 +1,4 @@
+using CardManager.CustomControls;
 using CardManager.Standard.Resx;
 using CardManager.ViewModels;
 using CardManager.Views.Purchases.Controls;
@@ -12,13 +13,6 @@ namespace CardManager.Views.Purchases
 	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class PurchasesPage : CoreAbsoluteLayoutPage<PurchasesViewModel>
 	{
-		public PurchasesPage()
-		{
-			InitializeComponent();
-			// Repeats the title already set inside InitializeComponent.
-			Title = AppResources.Purchases;
-		}
-
 		private void InitializeComponent()
 		{
 			var normalTemplate = new DataTemplate(LoadNormalTemplate);
@@ -168,6 +162,21 @@ namespace CardManager.Views.Purchases
 			{
 				Content = mainLayout
 			};
+		}
+
+		// The XAML's purchaseItemTemplate: a product row above a separator.
+		private object LoadNormalTemplate()
+		{
+			var layout = new StackLayout();
+			layout.Children.Add((View)LoadLastCellTemplate());
+			layout.Children.Add(new SeparatorBar());
+			return layout;
+		}
+
+		// The last product's row, with no separator under it (PurchasesPage.4.xaml.cs).
+		private object LoadLastCellTemplate()
+		{
+			return new ads { parentValues = new object[] { this } }.LoadDataTemplate();
 		}
 
 		private static SfButton CreateDebugButton(string commandPath, string text)

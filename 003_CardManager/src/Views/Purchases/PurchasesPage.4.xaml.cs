@@ -10,6 +10,9 @@ namespace CardManager.Views.Purchases
     {
         private sealed partial class ads
         {
+            /// <summary>The elements around the row, nearest first (the page).</summary>
+            internal object[] parentValues;
+
             /// <summary>
             /// Builds one product row: a horizontal stack with the name, info icon and wrapped
             /// description on the left and the price button on the right. It is called once per
@@ -100,9 +103,9 @@ namespace CardManager.Views.Purchases
             {
                 foreach (object parent in parentValues)
                 {
-                    // Skips providers whose Resources were never created, so reading Resources
-                    // here does not create an empty dictionary on every parent.
-                    if (parent is IResourcesProvider provider && provider.IsResourcesCreated && provider.Resources.TryGetValue(key, out object value))
+                    // Forms keeps IResourcesProvider (which says whether Resources exist) internal,
+                    // so each parent's Resources is read; the page's is set by InitializeComponent.
+                    if (parent is global::Xamarin.Forms.VisualElement element && element.Resources.TryGetValue(key, out object value))
                     {
                         return value;
                     }
