@@ -735,6 +735,11 @@ namespace CardManager.Services
 
         static void CheckAddPurchaseToList(HashSet<string> purchases, string productId)
         {
+            // Waits for the store's answer off the calling thread, which may be the main thread.
+            if (Task.Run(() => Instance.WasItemPurchased(productId)).Result == true)
+            {
+                purchases.Add(productId);
+            }
         }
     }
 }
