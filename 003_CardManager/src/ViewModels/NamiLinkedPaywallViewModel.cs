@@ -11,6 +11,7 @@ using System.ComponentModel;
 using CardManager.Models;
 using CardManager.Config;
 using CardManager.Database;
+using CardManager.Extensions;
 using CardManager.Standard.Resx;
 using CardManager.Services;
 using Cm.Common;
@@ -78,6 +79,7 @@ namespace CardManager.ViewModels
 
         private ICommand _enrollTrialNotificationCommand;
         private ICommand _resetCheckedPreviousPurchasesCommand;
+        private ICommand _sendFeedbackCommand;
 
         private bool tempToggle;
 
@@ -420,6 +422,17 @@ namespace CardManager.ViewModels
                 OnPropertyChanged();
             }
         }
+
+        public ICommand SendFeedbackCommand
+        {
+            get => _sendFeedbackCommand;
+            set
+            {
+                if (Equals(_sendFeedbackCommand, value)) return;
+                _sendFeedbackCommand = value;
+                OnPropertyChanged();
+            }
+        }
         #endregion Properties
 
         #region Constructors
@@ -465,8 +478,12 @@ namespace CardManager.ViewModels
                 await NavigateToMainPage();
             });
 
-            DisplayPurchaseInfoCommand = new CoreCommand(obj =>
+            DisplayPurchaseInfoCommand = new CoreCommand(async obj =>
             {
+                if (obj == null)
+                    return;
+                var product = (InAppBillingProductModel)obj;
+                await UserDialogs.Instance.AlertAsync(product.InfoText + Environment.NewLine + Environment.NewLine + product.SubText);
             });
 
             ResetPurchasesCommand = new CoreCommand(async obj =>
@@ -521,6 +538,12 @@ namespace CardManager.ViewModels
                 AppData.AppHistory.CheckedPreviousPurchases = false;
             });
 
+            // As the flyout's Send Feedback: the feedback page.
+            SendFeedbackCommand = new CoreCommand(async obj =>
+            {
+                await AppExtensions.PopToOrCreateAsync<FeedbackPage>();
+            });
+
             // Not awaited: the constructor returns before the store answers, and IsStoreAvailable
             // is updated later.
             CheckStoreAvailable();
@@ -540,11 +563,44 @@ namespace CardManager.ViewModels
 
         private async Task PerformPurchaseItemAsync(object obj)
         {
+            var product = (InAppBillingProductModel)obj;
+            var isSubscription = Constants.SubscriptionsUnlimitedAccess.Contains(product.ProductId);
+            IsLoadingViewVisible = true;
+            // A subscription the store already holds is not bought again; for a one-time product
+            // the service looks for a previous purchase itself.
+            var purchaseSuccess = isSubscription && await CheckRestorePurchasesAsync(isSubscription, product);
+            if (!purchaseSuccess)
+            {
+                purchaseSuccess = await PurchasesService.Instance.PerformPurchaseItemAsync(product.ProductId, Source,
+                    isSubscription ? ItemType.Subscription : ItemType.InAppPurchase, !isSubscription);
+            }
+            HandlePurchaseResult(product, purchaseSuccess, isSubscription);
         }
 
+        /// <summary>
+        /// Whether the store holds a purchase of the product; false offline or when the store
+        /// can't be asked.
+        /// </summary>
         private async Task<bool> CheckRestorePurchasesAsync(bool isSubscription, InAppBillingProduct product)
         {
-            return false;
+            if (!AppData.IsConnected)
+                return false;
+            var billing = CrossInAppBilling.Current;
+            try
+            {
+                if (!await billing.ConnectAsync())
+                    return false;
+                var purchases = await billing.GetPurchasesAsync(isSubscription ? ItemType.Subscription : ItemType.InAppPurchase);
+                return purchases?.Any(p => p.ProductId == product.ProductId) == true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+            finally
+            {
+                await billing.DisconnectAsync();
+            }
         }
 
         private void HandlePurchaseResult(InAppBillingProductModel product, bool purchaseSuccess, bool isSubscription)
@@ -639,6 +695,18 @@ namespace CardManager.ViewModels
 
         private async Task GetProducts()
         {
+            // The paywall is shown on iOS, where the store finds products by id whatever their type.
+            var products = await PurchasesService.Instance.GetInAppProductsInfo(Constants.SubscriptionsUnlimitedAccess);
+            DisplayStoreUnavailable = products?.Any() != true;
+            SetProducts(products?.Select(p => new InAppBillingProductModel
+            {
+                ProductId = p.ProductId,
+                Name = p.Name,
+                Description = p.Description,
+                LocalizedPrice = p.LocalizedPrice,
+                Duration = Constants.AnnualSubscriptionsUnlimitedAccess.Contains(p.ProductId) ? DurationEnum.Annual : DurationEnum.Monthly,
+                DisplayText = p.Name + " " + p.LocalizedPrice
+            }).ToList());
         }
 
         private void SetProducts(List<InAppBillingProductModel> inAppBillingProducts)
