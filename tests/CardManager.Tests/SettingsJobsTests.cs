@@ -7,6 +7,7 @@ using CardManager.Views.Purchases;
 using CardManager.Services;
 using CardManager.ViewModels;
 using Plugin.InAppBilling;
+using Xamarin.Forms;
 using Xamarin.Forms.CommonCore;
 using Xunit;
 
@@ -50,11 +51,13 @@ namespace CardManager.Tests
         [Fact]
         public async Task UnpaidPurchaseIsCancelledAndARecordedOneRemovesAds()
         {
+            var page = await PurchasesTests.OpenPurchasesPageAsync();
             var vm = CoreDependencyService.GetViewModel<PurchasesViewModel>();
-            var removeAds = new InAppBillingProductModel { ProductId = "remove_ads" };
+            // The page lists its rows again after each purchase, so the row's price button is found each time.
+            IButtonController RemoveAds() => PurchasesTests.PriceButtons(page).Single(b => ((InAppBillingProductModel)b.BindingContext).ProductId == "remove_ads");
 
             var shown = Acr.UserDialogs.UserDialogs.Shown.Count;
-            vm.PurchaseItemCommand.Execute(removeAds);
+            RemoveAds().SendClicked();
             await TestApp.Until(() => !PurchasesService.Instance.IsPurchasing && !vm.IsLoadingOverlay);
             // Only a cancelled purchase ends without an alert or toast (the others show one after 500 ms).
             await Task.Delay(1000);
@@ -63,7 +66,7 @@ namespace CardManager.Tests
             Assert.False(PurchasesService.Instance.HasProVersion());
 
             CrossInAppBilling.RecordPurchaseForTest("remove_ads");
-            vm.PurchaseItemCommand.Execute(removeAds);
+            RemoveAds().SendClicked();
             await TestApp.Until(() => Db.RemoveAdsPurchased && !vm.IsLoadingOverlay);
             Assert.True(PurchasesService.Instance.HasProVersion());
         }
