@@ -220,7 +220,7 @@ namespace CardManager.Headless
         public Task<FileReadModel> ReadFileAsync(string filename)
         {
             var path = PathOf(filename);
-            if (!File.Exists(path)) return Task.FromResult(new FileReadModel { Success = false });
+            if (!File.Exists(path)) return Task.FromResult(new FileReadModel { Success = true });
             return Task.FromResult(new FileReadModel
             {
                 Success = true,

@@ -8,6 +8,7 @@ using CardManager.Models;
 using CardManager.Services.FileServices;
 using CardManager.Standard.Resx;
 using CardManager.ViewModels;
+using CardManager.Views.Cards.DisplayPages.ListPages;
 using Xamarin.Forms.CommonCore;
 using Xunit;
 using static Cm.Common.CardServices;
@@ -57,6 +58,25 @@ namespace CardManager.Tests
 
             var dir = Path.Combine(Environment.GetEnvironmentVariable("DROPBOX_STANDIN_DIR") ?? Path.Combine(home, "data", "dropbox"), global::Config.CardManager.Constants.AppName);
             Assert.True(new FileInfo(Path.Combine(dir, AppData.Strings.databaseFileNameEnc)).Length > 0);
+        }
+
+        [Fact]
+        public async Task LocalRestoreBringsBackTheBackedUpCardsOnly()
+        {
+            await TestApp.AddCardAsync("Corner Grocer");
+            await TestApp.AddCardAsync("Shoe Shed");
+            await LocalFileService.Instance.GetFileBackupLocation();
+            Backup.LocalSaveCommand.Execute(null);
+            await TestApp.Until(Saved);
+            await TestApp.AddCardAsync("Book Nook");
+
+            // The local backup warning, then Continue on the overwrite warning.
+            UserDialogs.Answers.Enqueue("OK");
+            UserDialogs.Answers.Enqueue(AppResources.Continue);
+            Backup.LocalRestoreCommand.Execute(null);
+            await TestApp.Until(() => Db.AvailableCards.Count == 2 && !CoreDependencyService.GetViewModel<CardsViewModel>().IsLoadingOverlay);
+            Assert.Equal(new[] { "Corner Grocer", "Shoe Shed" }, Db.AvailableCards.Select(c => c.Merchant).OrderBy(m => m));
+            Assert.IsType<CardsPage>(TestApp.CurrentPage);
         }
     }
 }

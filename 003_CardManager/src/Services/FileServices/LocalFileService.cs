@@ -348,10 +348,10 @@ namespace CardManager.Services.FileServices
                         DateTime = creationTime
                     };
                 }
-                // On failure FileBytes and DateTime are null, so callers must check Success first.
+                // A missing file is a normal outcome: Success is true with null bytes and date.
                 return new FileReadModel()
                 {
-                    Success = false,
+                    Success = true,
                     FileBytes = null,
                     DateTime = null
                 };
