@@ -1,4 +1,5 @@
 using CardManager.Config;
+using CardManager.Extensions;
 using Syncfusion.SfRating.XForms;
 using Syncfusion.XForms.TextInputLayout;
 using Xamarin.Essentials;
@@ -97,8 +98,7 @@ namespace CardManager
 			var submitCommentsBtn = new Button
 			{
 				Text = Standard.Resx.AppResources.SendFeedback,
-				Command = VM.SendFeedbackCommand,
-				IsEnabled=false
+				Command = VM.SendFeedbackCommand
 			};
 			submitCommentsBtn.SetDynamicResource(VisualElement.StyleProperty, "buttonPrimary");
 
@@ -131,13 +131,14 @@ namespace CardManager
 
 		/// <summary>
 		/// Restores the brightness saved in AppData.PreviousBrightness, then clears Rating and
-		/// Comments so every visit starts empty.
+		/// Comments so every visit starts empty, and asks again whether an email address is saved.
 		/// </summary>
 		protected override void OnAppearing()
 		{
 			SystemServices.ChangeBrightness(AppData.PreviousBrightness);
 			VM.Rating = 0;
 			VM.Comments = string.Empty;
+			VM.CheckPriorEmailAsync().Forget();
 			SystemServices.LogNavigation(null);
 		}
 		protected override void OnDisappearing()

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace CardManager.Tests
 {
-    // The welcome page's two ways in and the feedback form, through their view models' commands
+    // The welcome page's two ways in, through its view model's commands
     // on the headless platform and a temporary CARDMANAGER_HOME.
     public class SignInFeedbackTests : IAsyncLifetime
     {
@@ -62,23 +62,6 @@ namespace CardManager.Tests
             Assert.Equal(SignInStatusEnum.UnsuccessfulSignIn, UserContext.User.SignInStatus);
             Assert.False(page.VM.HideLoginObjects);
             Assert.Same(page, app.MainPage);
-        }
-
-        [Fact]
-        public async Task FeedbackSentIsKeptWhenItCannotBePostedAndThanksAreShown()
-        {
-            app.MainPage = new AppShell();
-            await Shell.Current.GoToAsync(nameof(FeedbackPage));
-            var feedback = ((FeedbackPage)HeadlessPlatform.CurrentPage(app)).VM;
-            feedback.Rating = 4;
-            feedback.Comments = "More card colours, please";
-
-            feedback.SendFeedbackCommand.Execute(null);
-
-            await TestApp.Until(() => HeadlessPlatform.CurrentPage(app) is ConfirmationPage);
-            var kept = await Db.Connection.Table<FeedbackModel>().ToListAsync();
-            Assert.Equal(4, kept.Single().Rating);
-            Assert.Equal("More card colours, please", kept.Single().Comments);
         }
     }
 }

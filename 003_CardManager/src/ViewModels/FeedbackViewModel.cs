@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using System.Windows.Input;
 using CardManager.Extensions;
 using CardManager.Models;
@@ -22,6 +23,15 @@ namespace CardManager
         string _emailAddress;
         public string EmailAddress { get { return _emailAddress; } set { if (Equals(_emailAddress, value)) { return; } _emailAddress = value; OnPropertyChanged("EmailAddress"); } }
 
+        // True while no email address is saved: only then does the page show its email field.
+        bool _noPriorEmail = true;
+        public bool NoPriorEmail { get { return _noPriorEmail; } set { if (_noPriorEmail == value) { return; } _noPriorEmail = value; OnPropertyChanged("NoPriorEmail"); OnPropertyChanged("LabelEmail"); } }
+
+        // The prompt above the email field; with a saved address (sent in place of a blank one) none is asked for.
+        public string LabelEmail => NoPriorEmail ? AppResources.EmailNeededPrompt : string.Empty;
+
+        public async Task CheckPriorEmailAsync() => NoPriorEmail = string.IsNullOrWhiteSpace(await SystemServices.GetEmailAddress());
+
         public ICommand SendFeedbackCommand { get; }
         public ICommand GoBackCommand { get; }
 
@@ -31,7 +41,8 @@ namespace CardManager
             {
                 LoadingMessageOverlay = AppResources.SendingFeedback;
                 IsLoadingOverlay = true;
-                await Db.SendFeedback(new FeedbackModel { Rating = Rating, Comments = Comments, EmailAddress = EmailAddress });
+                // With a saved address the field is hidden, so a blank goes and SendFeedback fills in the saved one.
+                await Db.SendFeedback(new FeedbackModel { Rating = Rating, Comments = Comments, EmailAddress = NoPriorEmail ? EmailAddress : null });
                 IsLoadingOverlay = false;
                 await AppExtensions.PopToOrCreateAsync<ConfirmationPage>();
             }, null, null);
