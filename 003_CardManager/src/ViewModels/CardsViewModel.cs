@@ -297,6 +297,9 @@ namespace CardManager.ViewModels
         public bool ShouldDisplayAdsMainPage =>
             !AppData.ShouldHideBannerAds && !PurchasesService.Instance.HasProVersion() && AvailableCardsDisplay.Any();
 
+        /// <summary>Upgrade Now shows while the app is not Pro.</summary>
+        public bool IsUpgradeVisible => !PurchasesService.Instance.HasProVersion();
+
         private bool _initialAddButtonVisible;
 
         public bool InitialAddButtonVisible
@@ -533,7 +536,9 @@ namespace CardManager.ViewModels
 
         public ObservableCollection<SfSegmentItem> FilterSegments
         {
-            get => _filterSegments ??= new ObservableCollection<SfSegmentItem>();
+            // Built on first read, because at start the card types' notice comes before this view
+            // model exists.
+            get => _filterSegments ??= GenerateFilterButtons();
             set
             {
                 if (Equals(FilterSegments, value))
@@ -791,10 +796,11 @@ namespace CardManager.ViewModels
                 }
             });
 
-            // Every purchase message re-evaluates the ads property, whatever its argument.
+            // Every purchase message re-evaluates the ads and upgrade properties, whatever its argument.
             MessagingCenter.Subscribe<PurchasesService, string>(this, Constants.Purchase, (sender, arg) =>
             {
                 OnPropertyChanged(nameof(ShouldDisplayAdsMainPage));
+                OnPropertyChanged(nameof(IsUpgradeVisible));
                 AppExtensions.DebugIt($"{Constants.Purchase}: message center arg: {arg}");
             });
 
