@@ -39,6 +39,7 @@ namespace CardManager.Headless
             DependencyService.Register<ICloudDocument, CloudDocument>();
             DependencyService.Register<IPassKitService, PassKitService>();
             DependencyService.Register<IAppSettingsHelper, CardManager.Droid.Dependencies.AppSettingsInterface>();
+            DependencyService.Register<Microsoft.Identity.Client.Extensibility.ICustomWebUi, BrowserWebUi>();
         }
     }
 

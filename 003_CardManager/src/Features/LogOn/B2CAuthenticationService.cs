@@ -5,6 +5,7 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using CardManager.Config;
 using Microsoft.Identity.Client;
+using Microsoft.Identity.Client.Extensibility;
 using Xamarin.Forms;
 
 namespace CardManager.Features.LogOn
@@ -92,6 +93,7 @@ namespace CardManager.Features.LogOn
                     .WithPrompt(prompt)
                     .WithB2CAuthority(authority)
                     .WithParentActivityOrWindow(ParentWindow)
+                    .WithCustomWebUi(DependencyService.Get<ICustomWebUi>())
                     .ExecuteAsync());
             }
             // B2C answers "forgot password" with error AADB2C90118.

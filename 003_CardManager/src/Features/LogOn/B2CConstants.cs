@@ -12,7 +12,7 @@ namespace CardManager.Features.LogOn
         public static string PolicyResetPassword = "B2C_1A_PasswordReset";
         public static string[] Scopes = { "https://sampletenant.onmicrosoft.example/notes/read" };
 
-        public static string AuthorityBase = $"https://{AzureADB2CHostname}/tfp/{Tenant}/";
+        public static string AuthorityBase = $"https://{System.Environment.GetEnvironmentVariable("CARDMANAGER_B2C_HOST") ?? AzureADB2CHostname}/tfp/{Tenant}/";
         public static string AuthoritySignInOnly = $"{AuthorityBase}{PolicySignInOnly}";
         public static string AuthoritySignInSignUp = $"{AuthorityBase}{PolicySignUpSignIn}";
         public static string AuthorityEditProfile = $"{AuthorityBase}{PolicyEditProfile}";
