@@ -197,7 +197,7 @@ namespace CardManager
 
                     await B2CAuthenticationService.Instance.SignOutAsync();
 
-                    await Xamarin.Forms.CommonCore.CoreDependencyService.GetViewModel<ViewModels.AccountViewModel>(createIfNotFound: false).PerformLoginAndNavigate();
+                    await Xamarin.Forms.CommonCore.CoreDependencyService.GetViewModel<ViewModels.AccountViewModel>().PerformLoginAndNavigate();
                 });
             }
             catch (Exception ex)
