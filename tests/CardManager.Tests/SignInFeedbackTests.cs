@@ -51,20 +51,6 @@ namespace CardManager.Tests
         }
 
         [Fact]
-        public async Task LoginGoesToTheB2CServiceAndItsFailureShowsUnableToLogIn()
-        {
-            var page = ShowLoginPage();
-
-            page.VM.LoginCommand.Execute(null);
-
-            // MSAL's interactive sign-in can't run here, so B2C reports the sign-in unsuccessful.
-            await TestApp.Until(() => UserDialogs.Shown.Any(d => d.Title == AppResources.UnableToLoginTitle));
-            Assert.Equal(SignInStatusEnum.UnsuccessfulSignIn, UserContext.User.SignInStatus);
-            Assert.False(page.VM.HideLoginObjects);
-            Assert.Same(page, app.MainPage);
-        }
-
-        [Fact]
         public async Task FeedbackSentIsKeptWhenItCannotBePostedAndThanksAreShown()
         {
             app.MainPage = new AppShell();

@@ -1,0 +1,168 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using CardManager.Config;
+using CardManager.Database;
+using CardManager.Features.LogOn;
+using CardManager.Standard.Resx;
+using CardManager.Views.Cards.DisplayPages.ListPages;
+using Xamarin.Forms;
+using Xunit;
+
+namespace CardManager.Tests
+{
+    // Runs stubs/B2CSignIn with https on a free loopback port for the class, signing in User.
+    public sealed class B2CSignInFixture : IDisposable
+    {
+        // B2CConstants builds its authorities once per process, so the port is chosen as the tests load.
+        static readonly int port = FreePort();
+        readonly Process server;
+        public string User { get; } = "pat@cardmanager.example";
+        // The stand-in's id for User: sub and oid of its tokens.
+        public string UserId => new Guid(SHA256.HashData(Encoding.UTF8.GetBytes("user:" + User)).AsSpan(0, 16)).ToString();
+
+        [ModuleInitializer]
+        internal static void PointTheAppAtIt() => Environment.SetEnvironmentVariable("CARDMANAGER_B2C_HOST", $"127.0.0.1:{port}");
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var free = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return free;
+        }
+
+        public B2CSignInFixture()
+        {
+            var root = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(root.FullName, "CardManager.sln"))) root = root.Parent;
+            var config = typeof(B2CSignInFixture).Assembly.GetCustomAttribute<AssemblyConfigurationAttribute>()?.Configuration ?? "Debug";
+            var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
+                ArgumentList = { Path.Combine(root.FullName, "stubs", "B2CSignIn", "bin", config, "net10.0", "B2CSignIn.dll"), "--port", port.ToString(), "--user", User },
+            };
+            server = Process.Start(start);
+            server.OutputDataReceived += (s, e) => { };
+            server.ErrorDataReceived += (s, e) => { };
+            server.BeginOutputReadLine();
+            server.BeginErrorReadLine();
+            for (var i = 0; i < 100; i++)
+            {
+                Assert.False(server.HasExited, "B2CSignIn exited");
+                try
+                {
+                    using var c = new TcpClient();
+                    c.Connect(IPAddress.Loopback, port);
+                    return;
+                }
+                catch (SocketException) { System.Threading.Thread.Sleep(200); }
+            }
+            Dispose();
+            throw new TimeoutException("B2CSignIn did not answer on port " + port);
+        }
+
+        public void Dispose()
+        {
+            if (!server.HasExited) server.Kill(entireProcessTree: true);
+            server.WaitForExit(5000);
+            server.Dispose();
+        }
+    }
+
+    // Sign-in, server backup, log out and the forced re-login through the app's own code against
+    // the sign-in stand-in and CardService.
+    public class SignInTests : IClassFixture<CardServiceFixture>, IClassFixture<B2CSignInFixture>, IAsyncLifetime
+    {
+        readonly CardServiceFixture service;
+        readonly B2CSignInFixture signIn;
+        static DbManager Db => DbManager.Instance;
+        Application app;
+
+        public SignInTests(CardServiceFixture service, B2CSignInFixture signIn)
+        {
+            this.service = service;
+            this.signIn = signIn;
+        }
+
+        public async Task InitializeAsync()
+        {
+            await TestApp.NewHomeAsync();
+            TestApp.UseApi(service.Url);
+            // MSAL's token cache lives as long as the process: each test signs in through the browser.
+            await B2CAuthenticationService.Instance.SignOutAsync();
+        }
+
+        public Task DisposeAsync() => Task.CompletedTask;
+
+        async Task SignInThroughTheLoginPageAsync()
+        {
+            app = await TestApp.StartAsync();
+            var page = new AzureLoginPage();
+            app.MainPage = page;
+            var button = ((StackLayout)page.Content).Children.OfType<Button>().Single(b => b.Text == AppResources.ExistingLogin);
+            ((IButtonController)button).SendClicked();
+            // The spinner stops once the profile's data is loaded from the server.
+            await TestApp.Until(() => TestApp.CurrentPage is CardsPage && !page.VM.HideLoginObjects);
+        }
+
+        [Fact]
+        public async Task ExistingAccountSignsInAndOpensTheCardListUnderServerBackup()
+        {
+            await SignInThroughTheLoginPageAsync();
+
+            Assert.Equal(BackupStrategyEnum.ServerBackup, Db.CurrentBackupStrategy);
+            Assert.Equal(Guid.Parse(signIn.UserId), await SystemServices.GetB2CId());
+            Assert.Equal(signIn.User, await Xamarin.Essentials.SecureStorage.GetAsync(global::Config.CardManager.Constants.EMAILADDRESS));
+        }
+
+        [Fact]
+        public async Task ACardSavedWhileSignedInReachesTheUsersProfile()
+        {
+            await SignInThroughTheLoginPageAsync();
+
+            await TestApp.AddCardAsync("Signed-in Grocer");
+
+            await TestApp.Until(() => service.Store()?["Profiles"]?[signIn.UserId]?["CardModels"]?.AsObject()
+                .Any(c => (string)c.Value["Merchant"] == "Signed-in Grocer") == true);
+        }
+
+        [Fact]
+        public async Task LogOutFromTheFlyoutReturnsToTheLoginPage()
+        {
+            await SignInThroughTheLoginPageAsync();
+            var logOut = ((Shell)app.MainPage).Items.Single(i => i.Title == AppResources.LogOut);
+            Assert.True(Shell.GetFlyoutItemIsVisible(logOut));
+            UserDialogs.Answers.Enqueue(AppResources.LogOut);
+
+            ((IMenuItemController)logOut).Activate();
+
+            await TestApp.Until(() => TestApp.CurrentPage is AzureLoginPage);
+            Assert.False(await B2CAuthenticationService.Instance.CanGetAccount());
+            Assert.Equal(BackupStrategyEnum.NoBackup, Db.CurrentBackupStrategy);
+        }
+
+        [Fact]
+        public async Task AStartUnderServerBackupWithNoTokenAsksForLoginAndSignsInAgain()
+        {
+            Xamarin.Essentials.Preferences.Set("AcceptedEULA", true);
+            Xamarin.Essentials.Preferences.Set("CurrentBackupStrategy", (int)BackupStrategyEnum.ServerBackup);
+
+            app = await TestApp.StartAsync();
+
+            await TestApp.Until(() => UserContext.User.IsAuthenticated && TestApp.CurrentPage is CardsPage);
+            Assert.Contains(UserDialogs.Shown, d => d.Title == AppResources.LoginRequiredTitle);
+            Assert.Equal(BackupStrategyEnum.ServerBackup, Db.CurrentBackupStrategy);
+        }
+    }
+}
