@@ -15,8 +15,8 @@ using Xunit;
 
 namespace CardManager.Tests
 {
-    // The welcome page's two ways in, through its view model's commands
-    // on the headless platform and a temporary CARDMANAGER_HOME.
+    // The welcome page's way in without an account, through its view model's command
+    // on the headless platform and a temporary CARDMANAGER_HOME (sign-in: SignInTests).
     public class SignInFeedbackTests : IAsyncLifetime
     {
         static DbManager Db => DbManager.Instance;
@@ -50,18 +50,5 @@ namespace CardManager.Tests
             Assert.True(AppData.AppHistory.AcceptedEULA);
         }
 
-        [Fact]
-        public async Task LoginGoesToTheB2CServiceAndItsFailureShowsUnableToLogIn()
-        {
-            var page = ShowLoginPage();
-
-            page.VM.LoginCommand.Execute(null);
-
-            // MSAL's interactive sign-in can't run here, so B2C reports the sign-in unsuccessful.
-            await TestApp.Until(() => UserDialogs.Shown.Any(d => d.Title == AppResources.UnableToLoginTitle));
-            Assert.Equal(SignInStatusEnum.UnsuccessfulSignIn, UserContext.User.SignInStatus);
-            Assert.False(page.VM.HideLoginObjects);
-            Assert.Same(page, app.MainPage);
-        }
     }
 }
