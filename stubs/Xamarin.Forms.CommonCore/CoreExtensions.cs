@@ -25,8 +25,9 @@ namespace Xamarin.Forms.CommonCore
         public static T ToEnum<T>(this string value) where T : struct =>
             Enum.TryParse(value, true, out T result) ? result : default;
 
-        // Fluent forms for views built in code: each returns the view it was called on.
-        public static T SetBinding<T>(this T self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.Default, IValueConverter converter = null, string stringFormat = null) where T : BindableObject
+        // Fluent forms for views built in code: each returns the view it was called on. A binding is
+        // two-way unless the caller asks otherwise (the app passes OneWay for display-only ones).
+        public static T SetBinding<T>(this T self, BindableProperty targetProperty, string path, BindingMode mode = BindingMode.TwoWay, IValueConverter converter = null, string stringFormat = null) where T : BindableObject
         {
             BindableObjectExtensions.SetBinding(self, targetProperty, path, mode, converter, stringFormat);
             return self;

@@ -16,6 +16,7 @@ namespace CardManager.CustomControls
             BindableProperty.Create(nameof(NullableDate),
                 typeof(DateTime?),
                 typeof(NullableDatePicker),
+                defaultBindingMode: BindingMode.TwoWay,
                 propertyChanged: (bindable, oldValue, newValue) => ((NullableDatePicker)bindable).UpdateDate());
 
         public DateTime? NullableDate
