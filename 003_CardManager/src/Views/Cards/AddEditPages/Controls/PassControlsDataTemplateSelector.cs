@@ -146,6 +146,7 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
         public DataTemplate TimePickerControl => _timePickerControl ??= new DataTemplate(() =>
         {
             var tp = new NullableTimePicker {WidthRequest = _controlWidth, Style = (Style)Application.Current.Resources["timePickerStyle"] };
+            tp.SetBinding(NullableTimePicker.NullableTimeProperty, nameof(ExtendedPassField.AttributedValue), BindingMode.TwoWay, new Converters.TimeSpanStringConverter());
             tp.SetBinding(VisualElement.IsEnabledProperty, CreateReadOnlyBinding());
             var sfTextInputLayout = new Syncfusion.XForms.TextInputLayout.SfTextInputLayout()
             {
