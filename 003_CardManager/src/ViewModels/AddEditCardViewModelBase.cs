@@ -525,9 +525,9 @@ namespace CardManager.ViewModels
             }
 
             SelectedCardType = newCategory;
-            // Only the guid is written here; CompleteSaveCardAsync later rewrites CardTypeGuid
-            // from CardTypeId, so a category picked here does not outlast a save.
             ActiveCard.CardTypeGuid = SelectedCardType.CardTypeGuid;
+            // CompleteSaveCardAsync derives the guid from CardTypeId (the segment index, Order - 1).
+            ActiveCard.CardTypeId = SelectedCardType.Order - 1;
         }
 
         private void Current_RequestedThemeChanged(object sender, AppThemeChangedEventArgs e)
