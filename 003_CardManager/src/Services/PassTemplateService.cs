@@ -337,8 +337,8 @@ namespace CardManager.Services
                 )
             };
 
-            // Only the card is returned here; the field list built above is never assigned to
-            // card.PassFields.
+            card.PassFields = fields.ToObservable();
+
             return card;
         }
 
