@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -83,15 +84,18 @@ namespace CardManager.Tests
             return home;
         }
 
-        /// <summary>A new store card filled in on the add page and saved with its Save button.</summary>
+        /// <summary>A new store card filled in on the add page (its entries' Text) and saved with its Save button.</summary>
         public static async Task<CardModel> AddCardAsync(string merchant, Category category = Category.Loyalty, string balance = null)
         {
-            var addEdit = CoreDependencyService.GetViewModel<AddEditCardViewModel>();
-            addEdit.SetArgs(new AddEditCardArgs(SourceEnum.CardsPage, false, null,
-                new CardModel { PassTypeId = (int)PassType.StoreCardOriginal, CardTypeId = (int)category, Balance = balance }));
-            addEdit.ActiveCardMerchant = merchant;
-            addEdit.ActiveCardCardNumber = "123456789012";
-            addEdit.SaveCardCommand.Execute(null);
+            await Navigator.NavigateToAddEditPage(SourceEnum.CardsPage, false, null,
+                new CardModel { PassTypeId = (int)PassType.StoreCardOriginal, CardTypeId = (int)category, Balance = balance });
+            await Until(() => CurrentPage is Views.Cards.AddEditCardPage);
+            IEnumerable<Element> Tree(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Tree));
+            var views = Tree(CurrentPage).ToList();
+            // The fields' TabIndex: 1 merchant, 2 card number.
+            views.OfType<Entry>().First(e => e.TabIndex == 1).Text = merchant;
+            views.OfType<Entry>().First(e => e.TabIndex == 2).Text = "123456789012";
+            ((IButtonController)views.OfType<Button>().First(b => b.AutomationId == "btnSave")).SendClicked();
             await Until(() => DbManager.Instance.AvailableCards.Any(c => c.Merchant == merchant));
             return DbManager.Instance.AvailableCards.Single(c => c.Merchant == merchant);
         }
