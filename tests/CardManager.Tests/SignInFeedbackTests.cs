@@ -49,6 +49,5 @@ namespace CardManager.Tests
             Assert.Equal(BackupStrategyEnum.NoBackup, Db.CurrentBackupStrategy);
             Assert.True(AppData.AppHistory.AcceptedEULA);
         }
-
     }
 }
