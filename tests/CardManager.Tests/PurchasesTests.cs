@@ -73,7 +73,7 @@ namespace CardManager.Tests
             await TestApp.StartOnCardListAsync();
             Acr.UserDialogs.UserDialogs.Answers.Enqueue("true");
 
-            TapFlyout(AppResources.BiometricAutoLockMenu);
+            TapFlyout(string.Format(AppResources.BiometricAutoLockMenu, ""));
 
             await TestApp.Until(() => AppSecureStorage.Instance.IsBioMetricAuthEnabled);
             Assert.Contains(Constants.RemoveAdsProductId, AppSecureStorage.Instance.OneTimePurchases);
