@@ -2,6 +2,7 @@
 // (platform services, device info, system resources, dialogs, the app's platform dependencies),
 // with no renderer. Tests and the start both go through Init() and StartApp().
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -165,7 +166,10 @@ namespace CardManager.Headless
             }
         }
 
-        /// <summary>The page's type, title and the texts of its labels, buttons and entries.</summary>
+        /// <summary>
+        /// The page's type, title and the texts of its labels, buttons and inputs; its lists (first
+        /// ten items), switches and selections; and the x:Name of named controls without text.
+        /// </summary>
         public static string Describe(Page page)
         {
             if (page == null) return "(no page)";
@@ -174,9 +178,9 @@ namespace CardManager.Headless
             if (!string.IsNullOrEmpty(page.Title)) sb.AppendLine($"Title: {page.Title}");
             foreach (var item in page.ToolbarItems)
                 if (!string.IsNullOrEmpty(item.Text)) sb.AppendLine($"  toolbar: {item.Text}");
-            foreach (var element in Descendants(page))
+                else if (item.StyleId != null) sb.AppendLine($"  toolbar: [{item.StyleId}]");
+            foreach (var element in UserInput.Shown(page))
             {
-                if (element is VisualElement v && !v.IsVisible) continue;
                 switch (element)
                 {
                     case Label l when !string.IsNullOrEmpty(l.Text ?? l.FormattedText?.ToString()):
@@ -184,12 +188,30 @@ namespace CardManager.Headless
                     case Button b when !string.IsNullOrEmpty(b.Text):
                         sb.AppendLine($"  button: {b.Text}"); break;
                     case Entry e:
-                        sb.AppendLine($"  entry: {e.Text ?? ""} ({e.Placeholder})"); break;
+                        sb.AppendLine($"  entry: {e.Text ?? ""} ({e.Placeholder ?? UserInput.Hint(e)})"); break;
                     case Editor ed:
-                        sb.AppendLine($"  editor: {ed.Text ?? ""} ({ed.Placeholder})"); break;
+                        sb.AppendLine($"  editor: {ed.Text ?? ""} ({ed.Placeholder ?? UserInput.Hint(ed)})"); break;
+                    case SearchBar sbar:
+                        sb.AppendLine($"  search: {sbar.Text ?? ""} ({sbar.Placeholder})"); break;
+                    case Switch sw:
+                        sb.AppendLine($"  switch{Named(sw)}: {(sw.IsToggled ? "on" : "off")}"); break;
+                    case Picker p:
+                        sb.AppendLine($"  picker{Named(p)}: {p.SelectedIndex} {p.SelectedItem}".TrimEnd()); break;
+                    case View v when UserInput.SelectedIndexProperty(v) is BindableProperty index:
+                        var selected = (v.GetType().GetProperty("ItemsSource")?.GetValue(v) as IEnumerable)?.Cast<object>().ElementAtOrDefault((int)v.GetValue(index));
+                        var text = selected == null ? "" : UserInput.ItemText(selected);
+                        sb.AppendLine($"  {v.GetType().Name}{Named(v)}: {v.GetValue(index)} {(text == selected?.GetType().FullName ? "" : text)}".TrimEnd()); break;
+                    case View v when v is ListView || v is ItemsView:
+                        var items = UserInput.Items(v);
+                        sb.AppendLine($"  list{Named(v)}: {items.Count} items");
+                        foreach (var i in items.Take(10)) sb.AppendLine($"    item: {UserInput.ItemText(i)}");
+                        break;
+                    case View v when v.StyleId != null && !(v is Layout || v is ContentView || v is BoxView):
+                        sb.AppendLine($"  [{v.StyleId}] ({v.GetType().Name})"); break;
                 }
             }
             return sb.ToString().TrimEnd();
+            string Named(Element e) => e.StyleId == null ? "" : " " + e.StyleId;
         }
 
         /// <summary>Every element under the root, depth first, in order.</summary>
@@ -206,6 +228,27 @@ namespace CardManager.Headless
         {
             if (e is IElementController c) return c.LogicalChildren.ToList();
             return Enumerable.Empty<Element>();
+        }
+
+        /// <summary>
+        /// Waits until the app settles after a line of input: the shown page and the database's
+        /// card count unchanged for 300 ms, or 5 s at most.
+        /// </summary>
+        public static async Task SettleAsync()
+        {
+            var until = DateTime.UtcNow.AddSeconds(5);
+            var last = (page: (Page)null, cards: -1);
+            var stableSince = DateTime.UtcNow;
+            while (DateTime.UtcNow < until)
+            {
+                int cards;
+                try { cards = await CardManager.Database.DbManager.Instance.Connection.ExecuteScalarAsync<int>("SELECT count(*) FROM CardModel"); }
+                catch (Exception) { cards = -1; }
+                var now = (page: CurrentPage(Application.Current), cards);
+                if (now != last) { last = now; stableSince = DateTime.UtcNow; }
+                else if (DateTime.UtcNow - stableSince >= TimeSpan.FromMilliseconds(300)) return;
+                await Task.Delay(50);
+            }
         }
     }
 

@@ -1,7 +1,7 @@
 // The start: stands in for the phone's head project. It initialises Forms on the headless
 // platform, creates the real App, sends it start, waits for the database and prints the page shown.
-// Lines read afterwards: "answer <text>" queues the answer of the next dialog, "show" prints the
-// page again; the program ends with its input.
+// Then each line read is the user's input (UserInput: tap, type, item, pick, flyout, tab, back,
+// show, answer), and the app settles before the next; the program ends with its input.
 using System;
 using CardManager.Headless;
 
@@ -12,8 +12,6 @@ Console.WriteLine(HeadlessPlatform.Describe(HeadlessPlatform.CurrentPage(app)));
 string line;
 while ((line = Console.ReadLine()) != null)
 {
-    if (line.StartsWith("answer "))
-        Dialogs.Enqueue(line.Substring(7));
-    else if (line.Trim() == "show")
-        Console.WriteLine(HeadlessPlatform.Describe(HeadlessPlatform.CurrentPage(app)));
+    await UserInput.HandleAsync(app, line);
+    await HeadlessPlatform.SettleAsync();
 }

@@ -1,0 +1,201 @@
+// The user's input at the start: each line acts on the page shown through the members a renderer
+// uses (no view model is called) and prints what it did. See README, "Start".
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace CardManager.Headless
+{
+    public static class UserInput
+    {
+        public static async Task HandleAsync(Application app, string line)
+        {
+            line = line.Trim();
+            var space = line.IndexOf(' ');
+            var verb = space < 0 ? line : line.Substring(0, space);
+            var arg = space < 0 ? "" : line.Substring(space + 1).Trim();
+            var page = HeadlessPlatform.CurrentPage(app);
+            switch (verb)
+            {
+                case "answer": Dialogs.Enqueue(arg); break;
+                case "show": Console.WriteLine(HeadlessPlatform.Describe(page)); break;
+                case "tap": Console.WriteLine(Tap(page, arg)); break;
+                case "type": Console.WriteLine(Type(page, arg)); break;
+                case "item": Console.WriteLine(Item(page, arg)); break;
+                case "pick": Console.WriteLine(Pick(page, arg)); break;
+                case "flyout": Console.WriteLine(Flyout(app, arg)); break;
+                case "tab": Console.WriteLine(Tab(app, arg)); break;
+                case "back": Console.WriteLine(await BackAsync(app)); break;
+                case "": break;
+                default: Console.WriteLine($"unknown line: {line} (answer, show, tap, type, item, pick, flyout, tab, back)"); break;
+            }
+        }
+
+        static string Tap(Page page, string text)
+        {
+            foreach (var item in page.ToolbarItems)
+                if (item.IsEnabled && (item.Text == text || item.StyleId == text))
+                {
+                    ((IMenuItemController)item).Activate();
+                    return $"tapped toolbar item: {text}";
+                }
+            var shown = Shown(page).ToList();
+            foreach (var element in shown)
+                switch (element)
+                {
+                    case Button b when b.IsEnabled && (b.Text == text || b.StyleId == text):
+                        ((IButtonController)b).SendClicked();
+                        return $"tapped button: {text}";
+                    case ImageButton ib when ib.IsEnabled && ib.StyleId == text:
+                        ((IButtonController)ib).SendClicked();
+                        return $"tapped image button: {text}";
+                    case MenuItem m when m.IsEnabled && (m.Text == text || m.StyleId == text):
+                        ((IMenuItemController)m).Activate();
+                        return $"tapped menu item: {text}";
+                }
+            foreach (var label in shown.OfType<Label>())
+            {
+                var span = label.FormattedText?.Spans.FirstOrDefault(s => s.Text == text && TapOf(s) != null);
+                if (span != null)
+                {
+                    TapOf(span).SendTapped(label);
+                    return $"tapped text: {text}";
+                }
+                if (label.Text != text && label.FormattedText?.ToString() != text && label.FormattedText?.Spans.Any(s => s.Text == text) != true) continue;
+                for (Element e = label; e != null && e != page; e = e.Parent)
+                    if (e is View v && TapOf(v) is TapGestureRecognizer tap)
+                    {
+                        tap.SendTapped(v);
+                        return $"tapped text: {text}";
+                    }
+            }
+            return $"nothing to tap: {text}";
+        }
+
+        static TapGestureRecognizer TapOf(IGestureRecognizers e) => e.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
+
+        static string Type(Page page, string arg)
+        {
+            var eq = arg.IndexOf('=');
+            if (eq < 0) return "type <field> = <text>";
+            var field = arg.Substring(0, eq).Trim();
+            var text = arg.Substring(eq + 1).Trim();
+            var inputs = Shown(page).OfType<InputView>().Where(i => i is Entry || i is Editor || i is SearchBar).ToList();
+            var input = field.StartsWith("#") && int.TryParse(field.Substring(1), out var n)
+                ? inputs.ElementAtOrDefault(n - 1)
+                : inputs.FirstOrDefault(i => Placeholder(i) == field || i.StyleId == field || Hint(i) == field);
+            if (input == null) return $"nothing to type in: {field}";
+            var property = input is Entry ? Entry.TextProperty : input is Editor ? Editor.TextProperty : SearchBar.TextProperty;
+            ((IElementController)input).SetValueFromRenderer(property, text);
+            if (input is Entry entry) ((IEntryController)entry).SendCompleted();
+            return $"typed in {field}: {text}";
+        }
+
+        static string Placeholder(InputView i) => (i as Entry)?.Placeholder ?? (i as Editor)?.Placeholder ?? (i as SearchBar)?.Placeholder;
+
+        /// <summary>The hint of the input layout around an input.</summary>
+        internal static string Hint(Element e)
+        {
+            for (; e != null; e = e.Parent)
+                if (e.GetType().GetProperty("Hint")?.GetValue(e) is string hint) return hint;
+            return null;
+        }
+
+        static string Item(Page page, string text)
+        {
+            foreach (var list in Shown(page).Where(e => e is ListView || e is ItemsView).Cast<View>())
+            {
+                var items = Items(list);
+                var index = items.FindIndex(i => ItemText(i).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+                if (index < 0) continue;
+                switch (list)
+                {
+                    case Syncfusion.ListView.XForms.SfListView sf: sf.RaiseItemTapped(items[index]); break;
+                    case ListView lv: lv.NotifyRowTapped(index, cell: null); break;
+                    case SelectableItemsView cv: cv.SelectedItem = items[index]; break;
+                    default: continue;
+                }
+                return $"tapped item: {ItemText(items[index])}";
+            }
+            return $"nothing to tap: {text}";
+        }
+
+        internal static List<object> Items(View list) =>
+            ((list as ListView)?.ItemsSource ?? (list as ItemsView)?.ItemsSource)?.Cast<object>().ToList() ?? new List<object>();
+
+        /// <summary>An item's merchant, title, name, description or text, else the item itself as text.</summary>
+        internal static string ItemText(object item)
+        {
+            foreach (var name in new[] { "Merchant", "Title", "Name", "Description", "Text" })
+                if ((item?.GetType().GetProperty(name) ?? item?.GetType().GetProperties().FirstOrDefault(p => p.Name.EndsWith(name)))?.GetValue(item) is string s && s != "")
+                    return s;
+            return item?.ToString() ?? "";
+        }
+
+        static string Pick(Page page, string arg)
+        {
+            var eq = arg.IndexOf('=');
+            var name = eq < 0 ? arg : arg.Substring(0, eq).Trim();
+            if (eq < 0 || !int.TryParse(arg.Substring(eq + 1).Trim(), out var index)) return "pick <x:Name> = <n>";
+            var control = Shown(page).FirstOrDefault(e => e.StyleId == name && SelectedIndexProperty(e) != null);
+            if (control == null) return $"nothing to pick: {name}";
+            ((IElementController)control).SetValueFromRenderer(SelectedIndexProperty(control), index);
+            return $"picked {name}: {index}";
+        }
+
+        internal static BindableProperty SelectedIndexProperty(Element e) =>
+            e.GetType().GetField("SelectedIndexProperty", BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)?.GetValue(null) as BindableProperty;
+
+        static string Flyout(Application app, string title)
+        {
+            if (!(app.MainPage is Shell shell)) return "no flyout";
+            var controller = (IShellController)shell;
+            var item = controller.GenerateFlyoutGrouping().SelectMany(g => g)
+                .FirstOrDefault(e => (e as BaseShellItem)?.Title == title || (e as MenuItem)?.Text == title);
+            if (item == null) return $"nothing in the flyout: {title}";
+            controller.OnFlyoutItemSelected(item);
+            return $"chose flyout item: {title}";
+        }
+
+        static string Tab(Application app, string title)
+        {
+            if (!(app.MainPage is Shell shell) || !(shell.CurrentItem is IShellItemController item)) return "no tabs";
+            var section = item.GetItems().FirstOrDefault(s => s.Title == title);
+            if (section != null)
+                item.ProposeSection(section, true);
+            else if (((IShellSectionController)shell.CurrentItem.CurrentItem).GetItems().FirstOrDefault(c => c.Title == title) is ShellContent content)
+                shell.CurrentItem.CurrentItem.CurrentItem = content;
+            else
+                return $"no tab: {title}";
+            return $"chose tab: {title}";
+        }
+
+        static async Task<string> BackAsync(Application app)
+        {
+            var modal = app.MainPage.Navigation.ModalStack.LastOrDefault();
+            if ((modal ?? app.MainPage).SendBackButtonPressed()) return "back";
+            if (modal != null)
+                await app.MainPage.Navigation.PopModalAsync();
+            else if (HeadlessPlatform.CurrentPage(app).Navigation.NavigationStack.Count > 1)
+                await HeadlessPlatform.CurrentPage(app).Navigation.PopAsync();
+            else
+                return "nothing to go back to";
+            return "back";
+        }
+
+        /// <summary>The page's elements that are shown: visible, with every ancestor visible.</summary>
+        internal static IEnumerable<Element> Shown(Page page)
+        {
+            foreach (var e in HeadlessPlatform.Descendants(page))
+            {
+                var visible = true;
+                for (var p = e; p != null && p != page && visible; p = p.Parent)
+                    visible = !(p is VisualElement v) || v.IsVisible;
+                if (visible) yield return e;
+            }
+        }
+    }
+}

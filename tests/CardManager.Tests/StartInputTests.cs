@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using CardManager.Database;
+using CardManager.Headless;
+using CardManager.Views.Cards.DisplayPages;
+using Xamarin.Forms;
+using Xunit;
+
+namespace CardManager.Tests
+{
+    // The start's input lines: a new user's session, line by line as Program reads them.
+    public class StartInputTests
+    {
+        [Fact]
+        public async Task ANewUserAddsACardAndOpensIt()
+        {
+            await TestApp.NewHomeAsync();
+            var app = await TestApp.StartAsync();
+            var session = new[]
+            {
+                "tap Next", "tap Next", "tap Get Started", "tap Get Started", "tap Add Pass",
+                "type #1 = Target", "tap Not found? Add it manually", "type Card/Barcode Number = 123456789012", "tap Save", "item Target",
+            };
+            var output = Console.Out;
+            var printed = new StringWriter();
+            Console.SetOut(printed);
+            try
+            {
+                foreach (var line in session)
+                {
+                    await UserInput.HandleAsync(app, line);
+                    await HeadlessPlatform.SettleAsync();
+                }
+            }
+            finally { Console.SetOut(output); }
+
+            Assert.DoesNotContain("nothing to", printed.ToString());
+            Assert.Equal("123456789012", DbManager.Instance.AvailableCards.Single(c => c.Merchant == "Target").CardNumber);
+            Assert.IsType<DisplayCardPage>(TestApp.CurrentPage);
+        }
+    }
+}
