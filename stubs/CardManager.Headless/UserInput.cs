@@ -140,7 +140,8 @@ namespace CardManager.Headless
             var eq = arg.IndexOf('=');
             var name = eq < 0 ? arg : arg.Substring(0, eq).Trim();
             if (eq < 0 || !int.TryParse(arg.Substring(eq + 1).Trim(), out var index)) return "pick <x:Name> = <n>";
-            var control = Shown(page).FirstOrDefault(e => e.StyleId == name && SelectedIndexProperty(e) != null);
+            // A control without x:Name goes by its type's name, as show prints it.
+            var control = Shown(page).FirstOrDefault(e => (e.StyleId ?? e.GetType().Name) == name && SelectedIndexProperty(e) != null);
             if (control == null) return $"nothing to pick: {name}";
             ((IElementController)control).SetValueFromRenderer(SelectedIndexProperty(control), index);
             return $"picked {name}: {index}";

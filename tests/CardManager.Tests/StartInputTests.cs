@@ -4,8 +4,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using CardManager.Database;
 using CardManager.Headless;
+using CardManager.ViewModels.OnBoarding;
 using CardManager.Views.Cards.DisplayPages;
-using Xamarin.Forms;
+using Xamarin.Forms.CommonCore;
 using Xunit;
 
 namespace CardManager.Tests
@@ -34,7 +35,12 @@ namespace CardManager.Tests
                     await HeadlessPlatform.SettleAsync();
                 }
             }
-            finally { Console.SetOut(output); }
+            finally
+            {
+                Console.SetOut(output);
+                // View models live as long as the process: the next test's walkthrough starts on its first slide.
+                CoreDependencyService.GetViewModel<OnBoardingAnimationViewModel>().SelectedIndex = 0;
+            }
 
             Assert.DoesNotContain("nothing to", printed.ToString());
             Assert.Equal("123456789012", DbManager.Instance.AvailableCards.Single(c => c.Merchant == "Target").CardNumber);
