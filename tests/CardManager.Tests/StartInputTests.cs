@@ -22,7 +22,8 @@ namespace CardManager.Tests
             var session = new[]
             {
                 "tap Next", "tap Next", "tap Get Started", "tap Get Started", "tap Add Pass",
-                "type #1 = Target", "tap Not found? Add it manually", "type Card/Barcode Number = 123456789012", "tap Save", "item Target",
+                "type #1 = Market", "type #1 = Lakeview Market", "tap Not found? Add it manually",
+                "type Card/Barcode Number = 123456789012", "tap Save", "item Lakeview Market",
             };
             var output = Console.Out;
             var printed = new StringWriter();
@@ -43,7 +44,7 @@ namespace CardManager.Tests
             }
 
             Assert.DoesNotContain("nothing to", printed.ToString());
-            Assert.Equal("123456789012", DbManager.Instance.AvailableCards.Single(c => c.Merchant == "Target").CardNumber);
+            Assert.Equal("123456789012", DbManager.Instance.AvailableCards.Single(c => c.Merchant == "Lakeview Market").CardNumber);
             Assert.IsType<DisplayCardPage>(TestApp.CurrentPage);
         }
     }
