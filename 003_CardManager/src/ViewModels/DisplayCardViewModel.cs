@@ -267,10 +267,11 @@ namespace CardManager.ViewModels
                 if (Equals(CardUrls, value)) return;
                 _cardUrls = value;
                 OnPropertyChanged(nameof(CardUrls));
+                OnPropertyChanged(nameof(HasShopOnlineUrl));
             }
         }
 
-        public bool HasShopOnlineUrl => false;
+        public bool HasShopOnlineUrl => CardUrls?.Any() == true;
 
         public string AddEditCardText
         {
@@ -897,10 +898,10 @@ namespace CardManager.ViewModels
             if (DisplayedCard.PassTypeId == 0)
             {
                 //assume Apple pass
-                DisplayedCard.PassTypeId = (int)PassType.StoreCard;
+                DisplayedCard.PassTypeId = (int)PassType.StoreCardOriginal;
             }
             // Any pass type other than Apple goes to template search instead of adding a pass.
-            if (DisplayedCard.PassTypeId != (int)PassType.StoreCard)
+            if (DisplayedCard.PassTypeId != (int)PassType.StoreCardOriginal)
             {
                 await AppExtensions.PopToOrCreateAsync<TemplateSearchPage>();
                 return;
@@ -1023,7 +1024,7 @@ namespace CardManager.ViewModels
 
             // Unknown and Apple pass types use the info page. Other types open the add/edit page
             // with true as the second argument, where PerformEditCard passes false.
-            if (DisplayedCard.PassTypeId == (int)PassType.Unknown || DisplayedCard.PassTypeId == (int)PassType.StoreCard)
+            if (DisplayedCard.PassTypeId == (int)PassType.Unknown || DisplayedCard.PassTypeId == (int)PassType.StoreCardOriginal)
             {
                 await AppExtensions.PopToOrCreateAsync<CardInfoPage>();
             }

@@ -49,8 +49,8 @@ namespace CardManager.Views.Cards.ListPages
             };
             lblCardNumber.SetDynamicResource(Label.TextColorProperty, "darkColor");
             // This binding replaces the static CardNumber caption, so the label shows
-            // CardNumberPlaceHolder once the binding resolves.
-            lblCardNumber.SetBinding(Label.TextProperty, $"{nameof(VM.DisplayedCard)}.{nameof(VM.DisplayedCard.CardNumberPassPlaceHolder)}");
+            // CardNumberStoreCardPlaceHolder once the binding resolves.
+            lblCardNumber.SetBinding(Label.TextProperty, $"{nameof(VM.DisplayedCard)}.{nameof(VM.DisplayedCard.CardNumberStoreCardPlaceHolder)}");
 
             var lblCardNumberValue = new Label
             {
