@@ -39,6 +39,8 @@ namespace CardManager.ViewModels
         public SourceEnum SourcePage { get { return _sourcePage; } set { if (_sourcePage == value) return; _sourcePage = value; OnPropertyChanged(nameof(SourcePage)); } }
         private ICommand _getPhotoCommand;
         public ICommand GetPhotoCommand { get { return _getPhotoCommand; } set { if (Equals(_getPhotoCommand, value)) return; _getPhotoCommand = value; OnPropertyChanged(nameof(GetPhotoCommand)); } }
+        private bool _isLoadingImage;
+        public bool IsLoadingImage { get { return _isLoadingImage; } set { if (_isLoadingImage == value) return; _isLoadingImage = value; OnPropertyChanged(nameof(IsLoadingImage)); } }
 
         public ImageRotatorViewModel()
         {
@@ -46,7 +48,9 @@ namespace CardManager.ViewModels
             {
                 // SourcePage is passed on unchanged. ImageEditorViewModel checks the same enum
                 // before deriving a logo from the front image.
+                IsLoadingImage = true;
                 await ImageService.Instance.GetPhoto(SourcePage);
+                IsLoadingImage = false;
             }, null);
         }
 
