@@ -247,6 +247,9 @@ namespace Xamarin.Forms.CommonCore
             if (!await Db.TryGetExistingFavoriteAsync(merchantInfo.CardMerchantInfoGuid))
                 await MerchantServices.Instance.SaveCardMerchantInfo(merchantInfo);
             card.CardMerchantInfoGuid = merchantInfo.CardMerchantInfoGuid;
+            // A stored card keeps its link now: the map's return sees no change to save.
+            if (source == SourceEnum.DisplayCardPage)
+                await SystemServices.SaveCard(card);
 
             await AppExtensions.PopToOrCreateAsync<MerchantMap, MerchantMapViewModel>(new MerchantMapArgs(source, card, merchantInfo));
         }
