@@ -157,9 +157,12 @@ namespace CardManager.Extensions
 
         /// <summary>
         /// Reads a decimal written in either the invariant or the current culture ("12.50" or
-        /// "12,50" in a comma culture); null for null, blank or unreadable values.
+        /// "12,50" in a comma culture); 0 for null, blank or unreadable values, so no null runs
+        /// through a balance or a sum.
         /// </summary>
-        public static decimal? ToSafeDecimalUniversalCulture(this object value)
+        public static decimal? ToSafeDecimalUniversalCulture(this object value) => ReadDecimal(value) ?? 0;
+
+        static decimal? ReadDecimal(object value)
         {
             if (value is decimal d)
                 return d;
@@ -175,7 +178,7 @@ namespace CardManager.Extensions
 
         /// <summary>The value as a decimal written in the current culture; text that is no number comes back as it was.</summary>
         public static string ToSafeDecimalStringCurrentCulture(this object value) =>
-            value.ToSafeDecimalUniversalCulture()?.ToString(CultureInfo.CurrentCulture) ?? value?.ToString() ?? string.Empty;
+            ReadDecimal(value)?.ToString(CultureInfo.CurrentCulture) ?? value?.ToString() ?? string.Empty;
 
         #endregion
 
