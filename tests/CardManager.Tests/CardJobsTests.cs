@@ -5,6 +5,7 @@ using CardManager.Config;
 using CardManager.Database;
 using CardManager.Headless;
 using CardManager.Models;
+using CardManager.Standard.Resx;
 using CardManager.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -15,7 +16,7 @@ using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 
 namespace CardManager.Tests
 {
-    // Balance, copy, store location and FAQ jobs, driven through the view models as the user's taps would.
+    // Balance, copy and FAQ jobs (the store location: CardPageTests), driven through the view models as the user's taps would.
     public class CardJobsTests : IAsyncLifetime
     {
         static DbManager Db => DbManager.Instance;
@@ -43,13 +44,13 @@ namespace CardManager.Tests
         [Fact]
         public async Task UpdatedBalanceIsSavedWithItsHistoryEntry()
         {
-            var card = await AddAndOpenCardAsync("Gift Hut", Category.Gift, "25");
+            var card = await TestApp.AddCardAsync("Gift Hut", Category.Gift, "25");
+            await CardPageTests.OpenAsync(card);
 
-            Display.UpdateCardCommand.Execute(null);
+            CardPageTests.Click(AppResources.UpdateBalance);
             await TestApp.Until(() => TestApp.CurrentPage is UpdateBalancePage);
-            var addEdit = CoreDependencyService.GetViewModel<AddEditCardViewModel>();
-            addEdit.ActiveCardAmountSpent = "5";
-            addEdit.UpdateBalanceCommand.Execute(null);
+            CardPageTests.Entries.Single().Text = "5";
+            CardPageTests.Click(AppResources.UpdateBalance);
 
             CardModel saved = null;
             await TestApp.Until(() => (saved = Db.GetCardModel(card.CardGuidDevice).Result)?.Balance is { } b && decimal.Parse(b) == 20m);
@@ -65,32 +66,6 @@ namespace CardManager.Tests
             Display.CopyBarcodeCommand.Execute(null);
 
             await TestApp.Until(() => Clipboard.GetTextAsync().Result == "123456789012");
-        }
-
-        [Fact]
-        public async Task StoreLocationFoundByAddressIsSavedForTheMerchant()
-        {
-            var card = await AddAndOpenCardAsync("Cafe Uno", Category.Loyalty);
-            lock (Geocoding.Places)
-            {
-                Geocoding.Places.Clear();
-                Geocoding.Places.Add(new Placemark { Location = new Location(40.1, -75.2), Thoroughfare = "Main St", SubThoroughfare = "12",
-                    Locality = "Springfield", CountryName = "United States" });
-            }
-
-            Display.FindAddressCommand.Execute(null);
-            await TestApp.Until(() => TestApp.CurrentPage is CardManager.Views.Maps.MerchantMap);
-            var map = CoreDependencyService.GetViewModel<MerchantMapViewModel>();
-            map.Street = "Main St";
-            map.City = "Springfield";
-            map.SaveAddressCommand.Execute(null);
-
-            CardMerchantInfo info = null;
-            await TestApp.Until(() => (info = Db.GetCardsMerchantInfoByQueryAsync(x => x.CardMerchantInfoGuid == map.CurrentCardMerchantInfo.CardMerchantInfoGuid, false)
-                .Result?.FirstOrDefault())?.MerchantLocationsManual != null);
-            Assert.Equal("Springfield", info.City);
-            Assert.Contains("40.1", info.MerchantLocationsManual);
-            lock (Geocoding.Places) Geocoding.Places.Clear();
         }
 
         [Fact]

@@ -1,0 +1,130 @@
+using System.Linq;
+using System.Threading.Tasks;
+using CardManager.Config;
+using CardManager.Database;
+using CardManager.Headless;
+using CardManager.Models;
+using CardManager.Standard.Resx;
+using CardManager.ViewModels;
+using CardManager.Views.Cards.DisplayPages;
+using CardManager.Views.Cards.DisplayPages.ListPages;
+using CardManager.Views.Cards.ListPages;
+using CardManager.Views.Maps;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xamarin.Forms.CommonCore;
+using Xunit;
+using static Cm.Common.CardServices;
+using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
+
+namespace CardManager.Tests
+{
+    // The card's page (DisplayCardPage): its buttons clicked as the user's taps would.
+    public class CardPageTests : IAsyncLifetime
+    {
+        static DbManager Db => DbManager.Instance;
+        static CardsViewModel Cards => CoreDependencyService.GetViewModel<CardsViewModel>();
+        static DisplayCardViewModel Display => CoreDependencyService.GetViewModel<DisplayCardViewModel>();
+
+        public async Task InitializeAsync() => await TestApp.StartOnCardListAsync();
+
+        public Task DisposeAsync() => Task.CompletedTask;
+
+        internal static Button ButtonOf(string text) =>
+            HeadlessPlatform.Descendants(TestApp.CurrentPage).OfType<Button>().First(b => b.Text == text);
+
+        internal static void Click(string text) => ((IButtonController)ButtonOf(text)).SendClicked();
+
+        internal static Entry[] Entries => HeadlessPlatform.Descendants(TestApp.CurrentPage).OfType<Entry>().ToArray();
+
+        // The card, tapped in the shown list once the save has opened it on the card's category, shown on
+        // its page; tapped again while the list is still shown (the save's own navigation may still end).
+        internal static async Task OpenAsync(CardModel card)
+        {
+            await TestApp.Until(() => TestApp.CurrentPage is CardsPage && Cards.CardTypeFilter == card.CardTypeId
+                && Db.AvailableCards.Any(c => c.CardGuidDevice == card.CardGuidDevice));
+            var polls = 0;
+            await TestApp.Until(() =>
+            {
+                if (polls++ % 10 == 0 && TestApp.CurrentPage is CardsPage)
+                    Cards.DisplaySelectedCardCommand.Execute(new ItemTappedEventArgs(card));
+                return TestApp.CurrentPage is DisplayCardPage && Display.DisplayedCard.CardGuidDevice == card.CardGuidDevice;
+            });
+        }
+
+        [Fact]
+        public async Task DetailsOpenTheInfoPageOfAStoreCard()
+        {
+            await OpenAsync(await TestApp.AddCardAsync("Info Mart"));
+
+            Click(AppResources.Information);
+
+            await TestApp.Until(() => TestApp.CurrentPage is CardInfoPage);
+            Assert.Contains(HeadlessPlatform.Descendants(TestApp.CurrentPage).OfType<Label>(), l => l.Text == AppResources.CardOrBarcodeNumber);
+        }
+
+        [Fact]
+        public async Task ArchivedCardIsMarkedActiveFromItsPage()
+        {
+            var card = await TestApp.AddCardAsync("Book Nook");
+            await OpenAsync(card);
+            Dialogs.Enqueue(AppResources.Archive);
+            Click(AppResources.Options);
+            await TestApp.Until(() => Db.GetCardModel(card.CardGuidDevice).Result.IsCompleted);
+
+            await Shell.Current.Navigation.PopAsync();
+            await Shell.Current.GoToAsync("//ArchivedCards");
+            await OpenAsync(card);
+            Assert.True(ButtonOf(AppResources.MarkActive).IsVisible);
+            Click(AppResources.MarkActive);
+
+            await TestApp.Until(() => TestApp.CurrentPage is CardsPage && !Db.GetCardModel(card.CardGuidDevice).Result.IsCompleted);
+            await Shell.Current.GoToAsync("//ActiveCards");
+            await TestApp.Until(() => Db.AvailableCards.Any(c => c.CardGuidDevice == card.CardGuidDevice));
+        }
+
+        [Fact]
+        public async Task StoreLocationSetFromTheCardsPageIsThereAfterARestart()
+        {
+            var card = await TestApp.AddCardAsync("Cafe Uno");
+            await OpenAsync(card);
+            lock (Geocoding.Places)
+            {
+                Geocoding.Places.Clear();
+                Geocoding.Places.Add(new Placemark { Location = new Location(40.1, -75.2), Thoroughfare = "Main St", SubThoroughfare = "12",
+                    Locality = "Springfield", CountryName = "United States" });
+            }
+            Click(AppResources.Map);
+            await TestApp.Until(() => TestApp.CurrentPage is MerchantMap);
+            Entries[0].Text = "Main St";
+            Entries[1].Text = "Springfield";
+            Click(AppResources.Save);
+            await TestApp.Until(() => Db.GetCardsMerchantInfoByQueryAsync(x => x.City == "Springfield", false).Result?.FirstOrDefault()?.MerchantLocationsManual != null);
+            lock (Geocoding.Places) Geocoding.Places.Clear();
+
+            // The app started again on the same data folder, as after a restart.
+            await Db.CloseConnectionAsync(Db.Connection);
+            await TestApp.StartAsync();
+            await SystemServices.FilterCardsAsync(AvailableCardsFilterEnum.ShowActiveOnly);
+            await OpenAsync(card);
+            Click(AppResources.Map);
+            await TestApp.Until(() => TestApp.CurrentPage is MerchantMap && Entries[1].Text == "Springfield");
+            Assert.Contains("40.1", CoreDependencyService.GetViewModel<MerchantMapViewModel>().CurrentCardMerchantInfo.MerchantLocationsManual);
+        }
+
+        [Fact]
+        public async Task UnreadableAmountLeavesTheBalance()
+        {
+            var card = await TestApp.AddCardAsync("Gift Hut", Category.Gift, "30.00");
+            await OpenAsync(card);
+            Click(AppResources.UpdateBalance);
+            await TestApp.Until(() => TestApp.CurrentPage is UpdateBalancePage);
+
+            Entries.Single().Text = "abc";
+            Click(AppResources.UpdateBalance);
+
+            await TestApp.Until(() => !(TestApp.CurrentPage is UpdateBalancePage));
+            Assert.Equal(30m, decimal.Parse((await Db.GetCardModel(card.CardGuidDevice)).Balance));
+        }
+    }
+}
