@@ -79,8 +79,8 @@ namespace CardManager.Tests
             Click(AppResources.MarkActive);
 
             await TestApp.Until(() => TestApp.CurrentPage is CardsPage && !Db.GetCardModel(card.CardGuidDevice).Result.IsCompleted);
-            await Shell.Current.GoToAsync("//ActiveCards");
-            await TestApp.Until(() => Db.AvailableCards.Any(c => c.CardGuidDevice == card.CardGuidDevice));
+            await SystemServices.FilterCardsAsync(AvailableCardsFilterEnum.ShowActiveOnly);
+            Assert.Contains(Db.AvailableCards, c => c.CardGuidDevice == card.CardGuidDevice);
         }
 
         [Fact]
