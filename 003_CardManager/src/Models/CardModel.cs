@@ -307,8 +307,7 @@ namespace CardManager.Models
                 }
 
                 // The stored text is parsed with the invariant-culture helper, then formatted as
-                // currency in the current culture. The result is null when the helper yields no
-                // value.
+                // currency in the current culture.
                 return Balance.ToSafeDecimalUniversalCulture()?.ToString("C");
             }
         }
