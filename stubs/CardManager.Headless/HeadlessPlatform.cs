@@ -277,7 +277,8 @@ namespace CardManager.Headless
 
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
 
-        public string RuntimePlatform => Device.Android;
+        /// <summary>CARDMANAGER_PLATFORM: Android (the default) or iOS, read at each call.</summary>
+        public string RuntimePlatform => Environment.GetEnvironmentVariable("CARDMANAGER_PLATFORM") == Device.iOS ? Device.iOS : Device.Android;
 
         public void BeginInvokeOnMainThread(Action action) => MainThread.Context.Post(_ => action(), null);
 

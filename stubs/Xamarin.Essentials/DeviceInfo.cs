@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Essentials DeviceInfo, VersionTracking, AppInfo, DeviceDisplay and
-// Connectivity: this machine answers as an Android phone that is online.
+// Connectivity: this machine answers as an Android phone that is online (as an iPhone with
+// CARDMANAGER_PLATFORM=iOS, read at each call, as the headless platform reads it).
 using System;
 using System.Linq;
 
@@ -10,6 +11,7 @@ namespace Xamarin.Essentials
         readonly string name;
         DevicePlatform(string name) => this.name = name;
         public static DevicePlatform Android { get; } = new DevicePlatform("Android");
+        public static DevicePlatform iOS { get; } = new DevicePlatform("iOS");
         public bool Equals(DevicePlatform other) => name == other.name;
         public override bool Equals(object obj) => obj is DevicePlatform p && Equals(p);
         public override int GetHashCode() => name?.GetHashCode() ?? 0;
@@ -20,7 +22,8 @@ namespace Xamarin.Essentials
 
     public static class DeviceInfo
     {
-        public static DevicePlatform Platform => DevicePlatform.Android;
+        public static DevicePlatform Platform =>
+            Environment.GetEnvironmentVariable("CARDMANAGER_PLATFORM") == "iOS" ? DevicePlatform.iOS : DevicePlatform.Android;
         public static string Model => "Headless";
         public static string VersionString => "11";
         public static Version Version => new Version(11, 0);
