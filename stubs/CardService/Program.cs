@@ -181,4 +181,79 @@ app.MapPost("/api/Analytics/GetCardRules", async (HttpContext c) =>
 app.MapGet("/api/Card/GetCardUrlsAll", (HttpContext c) => !HasApiKey(c) ? Reply(false, "Unauthorized", null, 401)
     : Reply(true, "", new JsonObject { ["CardUrls"] = data["CardUrls"]!.DeepClone(), ["MerchanIdGroupIds"] = data["MerchanIdGroupIds"]!.DeepClone() }));
 
+// Builds a pass file from the card it is sent, in the plainest working form of the wallet's pass
+// format: a zip holding pass.json (the card's fields, barcode and colours), the card's images and
+// manifest.json (each file's SHA-1). A real pass also carries a signature made with the maker's pass
+// certificate, which a stand-in can't have, so none is added. Merchant locations go into the pass from
+// the merchant info sent (the manual ones, else with auto the known ones); none are looked up.
+app.MapPost("/api/passkit/CreateNewPass/{auto}/{manual}/{passType}", async (HttpContext c, bool auto, bool manual, int passType) =>
+{
+    if (!HasApiKey(c)) return Reply(false, "Unauthorized", null, 401);
+    if (await Body(c) is not JsonObject body || body["Passes"]?[0] is not JsonObject card) return Reply(false, "InputNotValid", null, 400);
+    string Text(string key) => card[key]?.GetValueKind() == JsonValueKind.String ? card[key]!.GetValue<string>() : null;
+    var merchant = Text("Merchant") ?? "Card";
+    var pass = new JsonObject
+    {
+        ["formatVersion"] = 1, ["passTypeIdentifier"] = "pass.cardservice.standin", ["teamIdentifier"] = "STANDIN",
+        ["serialNumber"] = Text("CardGuidDevice") ?? Guid.NewGuid().ToString(), ["organizationName"] = Text("OrganizationName") ?? merchant,
+        ["description"] = Text("Description") ?? merchant, ["logoText"] = Text("LogoText") ?? merchant,
+    };
+    foreach (var (from, to) in new[] { ("ForegroundColor", "foregroundColor"), ("BackgroundColor", "backgroundColor"), ("LabelColor", "labelColor") })
+        if (Text(from) is string hex && hex.TrimStart('#').Length == 6 && int.TryParse(hex.TrimStart('#'), System.Globalization.NumberStyles.HexNumber, null, out var rgb))
+            pass[to] = $"rgb({rgb >> 16},{(rgb >> 8) & 255},{rgb & 255})";
+    if (Text("ExpirationDate") is string expires && DateTimeOffset.TryParse(expires, out var expiry))
+        pass["expirationDate"] = expiry.ToString("yyyy-MM-ddTHH:mm:sszzz");
+
+    var fields = new JsonObject();
+    foreach (var kind in new[] { "header", "primary", "secondary", "auxiliary", "back" })
+        fields[kind + "Fields"] = new JsonArray((card[char.ToUpper(kind[0]) + kind[1..] + "Fields"] as JsonArray ?? new JsonArray()).OfType<JsonObject>()
+            .Select(f => (JsonNode)new JsonObject { ["key"] = f["Key"]?.DeepClone(), ["label"] = f["Label"]?.DeepClone(), ["value"] = f["AttributedValue"]?.DeepClone() ?? "" }).ToArray());
+    if (Text("Balance") is string balance && balance.Length > 0)
+        fields["primaryFields"]!.AsArray().Add(new JsonObject { ["key"] = "balance", ["label"] = "Balance", ["value"] = balance });
+    if (Text("CardNumber") is string number && number.Length > 0)
+        fields["secondaryFields"]!.AsArray().Add(new JsonObject { ["key"] = "number", ["label"] = "Number", ["value"] = number });
+    if (passType == 4) fields["transitType"] = "PKTransitTypeGeneric";
+    pass[passType switch { 3 => "coupon", 4 => "boardingPass", 5 => "eventTicket", 6 or 7 => "generic", _ => "storeCard" }] = fields;
+
+    // The card's barcodes, else its number in its own format (ZXing's numbers; a format the wallet lacks shows as Code 128).
+    var sent = (card["Barcodes"] as JsonArray ?? new JsonArray()).OfType<JsonObject>()
+        .Select(b => (Format: "PKBarcodeFormat" + (b["Type"]?.GetValue<int>() switch { 1 => "QR", 2 => "PDF417", 3 => "Aztec", _ => "Code128" }), Message: b["Message"]?.GetValue<string>()))
+        .Where(b => !string.IsNullOrEmpty(b.Message)).ToList();
+    if (sent.Count == 0 && Text("CardNumber") is string code && code.Length > 0)
+        sent.Add(("PKBarcodeFormat" + ((int?)card["BarcodeFormat"] switch { 1 => "Aztec", 1024 => "PDF417", 2048 => "QR", _ => "Code128" }), code));
+    var barcodes = new JsonArray(sent.Select(b => (JsonNode)new JsonObject { ["format"] = b.Format, ["message"] = b.Message, ["messageEncoding"] = "iso-8859-1" }).ToArray());
+    if (barcodes.Count > 0)
+    {
+        pass["barcodes"] = barcodes;
+        pass["barcode"] = barcodes[0]!.DeepClone();
+    }
+
+    var info = body["CardsMerchantInfo"]?[0];
+    var locationsJson = manual ? info?["MerchantLocationsManual"] : auto ? info?["MerchantLocations"] : null;
+    JsonArray places = null;
+    try { places = locationsJson?.GetValueKind() == JsonValueKind.String ? JsonNode.Parse(locationsJson.GetValue<string>()) as JsonArray : null; }
+    catch (JsonException) { }
+    var locations = new JsonArray((places ?? new JsonArray()).OfType<JsonObject>().Where(l => l["Latitude"] != null && l["Longitude"] != null)
+        .Select(l => (JsonNode)new JsonObject { ["latitude"] = l["Latitude"]!.DeepClone(), ["longitude"] = l["Longitude"]!.DeepClone() }).ToArray());
+    if (locations.Count > 0) pass["locations"] = locations;
+
+    var files = new Dictionary<string, byte[]> { ["pass.json"] = Encoding.UTF8.GetBytes(pass.ToJsonString()) };
+    foreach (var image in new[] { "Icon", "Logo", "Strip", "Thumbnail", "Footer" })
+        if (Text(image) is string b64 && b64.Length > 0)
+            files[image.ToLowerInvariant() + ".png"] = Convert.FromBase64String(b64);
+    var manifest = new JsonObject();
+    foreach (var f in files) manifest[f.Key] = Convert.ToHexString(System.Security.Cryptography.SHA1.HashData(f.Value)).ToLowerInvariant();
+    files["manifest.json"] = Encoding.UTF8.GetBytes(manifest.ToJsonString());
+    var zip = new MemoryStream();
+    using (var archive = new System.IO.Compression.ZipArchive(zip, System.IO.Compression.ZipArchiveMode.Create, true))
+        foreach (var f in files)
+            using (var entry = archive.CreateEntry(f.Key).Open())
+                entry.Write(f.Value);
+    return Reply(true, "", new JsonObject
+    {
+        ["GeneratedPass"] = Convert.ToBase64String(zip.ToArray()), ["MerchantLocations"] = null,
+        ["MerchantLocationsUpdated"] = false, ["MerchantLocationsFound"] = auto && locations.Count > 0,
+    });
+});
+
 app.Run();
