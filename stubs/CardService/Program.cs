@@ -1,7 +1,8 @@
 // Stand-in for the app's own web API (api.cardservice.example, not served here): the routes of
 // Services/WebApiHelper.cs that the app's jobs call, each reply in the ResponseModel envelope
 // {Success, ResultMessage, Content}. It keeps what it is sent per profile (the bearer token's
-// subject) and answers card rules and card URLs from data.json. Listens on 127.0.0.1, port from
+// subject), answers card rules and card URLs from data.json and builds wallet passes (the passkit
+// route, at the end). Listens on 127.0.0.1, port from
 // --port N or CARDSERVICE_PORT (or ASP.NET's --urls); CARDSERVICE_STORE names an optional JSON file
 // that holds what it keeps across runs.
 using System;
