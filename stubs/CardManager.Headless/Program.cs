@@ -1,7 +1,7 @@
 // The start: stands in for the phone's head project. It initialises Forms on the headless
 // platform, creates the real App on the platform's main thread, sends it start, waits for the
 // database and prints the page shown. Then each line read is the user's input (UserInput: tap,
-// type, item, pick, flyout, tab, back, show, answer), run on the main thread, and the app settles
+// type, item, pick, flyout, tab, back, refresh, show, answer), run on the main thread, and the app settles
 // before the next; the program ends with its input.
 using System;
 using System.Threading.Tasks;

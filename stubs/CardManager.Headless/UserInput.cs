@@ -29,8 +29,9 @@ namespace CardManager.Headless
                 case "flyout": Console.WriteLine(Flyout(app, arg)); break;
                 case "tab": Console.WriteLine(Tab(app, arg)); break;
                 case "back": Console.WriteLine(await BackAsync(app)); break;
+                case "refresh": Console.WriteLine(Refresh(page)); break;
                 case "": break;
-                default: Console.WriteLine($"unknown line: {line} (answer, show, tap, type, item, pick, flyout, tab, back)"); break;
+                default: Console.WriteLine($"unknown line: {line} (answer, show, tap, type, item, pick, flyout, tab, back, refresh)"); break;
             }
         }
 
@@ -83,15 +84,35 @@ namespace CardManager.Headless
             if (eq < 0) return "type <field> = <text>";
             var field = arg.Substring(0, eq).Trim();
             var text = arg.Substring(eq + 1).Trim();
-            var inputs = Shown(page).OfType<InputView>().Where(i => i is Entry || i is Editor || i is SearchBar).ToList();
-            var input = field.StartsWith("#") && int.TryParse(field.Substring(1), out var n)
-                ? inputs.ElementAtOrDefault(n - 1)
-                : inputs.FirstOrDefault(i => Placeholder(i) == field || i.StyleId == field || Hint(i) == field);
+            InputView Find(IEnumerable<Element> elements)
+            {
+                var inputs = elements.OfType<InputView>().Where(i => i is Entry || i is Editor || i is SearchBar).ToList();
+                return field.StartsWith("#") && int.TryParse(field.Substring(1), out var n)
+                    ? inputs.ElementAtOrDefault(n - 1)
+                    : inputs.FirstOrDefault(i => Placeholder(i) == field || i.StyleId == field || Hint(i) == field);
+            }
+            // The page's own inputs first, then (numbered after them) those of the shown lists' items.
+            var input = Find(Shown(page)) ?? Find(Shown(page).Concat(ItemViews(page)));
             if (input == null) return $"nothing to type in: {field}";
             var property = input is Entry ? Entry.TextProperty : input is Editor ? Editor.TextProperty : SearchBar.TextProperty;
             ((IElementController)input).SetValueFromRenderer(property, text);
             if (input is Entry entry) ((IEntryController)entry).SendCompleted();
             return $"typed in {field}: {text}";
+        }
+
+        // The views a renderer makes for the shown lists' items: each item's template, bound to the item.
+        static IEnumerable<Element> ItemViews(Page page)
+        {
+            foreach (var list in Shown(page).OfType<ItemsView>().ToList())
+                foreach (var item in Items(list))
+                {
+                    var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate;
+                    if (!(template?.CreateContent() is View view)) continue;
+                    view.Parent = list;
+                    view.BindingContext = item;
+                    yield return view;
+                    foreach (var d in HeadlessPlatform.Descendants(view)) yield return d;
+                }
         }
 
         static string Placeholder(InputView i) => (i as Entry)?.Placeholder ?? (i as Editor)?.Placeholder ?? (i as SearchBar)?.Placeholder;
@@ -172,6 +193,15 @@ namespace CardManager.Headless
             else
                 return $"no tab: {title}";
             return $"chose tab: {title}";
+        }
+
+        // A pull on the first shown refresh view, as its renderer sends it (none while it is disabled).
+        static string Refresh(Page page)
+        {
+            var view = Shown(page).OfType<RefreshView>().FirstOrDefault(v => v.IsEnabled);
+            if (view == null) return "nothing to refresh";
+            ((IElementController)view).SetValueFromRenderer(RefreshView.IsRefreshingProperty, true);
+            return "pulled to refresh";
         }
 
         static async Task<string> BackAsync(Application app)
