@@ -153,6 +153,22 @@ namespace CardManager.Tests
         }
 
         [Fact]
+        public async Task LogOutAfterTheMapWasOpenedNeedsNoSecondConfirm()
+        {
+            await SignInThroughTheLoginPageAsync();
+            await CardPageTests.OpenAsync(await TestApp.AddCardAsync("Mapped Grocer"));
+            // Opening the map links the card to merchant info, which is sent to the profile.
+            CardPageTests.Click(AppResources.Map);
+            await TestApp.Until(() => service.Store()?["Profiles"]?[signIn.UserId]?["CardsMerchantInfo"]?.AsObject().Count > 0);
+            UserDialogs.Answers.Enqueue(AppResources.LogOut);
+
+            ((IMenuItemController)((Shell)app.MainPage).Items.Single(i => i.Title == AppResources.LogOut)).Activate();
+
+            // The merchant info's send counts as done, so no "not synced" confirm stops the log out.
+            await TestApp.Until(() => TestApp.CurrentPage is AzureLoginPage);
+        }
+
+        [Fact]
         public async Task AStartUnderServerBackupWithNoTokenAsksForLoginAndSignsInAgain()
         {
             Xamarin.Essentials.Preferences.Set("AcceptedEULA", true);

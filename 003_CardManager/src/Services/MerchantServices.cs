@@ -178,7 +178,7 @@ namespace CardManager.Services
 
             // The local save runs whether or not the server call happened, keeping the record's
             // server flag in the database.
-            var resLocalDb = await DbManager.Instance?.AddUpdateCardMerchantInfoAsync(merchantInfo);
+            var resLocalDb = await DbManager.Instance?.AddUpdateCardMerchantInfoAsync(merchantInfo, merchantInfo.ChangesSyncedWithServer);
 
             return new SyncModel
             {
