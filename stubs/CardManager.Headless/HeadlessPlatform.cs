@@ -198,6 +198,8 @@ namespace CardManager.Headless
                         sb.AppendLine($"  switch{Named(sw)}: {(sw.IsToggled ? "on" : "off")}"); break;
                     case Picker p:
                         sb.AppendLine($"  picker{Named(p)}: {p.SelectedIndex} {p.SelectedItem}".TrimEnd()); break;
+                    case Syncfusion.SfRating.XForms.SfRating r:
+                        sb.AppendLine($"  SfRating{Named(r)}: {r.Value}"); break;
                     case View v when UserInput.SelectedIndexProperty(v) is BindableProperty index:
                         var selected = (v.GetType().GetProperty("ItemsSource")?.GetValue(v) as IEnumerable)?.Cast<object>().ElementAtOrDefault((int)v.GetValue(index));
                         var text = selected == null ? "" : UserInput.ItemText(selected);

@@ -141,9 +141,10 @@ namespace CardManager.Headless
             var name = eq < 0 ? arg : arg.Substring(0, eq).Trim();
             if (eq < 0 || !int.TryParse(arg.Substring(eq + 1).Trim(), out var index)) return "pick <x:Name> = <n>";
             // A control without x:Name goes by its type's name, as show prints it.
-            var control = Shown(page).FirstOrDefault(e => (e.StyleId ?? e.GetType().Name) == name && SelectedIndexProperty(e) != null);
+            // A rating's n is its stars.
+            var control = Shown(page).FirstOrDefault(e => (e.StyleId ?? e.GetType().Name) == name && (SelectedIndexProperty(e) != null || e is Syncfusion.SfRating.XForms.SfRating));
             if (control == null) return $"nothing to pick: {name}";
-            ((IElementController)control).SetValueFromRenderer(SelectedIndexProperty(control), index);
+            ((IElementController)control).SetValueFromRenderer(SelectedIndexProperty(control) ?? Syncfusion.SfRating.XForms.SfRating.ValueProperty, control is Syncfusion.SfRating.XForms.SfRating ? (double)index : index);
             return $"picked {name}: {index}";
         }
 
