@@ -12,7 +12,8 @@ using Xunit;
 
 namespace CardManager.Tests
 {
-    // Send Feedback through the feedback page's controls; the web API is unreachable, so the feedback is kept.
+    // Send Feedback with a saved email, through the feedback page's controls; the web API is unreachable,
+    // so the feedback is kept. A typed email's send to the web API: WebApiTests.FeedbackIsPostedToTheService.
     public class FeedbackTests : IAsyncLifetime
     {
         Application app;
@@ -35,27 +36,13 @@ namespace CardManager.Tests
             return (FeedbackPage)HeadlessPlatform.CurrentPage(app);
         }
 
-        static async Task<FeedbackModel> SendAsync(FeedbackPage page, string email)
+        static async Task<FeedbackModel> SendAsync(FeedbackPage page)
         {
             All<SfRating>(page).Single().Value = 4;
             All<Editor>(page).Single().Text = "More card colours, please";
-            if (email != null) All<Entry>(page).Single().Text = email;
             ((IButtonController)All<Button>(page).Single(b => b.Text == AppResources.SendFeedback)).SendClicked();
             await TestApp.Until(() => TestApp.CurrentPage is ConfirmationPage);
             return (await DbManager.Instance.Connection.Table<FeedbackModel>().ToListAsync()).Single();
-        }
-
-        [Fact]
-        public async Task SendButtonSendsTheRatingCommentAndTypedEmail()
-        {
-            var page = await OpenAsync();
-            Assert.Contains(All<Label>(page), l => l.Text == AppResources.EmailNeededPrompt);
-
-            var kept = await SendAsync(page, "ann@example.com");
-
-            Assert.Equal(4, kept.Rating);
-            Assert.Equal("More card colours, please", kept.Comments);
-            Assert.Equal("ann@example.com", kept.EmailAddress);
         }
 
         [Fact]
@@ -65,7 +52,7 @@ namespace CardManager.Tests
             var page = await OpenAsync();
             await TestApp.Until(() => !All<SfTextInputLayout>(page).Single().IsVisible);
 
-            Assert.Equal("saved@example.com", (await SendAsync(page, null)).EmailAddress);
+            Assert.Equal("saved@example.com", (await SendAsync(page)).EmailAddress);
         }
     }
 }

@@ -11,7 +11,9 @@ using CardManager.Config;
 using CardManager.Database;
 using CardManager.Headless;
 using CardManager.Models;
+using CardManager.Standard.Resx;
 using CardManager.ViewModels;
+using Syncfusion.SfRating.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.CommonCore;
 using Xunit;
@@ -144,16 +146,19 @@ namespace CardManager.Tests
             app = await TestApp.StartAsync();
             app.MainPage = new AppShell();
             await Shell.Current.GoToAsync(nameof(FeedbackPage));
-            var feedback = ((FeedbackPage)HeadlessPlatform.CurrentPage(app)).VM;
-            feedback.Rating = 5;
-            feedback.Comments = "Posted, not kept";
+            var shown = HeadlessPlatform.Descendants(HeadlessPlatform.CurrentPage(app)).ToList();
+            Assert.Contains(shown.OfType<Label>(), l => l.Text == AppResources.EmailNeededPrompt);
+            shown.OfType<SfRating>().Single().Value = 5;
+            shown.OfType<Editor>().Single().Text = "Posted, not kept";
+            shown.OfType<Entry>().Single().Text = "ann@example.com";
 
-            feedback.SendFeedbackCommand.Execute(null);
+            ((IButtonController)shown.OfType<Button>().Single(b => b.Text == AppResources.SendFeedback)).SendClicked();
 
             await TestApp.Until(() => HeadlessPlatform.CurrentPage(app) is ConfirmationPage);
             var posted = service.Store()?["Feedback"]?.AsArray().Select(f => f["Model"]).SingleOrDefault(m => (string)m["Comments"] == "Posted, not kept");
             Assert.NotNull(posted);
             Assert.Equal(5, (double)posted["Rating"]);
+            Assert.Equal("ann@example.com", (string)posted["EmailAddress"]);
             Assert.Empty(await Db.Connection.Table<FeedbackModel>().ToListAsync());
         }
     }
