@@ -1,9 +1,11 @@
 // Stand-in for Plugin.InAppBilling (not served here): written from the app's callers. The store
 // answers unpaid: no owned purchases, a purchase ends as cancelled by the user, and only a test's
 // own call (CrossInAppBilling.RecordPurchaseForTest) records a purchase. Product info lists each
-// product asked for, with no price.
+// product asked for: as the store's catalogue, catalogue.json (shipped beside this file, embedded),
+// has it (name, description, price), else with no price ("—").
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -71,13 +73,22 @@ namespace Plugin.InAppBilling
 
         class Store : IInAppBilling
         {
+            /// <summary>The store's products by id: catalogue.json.</summary>
+            static readonly Dictionary<string, InAppBillingProduct> catalogue = ReadCatalogue();
+
+            static Dictionary<string, InAppBillingProduct> ReadCatalogue()
+            {
+                using (var reader = new StreamReader(typeof(Store).Assembly.GetManifestResourceStream("Plugin.InAppBilling.catalogue.json")))
+                    return Newtonsoft.Json.JsonConvert.DeserializeObject<List<InAppBillingProduct>>(reader.ReadToEnd()).ToDictionary(p => p.ProductId);
+            }
+
             public Task<bool> ConnectAsync() => Task.FromResult(true);
 
             public Task DisconnectAsync() => Task.CompletedTask;
 
             public Task<IEnumerable<InAppBillingProduct>> GetProductInfoAsync(ItemType itemType, params string[] productIds) =>
                 Task.FromResult<IEnumerable<InAppBillingProduct>>((productIds ?? new string[0])
-                    .Select(id => new InAppBillingProduct { ProductId = id, Name = id, Description = id, LocalizedPrice = "—" }).ToList());
+                    .Select(id => catalogue.TryGetValue(id, out var p) ? p : new InAppBillingProduct { ProductId = id, Name = id, Description = id, LocalizedPrice = "—" }).ToList());
 
             public Task<IEnumerable<InAppBillingPurchase>> GetPurchasesAsync(ItemType itemType) =>
                 Task.FromResult<IEnumerable<InAppBillingPurchase>>(Owned(p => p.ItemType == itemType));
