@@ -61,7 +61,8 @@ namespace CardManager.Tests
             var rows = PriceButtons(page);
             Assert.Equal(new[] { "apple_wallet_support", "fifty_card_pictures", "one_thousand_card_pictures_no_ads", "remove_ads" },
                 rows.Select(b => ((InAppBillingProductModel)b.BindingContext).ProductId).OrderBy(id => id));
-            Assert.All(rows, b => Assert.Equal(((InAppBillingProductModel)b.BindingContext).LocalizedPrice, b.Text));
+            // The store's prices (the billing stand-in's catalogue), not the app's own placeholders.
+            Assert.Equal(new[] { "$2.99", "$4.99", "$7.99", "$2.49" }, rows.OrderBy(b => ((InAppBillingProductModel)b.BindingContext).ProductId).Select(b => b.Text));
             Assert.Contains(Buttons(page), b => b.Text == AppResources.RestorePurchasesTitle);
         }
 
