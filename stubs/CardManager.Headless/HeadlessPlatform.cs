@@ -209,6 +209,8 @@ namespace CardManager.Headless
                         break;
                     case View v when v.StyleId != null && !(v is Layout || v is ContentView || v is BoxView):
                         sb.AppendLine($"  [{v.StyleId}] ({v.GetType().Name})"); break;
+                    case ImageButton ib when ib.AutomationId != null:
+                        sb.AppendLine($"  [{ib.AutomationId}] (ImageButton)"); break;
                 }
             }
             return sb.ToString().TrimEnd();

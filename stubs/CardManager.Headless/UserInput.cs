@@ -49,7 +49,7 @@ namespace CardManager.Headless
                     case Button b when b.IsEnabled && (b.Text == text || b.StyleId == text):
                         ((IButtonController)b).SendClicked();
                         return $"tapped button: {text}";
-                    case ImageButton ib when ib.IsEnabled && ib.StyleId == text:
+                    case ImageButton ib when ib.IsEnabled && (ib.StyleId ?? ib.AutomationId) == text:
                         ((IButtonController)ib).SendClicked();
                         return $"tapped image button: {text}";
                     case MenuItem m when m.IsEnabled && (m.Text == text || m.StyleId == text):
@@ -187,10 +187,11 @@ namespace CardManager.Headless
             return "back";
         }
 
-        /// <summary>The page's elements that are shown: visible, with every ancestor visible.</summary>
+        /// <summary>The page's elements that are shown: visible, with every ancestor visible; then those of its shell title view (the navigation bar).</summary>
         internal static IEnumerable<Element> Shown(Page page)
         {
-            foreach (var e in HeadlessPlatform.Descendants(page))
+            var title = Shell.GetTitleView(page);
+            foreach (var e in title == null ? HeadlessPlatform.Descendants(page) : HeadlessPlatform.Descendants(page).Append(title).Concat(HeadlessPlatform.Descendants(title)))
             {
                 var visible = true;
                 for (var p = e; p != null && p != page && visible; p = p.Parent)
