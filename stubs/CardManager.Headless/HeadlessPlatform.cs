@@ -58,6 +58,10 @@ namespace CardManager.Headless
             app.PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName != nameof(Application.MainPage)) return;
+                // A platform shows a new main page without the modal pages shown over the old one; the
+                // app's navigation (no platform under it here) keeps them in its own list: emptied.
+                var appNavigation = ((NavigationProxy)app.MainPage?.Navigation)?.Inner;
+                (typeof(NavigationProxy).GetField("_modalStack", BindingFlags.NonPublic | BindingFlags.Instance)?.GetValue(appNavigation) as Lazy<List<Page>>)?.Value.Clear();
                 EnableTree(app.MainPage);
                 Present(app);
             };

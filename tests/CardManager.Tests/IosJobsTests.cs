@@ -104,6 +104,19 @@ namespace CardManager.Tests
         }
 
         [Fact]
+        public async Task ThePaywallAfterTheWalkthroughClosesOnTheCardList()
+        {
+            await TestApp.NewHomeAsync();
+            await TestApp.StartAsync();
+            Click(AppResources.Skip);
+            await TestApp.Until(() => TestApp.CurrentPage is NamiLinkedPaywallPage);
+
+            ((IButtonController)Find<ImageButton>(b => b.AutomationId == "btnClose")).SendClicked();
+
+            await TestApp.Until(() => TestApp.CurrentPage is CardsPage);
+        }
+
+        [Fact]
         public async Task ICloudBackupThenRestoreBringsBackTheBackedUpCards()
         {
             await AddCardThenOpenBackupAsync("Cloud Mart");
