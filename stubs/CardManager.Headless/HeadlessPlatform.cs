@@ -194,6 +194,10 @@ namespace CardManager.Headless
                         sb.AppendLine($"  editor: {ed.Text ?? ""} ({ed.Placeholder ?? UserInput.Hint(ed)})"); break;
                     case SearchBar sbar:
                         sb.AppendLine($"  search: {sbar.Text ?? ""} ({sbar.Placeholder})"); break;
+                    case DatePicker dp:
+                        sb.AppendLine($"  date{Named(dp)}: {dp.Date.ToString(dp.Format)} ({UserInput.Hint(dp)})"); break;
+                    case TimePicker tp:
+                        sb.AppendLine($"  time{Named(tp)}: {DateTime.Today.Add(tp.Time).ToString(tp.Format)} ({UserInput.Hint(tp)})"); break;
                     case Switch sw:
                         sb.AppendLine($"  switch{Named(sw)}: {(sw.IsToggled ? "on" : "off")}"); break;
                     case Picker p:
@@ -232,20 +236,20 @@ namespace CardManager.Headless
         }
 
         /// <summary>
-        /// Waits until the app settles after a line of input: the shown page and the database's
-        /// card count unchanged for 300 ms, or 5 s at most.
+        /// Waits until the app settles after a line of input: the shown page, the database's card
+        /// count and the listed (loaded) cards' count unchanged for 300 ms, or 5 s at most.
         /// </summary>
         public static async Task SettleAsync()
         {
             var until = DateTime.UtcNow.AddSeconds(5);
-            var last = (page: (Page)null, cards: -1);
+            var last = (page: (Page)null, cards: -1, listed: -1);
             var stableSince = DateTime.UtcNow;
             while (DateTime.UtcNow < until)
             {
                 int cards;
                 try { cards = await CardManager.Database.DbManager.Instance.Connection.ExecuteScalarAsync<int>("SELECT count(*) FROM CardModel"); }
                 catch (Exception) { cards = -1; }
-                var now = (page: CurrentPage(Application.Current), cards);
+                var now = (page: CurrentPage(Application.Current), cards, listed: CardManager.Database.DbManager.Instance.AvailableCards?.Count ?? -1);
                 if (now != last) { last = now; stableSince = DateTime.UtcNow; }
                 else if (DateTime.UtcNow - stableSince >= TimeSpan.FromMilliseconds(300)) return;
                 await Task.Delay(50);

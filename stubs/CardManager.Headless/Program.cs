@@ -1,8 +1,8 @@
 // The start: stands in for the phone's head project. It initialises Forms on the headless
 // platform, creates the real App on the platform's main thread, sends it start, waits for the
-// database and prints the page shown. Then each line read is the user's input (UserInput: tap,
-// type, item, pick, flyout, tab, back, show, answer), run on the main thread, and the app settles
-// before the next; the program ends with its input.
+// database, lets the app settle and prints the page shown. Then each line read is the user's
+// input (UserInput: tap, type, item, pick, flyout, tab, back, show, answer), run on the main
+// thread, and the app settles before the next; the program ends with its input.
 using System;
 using System.Threading.Tasks;
 using CardManager.Headless;
@@ -12,6 +12,7 @@ await MainThread.RunAsync(async () =>
 {
     var app = HeadlessPlatform.StartApp(() => new CardManager.App());
     await HeadlessPlatform.WaitForDatabaseAsync(TimeSpan.FromSeconds(30));
+    await HeadlessPlatform.SettleAsync();
     Console.WriteLine(HeadlessPlatform.Describe(HeadlessPlatform.CurrentPage(app)));
     string line;
     // The input is read off the main thread, so the app runs on while the next line is awaited.

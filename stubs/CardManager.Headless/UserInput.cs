@@ -71,6 +71,12 @@ namespace CardManager.Headless
                         tap.SendTapped(v);
                         return $"tapped text: {text}";
                     }
+                // A caption over a row that carries the tap (the row shows only a value).
+                if ((label.Parent as Layout)?.Children.SkipWhile(c => c != label).Skip(1).OfType<View>().FirstOrDefault(c => TapOf(c) != null) is View row)
+                {
+                    TapOf(row).SendTapped(row);
+                    return $"tapped text: {text}";
+                }
             }
             return $"nothing to tap: {text}";
         }
@@ -87,7 +93,12 @@ namespace CardManager.Headless
             var input = field.StartsWith("#") && int.TryParse(field.Substring(1), out var n)
                 ? inputs.ElementAtOrDefault(n - 1)
                 : inputs.FirstOrDefault(i => Placeholder(i) == field || i.StyleId == field || Hint(i) == field);
-            if (input == null) return $"nothing to type in: {field}";
+            // A date or time picker (by x:Name or hint) takes its value as its renderer sets it.
+            var picker = input == null ? Shown(page).FirstOrDefault(e => (e is DatePicker || e is TimePicker) && (e.StyleId == field || Hint(e) == field)) : null;
+            if (picker is DatePicker dp && DateTime.TryParse(text, out var date)) ((IElementController)dp).SetValueFromRenderer(DatePicker.DateProperty, date);
+            else if (picker is TimePicker tp && TimeSpan.TryParse(text, out var time)) ((IElementController)tp).SetValueFromRenderer(TimePicker.TimeProperty, time);
+            else if (input == null) return $"nothing to type in: {field}";
+            if (picker != null) return $"set {field}: {text}";
             var property = input is Entry ? Entry.TextProperty : input is Editor ? Editor.TextProperty : SearchBar.TextProperty;
             ((IElementController)input).SetValueFromRenderer(property, text);
             if (input is Entry entry) ((IEntryController)entry).SendCompleted();
@@ -187,10 +198,12 @@ namespace CardManager.Headless
             return "back";
         }
 
-        /// <summary>The page's elements that are shown: visible, with every ancestor visible.</summary>
+        /// <summary>The page's elements that are shown, then its shell title view's: visible, with every ancestor visible.</summary>
         internal static IEnumerable<Element> Shown(Page page)
         {
-            foreach (var e in HeadlessPlatform.Descendants(page))
+            var titleView = page == null ? null : Shell.GetTitleView(page);
+            var titleViews = titleView == null ? Enumerable.Empty<Element>() : HeadlessPlatform.Descendants(titleView).Prepend(titleView);
+            foreach (var e in HeadlessPlatform.Descendants(page).Concat(titleViews))
             {
                 var visible = true;
                 for (var p = e; p != null && p != page && visible; p = p.Parent)
