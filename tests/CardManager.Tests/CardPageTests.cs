@@ -110,6 +110,8 @@ namespace CardManager.Tests
             Click(AppResources.Map);
             await TestApp.Until(() => TestApp.CurrentPage is MerchantMap && Entries[1].Text == "Springfield");
             Assert.Contains("40.1", CoreDependencyService.GetViewModel<MerchantMapViewModel>().CurrentCardMerchantInfo.MerchantLocationsManual);
+            // The map pins the saved spot.
+            await TestApp.Until(() => CoreDependencyService.GetViewModel<MerchantMapViewModel>().Map.Pins.Any(p => p.Position.Latitude == 40.1));
         }
 
         [Fact]

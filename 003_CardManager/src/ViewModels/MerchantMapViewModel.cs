@@ -726,15 +726,12 @@ namespace CardManager.ViewModels
         }
 
         /// <summary>
-        /// For a card without a device guid, loads its stored merchant info and snapshots it for
-        /// the Save check. It then restores a saved manual pin or falls back to the device's
-        /// location.
+        /// Loads the card's stored merchant info and snapshots it for the Save check. It then
+        /// restores a saved manual pin or falls back to the device's location.
         /// </summary>
         private async Task PopulateMerchantInfoAsync() 
         {
             
-            if (CurrentCard.CardGuidDevice == null || CurrentCard.CardGuidDevice == default)
-            {
                 Guid? guid = CurrentCard.CardMerchantInfoGuid;
 
                 // Without a merchant info guid, one is obtained through SetCardMerchantInfo; if
@@ -793,7 +790,6 @@ namespace CardManager.ViewModels
                     SetDefaultLocation();
                 }
                 
-            }
         }
 
         /// <summary>
