@@ -211,6 +211,8 @@ namespace CardManager.Headless
                         sb.AppendLine($"  list{Named(v)}: {items.Count} items");
                         foreach (var i in items.Take(10)) sb.AppendLine($"    item: {UserInput.ItemText(i)}");
                         break;
+                    case ImageButton ib when ib.StyleId == null:
+                        sb.AppendLine($"  [ImageButton]"); break;
                     case View v when v.StyleId != null && !(v is Layout || v is ContentView || v is BoxView):
                         sb.AppendLine($"  [{v.StyleId}] ({v.GetType().Name})"); break;
                 }

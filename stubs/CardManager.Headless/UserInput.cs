@@ -49,7 +49,7 @@ namespace CardManager.Headless
                     case Button b when b.IsEnabled && (b.Text == text || b.StyleId == text):
                         ((IButtonController)b).SendClicked();
                         return $"tapped button: {text}";
-                    case ImageButton ib when ib.IsEnabled && ib.StyleId == text:
+                    case ImageButton ib when ib.IsEnabled && (ib.StyleId ?? nameof(ImageButton)) == text:
                         ((IButtonController)ib).SendClicked();
                         return $"tapped image button: {text}";
                     case MenuItem m when m.IsEnabled && (m.Text == text || m.StyleId == text):
