@@ -50,7 +50,7 @@ namespace CardManager.Headless
                     case Button b when b.IsEnabled && (b.Text == text || b.StyleId == text):
                         ((IButtonController)b).SendClicked();
                         return $"tapped button: {text}";
-                    case ImageButton ib when ib.IsEnabled && (ib.StyleId ?? ib.AutomationId) == text:
+                    case ImageButton ib when ib.IsEnabled && (ib.StyleId ?? ib.AutomationId ?? nameof(ImageButton)) == text:
                         ((IButtonController)ib).SendClicked();
                         return $"tapped image button: {text}";
                     case MenuItem m when m.IsEnabled && (m.Text == text || m.StyleId == text):
@@ -72,6 +72,12 @@ namespace CardManager.Headless
                         tap.SendTapped(v);
                         return $"tapped text: {text}";
                     }
+                // A caption over a row that carries the tap (the row shows only a value).
+                if ((label.Parent as Layout)?.Children.SkipWhile(c => c != label).Skip(1).OfType<View>().FirstOrDefault(c => TapOf(c) != null) is View row)
+                {
+                    TapOf(row).SendTapped(row);
+                    return $"tapped text: {text}";
+                }
             }
             return $"nothing to tap: {text}";
         }
@@ -93,7 +99,12 @@ namespace CardManager.Headless
             }
             // The page's own inputs first, then (numbered after them) those of the shown lists' items.
             var input = Find(Shown(page)) ?? Find(Shown(page).Concat(ItemViews(page)));
-            if (input == null) return $"nothing to type in: {field}";
+            // A date or time picker (by x:Name or hint) takes its value as its renderer sets it.
+            var picker = input == null ? Shown(page).FirstOrDefault(e => (e is DatePicker || e is TimePicker) && (e.StyleId == field || Hint(e) == field)) : null;
+            if (picker is DatePicker dp && DateTime.TryParse(text, out var date)) ((IElementController)dp).SetValueFromRenderer(DatePicker.DateProperty, date);
+            else if (picker is TimePicker tp && TimeSpan.TryParse(text, out var time)) ((IElementController)tp).SetValueFromRenderer(TimePicker.TimeProperty, time);
+            else if (input == null) return $"nothing to type in: {field}";
+            if (picker != null) return $"set {field}: {text}";
             var property = input is Entry ? Entry.TextProperty : input is Editor ? Editor.TextProperty : SearchBar.TextProperty;
             ((IElementController)input).SetValueFromRenderer(property, text);
             if (input is Entry entry) ((IEntryController)entry).SendCompleted();
@@ -218,11 +229,12 @@ namespace CardManager.Headless
             return "back";
         }
 
-        /// <summary>The page's elements that are shown: visible, with every ancestor visible; then those of its shell title view (the navigation bar).</summary>
+        /// <summary>The page's elements that are shown, then its shell title view's: visible, with every ancestor visible.</summary>
         internal static IEnumerable<Element> Shown(Page page)
         {
-            var title = Shell.GetTitleView(page);
-            foreach (var e in title == null ? HeadlessPlatform.Descendants(page) : HeadlessPlatform.Descendants(page).Append(title).Concat(HeadlessPlatform.Descendants(title)))
+            var titleView = page == null ? null : Shell.GetTitleView(page);
+            var titleViews = titleView == null ? Enumerable.Empty<Element>() : HeadlessPlatform.Descendants(titleView).Prepend(titleView);
+            foreach (var e in HeadlessPlatform.Descendants(page).Concat(titleViews))
             {
                 var visible = true;
                 for (var p = e; p != null && p != page && visible; p = p.Parent)
