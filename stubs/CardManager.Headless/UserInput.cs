@@ -43,7 +43,12 @@ namespace CardManager.Headless
                     ((IMenuItemController)item).Activate();
                     return $"tapped toolbar item: {text}";
                 }
-            var shown = Shown(page).ToList();
+            // The page's own controls, then those of the shown lists' items.
+            return TapIn(page, Shown(page).ToList(), text) ?? TapIn(page, ItemViews(page).ToList(), text) ?? $"nothing to tap: {text}";
+        }
+
+        static string TapIn(Page page, List<Element> shown, string text)
+        {
             foreach (var element in shown)
                 switch (element)
                 {
@@ -79,7 +84,7 @@ namespace CardManager.Headless
                     return $"tapped text: {text}";
                 }
             }
-            return $"nothing to tap: {text}";
+            return null;
         }
 
         static TapGestureRecognizer TapOf(IGestureRecognizers e) => e.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
@@ -111,18 +116,19 @@ namespace CardManager.Headless
             return $"typed in {field}: {text}";
         }
 
-        // The views a renderer makes for the shown lists' items: each item's template, bound to the item.
-        static IEnumerable<Element> ItemViews(Page page)
+        // The views a renderer makes for the shown lists' items: each item's template, bound to the
+        // item (of a carousel, only the item at its position), and those of them that are visible.
+        internal static IEnumerable<Element> ItemViews(Page page, bool carouselsOnly = false)
         {
-            foreach (var list in Shown(page).OfType<ItemsView>().ToList())
-                foreach (var item in Items(list))
+            foreach (var list in Shown(page).OfType<ItemsView>().Where(l => !carouselsOnly || l is CarouselView).ToList())
+                foreach (var item in list is CarouselView c ? Items(list).Skip(c.Position).Take(1) : Items(list))
                 {
                     var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate;
                     if (!(template?.CreateContent() is View view)) continue;
                     view.Parent = list;
                     view.BindingContext = item;
-                    yield return view;
-                    foreach (var d in HeadlessPlatform.Descendants(view)) yield return d;
+                    foreach (var d in HeadlessPlatform.Descendants(view).Prepend(view))
+                        if (Visible(d, list)) yield return d;
                 }
         }
 
@@ -176,7 +182,7 @@ namespace CardManager.Headless
             // A rating's n is its stars.
             var control = Shown(page).FirstOrDefault(e => (e.StyleId ?? e.GetType().Name) == name && (SelectedIndexProperty(e) != null || e is Syncfusion.SfRating.XForms.SfRating));
             if (control == null) return $"nothing to pick: {name}";
-            ((IElementController)control).SetValueFromRenderer(SelectedIndexProperty(control) ?? Syncfusion.SfRating.XForms.SfRating.ValueProperty, control is Syncfusion.SfRating.XForms.SfRating ? (double)index : index);
+            ((IElementController)control).SetValueFromRenderer(SelectedIndexProperty(control) ?? Syncfusion.SfRating.XForms.SfRating.ValueProperty, control is Syncfusion.SfRating.XForms.SfRating ? (object)(double)index : index);
             return $"picked {name}: {index}";
         }
 
@@ -235,12 +241,14 @@ namespace CardManager.Headless
             var titleView = page == null ? null : Shell.GetTitleView(page);
             var titleViews = titleView == null ? Enumerable.Empty<Element>() : HeadlessPlatform.Descendants(titleView).Prepend(titleView);
             foreach (var e in HeadlessPlatform.Descendants(page).Concat(titleViews))
-            {
-                var visible = true;
-                for (var p = e; p != null && p != page && visible; p = p.Parent)
-                    visible = !(p is VisualElement v) || v.IsVisible;
-                if (visible) yield return e;
-            }
+                if (Visible(e, page)) yield return e;
+        }
+
+        static bool Visible(Element e, Element root)
+        {
+            for (var p = e; p != null && p != root; p = p.Parent)
+                if (p is VisualElement v && !v.IsVisible) return false;
+            return true;
         }
     }
 }
