@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -184,7 +185,8 @@ namespace CardManager.Headless
             foreach (var item in page.ToolbarItems)
                 if (!string.IsNullOrEmpty(item.Text)) sb.AppendLine($"  toolbar: {item.Text}");
                 else if (item.StyleId != null) sb.AppendLine($"  toolbar: [{item.StyleId}]");
-            foreach (var element in UserInput.Shown(page))
+            // The page's elements, then those of each carousel's shown item.
+            foreach (var element in UserInput.Shown(page).Concat(UserInput.ItemViews(page, carouselsOnly: true)))
             {
                 switch (element)
                 {
@@ -217,6 +219,12 @@ namespace CardManager.Headless
                         sb.AppendLine($"  list{Named(v)}: {items.Count} items");
                         foreach (var i in items.Take(10)) sb.AppendLine($"    item: {UserInput.ItemText(i)}");
                         break;
+                    case Xamarin.Forms.Maps.Map m:
+                        sb.AppendLine($"  map: {m.Pins.Count} pins");
+                        foreach (var pin in m.Pins) sb.AppendLine($"    pin: {pin.Label} ({pin.Address}) at {pin.Position.Latitude.ToString(CultureInfo.InvariantCulture)},{pin.Position.Longitude.ToString(CultureInfo.InvariantCulture)}");
+                        break;
+                    case Image img when img.Source is StreamImageSource photo:
+                        sb.AppendLine($"  image: {ImageSize(photo)}"); break;
                     case ImageButton ib when ib.StyleId == null:
                         sb.AppendLine(ib.AutomationId == null ? "  [ImageButton]" : $"  [{ib.AutomationId}] (ImageButton)"); break;
                     case View v when v.StyleId != null && !(v is Layout || v is ContentView || v is BoxView):
@@ -225,6 +233,20 @@ namespace CardManager.Headless
             }
             return sb.ToString().TrimEnd();
             string Named(Element e) => e.StyleId == null ? "" : " " + e.StyleId;
+        }
+
+        // The size of an image given as bytes (a photo), as its renderer would decode it.
+        static string ImageSize(StreamImageSource source)
+        {
+            try
+            {
+                using (var stream = source.Stream(CancellationToken.None).Result)
+                {
+                    var info = SixLabors.ImageSharp.Image.Identify(stream);
+                    return info == null ? "not an image" : $"{info.Width}x{info.Height}";
+                }
+            }
+            catch (Exception e) { return "unreadable: " + e.Message; }
         }
 
         /// <summary>Every element under the root, depth first, in order.</summary>
