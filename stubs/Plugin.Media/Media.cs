@@ -1,6 +1,8 @@
 // Stand-in for Plugin.Media (+ .Abstractions) (not served here): written from the app's callers.
-// The camera returns only the file a test or run gave it (CrossMedia.SetNextPhoto), once; with no
-// file given a capture ends as cancelled (null).
+// The camera returns only the file a test gave it (CrossMedia.SetNextPhoto), once, else a run's
+// CARDMANAGER_PHOTO=<image file> (read at each capture); with no file given a capture ends as
+// cancelled (null).
+using System;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
@@ -41,7 +43,7 @@ namespace Plugin.Media
 
         public static IMedia Current { get; } = new Camera();
 
-        /// <summary>Test or run: the file the next capture returns (null: none).</summary>
+        /// <summary>Test: the file the next capture returns (null: none).</summary>
         public static void SetNextPhoto(string path) => nextPhoto = path;
 
         class Camera : IMedia
@@ -53,8 +55,8 @@ namespace Plugin.Media
 
             public Task<MediaFile> TakePhotoAsync(StoreCameraMediaOptions options)
             {
-                var path = Interlocked.Exchange(ref nextPhoto, null);
-                return Task.FromResult(path == null ? null : new MediaFile(path));
+                var path = Interlocked.Exchange(ref nextPhoto, null) ?? Environment.GetEnvironmentVariable("CARDMANAGER_PHOTO");
+                return Task.FromResult(string.IsNullOrEmpty(path) ? null : new MediaFile(path));
             }
         }
     }

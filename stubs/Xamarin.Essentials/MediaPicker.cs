@@ -1,5 +1,7 @@
 // Stand-in for Xamarin.Essentials MediaPicker: no camera or gallery here, so it returns only the
-// photo file a test or run gave it (CapturePhotoFile, PickPhotoFile); otherwise null, as on cancel.
+// photo file a test gave it (CapturePhotoFile, PickPhotoFile), else a run's CARDMANAGER_PHOTO=<image
+// file> (read at each call); otherwise null, as on cancel.
+using System;
 using System.IO;
 using System.Threading.Tasks;
 
@@ -23,10 +25,14 @@ namespace Xamarin.Essentials
         public static string CapturePhotoFile { get; set; }
         public static string PickPhotoFile { get; set; }
 
-        public static Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) =>
-            Task.FromResult(CapturePhotoFile == null ? null : new FileResult(CapturePhotoFile));
+        public static Task<FileResult> CapturePhotoAsync(MediaPickerOptions options = null) => Answer(CapturePhotoFile);
 
-        public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) =>
-            Task.FromResult(PickPhotoFile == null ? null : new FileResult(PickPhotoFile));
+        public static Task<FileResult> PickPhotoAsync(MediaPickerOptions options = null) => Answer(PickPhotoFile);
+
+        static Task<FileResult> Answer(string file)
+        {
+            var path = file ?? Environment.GetEnvironmentVariable("CARDMANAGER_PHOTO");
+            return Task.FromResult(string.IsNullOrEmpty(path) ? null : new FileResult(path));
+        }
     }
 }
