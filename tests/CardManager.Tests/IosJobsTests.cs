@@ -22,6 +22,8 @@ using Plugin.InAppBilling;
 using Syncfusion.ListView.XForms;
 using Syncfusion.XForms.Buttons;
 using Xamarin.Forms;
+using CardManager.ViewModels.OnBoarding;
+using Xamarin.Forms.CommonCore;
 using Xunit;
 using static Cm.Common.CardServices;
 
@@ -38,10 +40,12 @@ namespace CardManager.Tests
 
         public async Task InitializeAsync()
         {
-            // AppData and AppStyles read the platform once per process, in their static initialisers: they keep the Android default.
+            // AppData and AppStyles read the platform once per process, in their static initialisers, and the
+            // walkthrough's view model (one per process) in its constructor: they keep the Android default.
             HeadlessPlatform.Init();
             RuntimeHelpers.RunClassConstructor(typeof(AppData).TypeHandle);
             RuntimeHelpers.RunClassConstructor(typeof(AppStyles).TypeHandle);
+            CoreDependencyService.GetViewModel<OnBoardingAnimationViewModel>();
             CrossInAppBilling.ClearPurchasesForTest();
             Environment.SetEnvironmentVariable("CARDMANAGER_PLATFORM", "iOS");
             home = await TestApp.StartOnCardListAsync();
