@@ -1,10 +1,6 @@
 using System;
 using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
@@ -24,7 +20,7 @@ namespace CardManager.Tests
     public sealed class B2CSignInFixture : IDisposable
     {
         // B2CConstants builds its authorities once per process, so the port is chosen as the tests load.
-        static readonly int port = FreePort();
+        static readonly int port = StandInServer.FreePort();
         readonly Process server;
         public string User { get; } = "pat@cardmanager.example";
         // The stand-in's id for User: sub and oid of its tokens.
@@ -33,51 +29,9 @@ namespace CardManager.Tests
         [ModuleInitializer]
         internal static void PointTheAppAtIt() => Environment.SetEnvironmentVariable("CARDMANAGER_B2C_HOST", $"127.0.0.1:{port}");
 
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var free = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return free;
-        }
+        public B2CSignInFixture() => server = StandInServer.Start("B2CSignIn", port, null, "--user", User);
 
-        public B2CSignInFixture()
-        {
-            var root = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(root.FullName, "CardManager.sln"))) root = root.Parent;
-            var config = typeof(B2CSignInFixture).Assembly.GetCustomAttribute<AssemblyConfigurationAttribute>()?.Configuration ?? "Debug";
-            var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-            {
-                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
-                ArgumentList = { Path.Combine(root.FullName, "stubs", "B2CSignIn", "bin", config, "net10.0", "B2CSignIn.dll"), "--port", port.ToString(), "--user", User },
-            };
-            server = Process.Start(start);
-            server.OutputDataReceived += (s, e) => { };
-            server.ErrorDataReceived += (s, e) => { };
-            server.BeginOutputReadLine();
-            server.BeginErrorReadLine();
-            for (var i = 0; i < 100; i++)
-            {
-                Assert.False(server.HasExited, "B2CSignIn exited");
-                try
-                {
-                    using var c = new TcpClient();
-                    c.Connect(IPAddress.Loopback, port);
-                    return;
-                }
-                catch (SocketException) { System.Threading.Thread.Sleep(200); }
-            }
-            Dispose();
-            throw new TimeoutException("B2CSignIn did not answer on port " + port);
-        }
-
-        public void Dispose()
-        {
-            if (!server.HasExited) server.Kill(entireProcessTree: true);
-            server.WaitForExit(5000);
-            server.Dispose();
-        }
+        public void Dispose() => StandInServer.Stop(server);
     }
 
     // Sign-in, server backup, log out and the forced re-login through the app's own code against

@@ -30,41 +30,9 @@ namespace CardManager.Tests
 
         public CardServiceFixture()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = StandInServer.FreePort();
             Url = $"http://127.0.0.1:{port}/";
-
-            var root = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(root.FullName, "CardManager.sln"))) root = root.Parent;
-            var config = typeof(CardServiceFixture).Assembly.GetCustomAttribute<AssemblyConfigurationAttribute>()?.Configuration ?? "Debug";
-            var dll = Path.Combine(root.FullName, "stubs", "CardService", "bin", config, "net10.0", "CardService.dll");
-            var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
-            {
-                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
-                ArgumentList = { dll, "--port", port.ToString() },
-            };
-            start.Environment["CARDSERVICE_STORE"] = StorePath;
-            server = Process.Start(start);
-            server.OutputDataReceived += (s, e) => { };
-            server.ErrorDataReceived += (s, e) => { };
-            server.BeginOutputReadLine();
-            server.BeginErrorReadLine();
-
-            for (var i = 0; i < 100; i++)
-            {
-                Assert.False(server.HasExited, "CardService exited");
-                try
-                {
-                    using var c = new TcpClient();
-                    c.Connect(IPAddress.Loopback, port);
-                    return;
-                }
-                catch (SocketException) { System.Threading.Thread.Sleep(200); }
-            }
-            Dispose();
-            throw new TimeoutException("CardService did not answer on " + Url);
+            server = StandInServer.Start("CardService", port, ("CARDSERVICE_STORE", StorePath));
         }
 
         public JsonObject Store()
@@ -75,10 +43,61 @@ namespace CardManager.Tests
 
         public void Dispose()
         {
+            StandInServer.Stop(server);
+            File.Delete(StorePath);
+        }
+    }
+
+    // Starts a stand-in server of stubs/ (built beside the tests) on a loopback port and waits until it answers.
+    static class StandInServer
+    {
+        public static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public static Process Start(string name, int port, (string Name, string Value)? environment = null, params string[] args)
+        {
+            var root = new DirectoryInfo(AppContext.BaseDirectory);
+            while (!File.Exists(Path.Combine(root.FullName, "CardManager.sln"))) root = root.Parent;
+            var config = typeof(StandInServer).Assembly.GetCustomAttribute<AssemblyConfigurationAttribute>()?.Configuration ?? "Debug";
+            var start = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet")
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
+                ArgumentList = { Path.Combine(root.FullName, "stubs", name, "bin", config, "net10.0", name + ".dll"), "--port", port.ToString() },
+            };
+            foreach (var arg in args) start.ArgumentList.Add(arg);
+            if (environment is { } e) start.Environment[e.Name] = e.Value;
+            var server = Process.Start(start);
+            server.OutputDataReceived += (s, a) => { };
+            server.ErrorDataReceived += (s, a) => { };
+            server.BeginOutputReadLine();
+            server.BeginErrorReadLine();
+
+            for (var i = 0; i < 100; i++)
+            {
+                Assert.False(server.HasExited, name + " exited");
+                try
+                {
+                    using var c = new TcpClient();
+                    c.Connect(IPAddress.Loopback, port);
+                    return server;
+                }
+                catch (SocketException) { System.Threading.Thread.Sleep(200); }
+            }
+            Stop(server);
+            throw new TimeoutException($"{name} did not answer on port {port}");
+        }
+
+        public static void Stop(Process server)
+        {
             if (!server.HasExited) server.Kill(entireProcessTree: true);
             server.WaitForExit(5000);
             server.Dispose();
-            File.Delete(StorePath);
         }
     }
 
