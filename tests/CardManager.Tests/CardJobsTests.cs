@@ -12,7 +12,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.CommonCore;
 using Xunit;
 using static Cm.Common.CardServices;
-using ItemTappedEventArgs = Syncfusion.ListView.XForms.ItemTappedEventArgs;
 
 namespace CardManager.Tests
 {
@@ -20,7 +19,6 @@ namespace CardManager.Tests
     public class CardJobsTests : IAsyncLifetime
     {
         static DbManager Db => DbManager.Instance;
-        static CardsViewModel Cards => CoreDependencyService.GetViewModel<CardsViewModel>();
         static DisplayCardViewModel Display => CoreDependencyService.GetViewModel<DisplayCardViewModel>();
 
         public async Task InitializeAsync()
@@ -29,17 +27,6 @@ namespace CardManager.Tests
         }
 
         public Task DisposeAsync() => Task.CompletedTask;
-
-
-        // A card saved on the add page, then tapped in the list to open it on the display page.
-        static async Task<CardModel> AddAndOpenCardAsync(string merchant, Category category, string balance = null)
-        {
-            var card = await TestApp.AddCardAsync(merchant, category, balance);
-            await TestApp.Until(() => Cards.AvailableCardsDisplay.Any(c => c.Merchant == merchant));
-            Cards.DisplaySelectedCardCommand.Execute(new ItemTappedEventArgs(card));
-            await TestApp.Until(() => Display.DisplayedCard?.Merchant == merchant);
-            return card;
-        }
 
         [Fact]
         public async Task UpdatedBalanceIsSavedWithItsHistoryEntry()
@@ -61,7 +48,7 @@ namespace CardManager.Tests
         [Fact]
         public async Task CopiedCardNumberIsOnTheClipboard()
         {
-            await AddAndOpenCardAsync("Copy Corner", Category.Loyalty);
+            await CardPageTests.OpenAsync(await TestApp.AddCardAsync("Copy Corner"));
 
             Display.CopyBarcodeCommand.Execute(null);
 
