@@ -483,9 +483,10 @@ namespace CardManager.Services
         }
 
         /// <summary>
-        /// Returns null only when offline. Every other failure returns false.
+        /// Returns null only when offline. Every other failure returns false. In-app items unless
+        /// another item type is asked for.
         /// </summary>
-        public async Task<bool?> WasItemPurchased(string productId)
+        public async Task<bool?> WasItemPurchased(string productId, ItemType itemType = ItemType.InAppPurchase)
         {
             if (!AppData.IsConnected)
             {
@@ -500,7 +501,7 @@ namespace CardManager.Services
                     return false;
                 }
 
-                var purchases = await billing.GetPurchasesAsync(ItemType.InAppPurchase);
+                var purchases = await billing.GetPurchasesAsync(itemType);
                 if (purchases?.Any(p => p.ProductId == productId) == true)
                 {
                     return true;

@@ -581,27 +581,8 @@ namespace CardManager.ViewModels
         /// Whether the store holds a purchase of the product; false offline or when the store
         /// can't be asked.
         /// </summary>
-        private async Task<bool> CheckRestorePurchasesAsync(bool isSubscription, InAppBillingProduct product)
-        {
-            if (!AppData.IsConnected)
-                return false;
-            var billing = CrossInAppBilling.Current;
-            try
-            {
-                if (!await billing.ConnectAsync())
-                    return false;
-                var purchases = await billing.GetPurchasesAsync(isSubscription ? ItemType.Subscription : ItemType.InAppPurchase);
-                return purchases?.Any(p => p.ProductId == product.ProductId) == true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-            finally
-            {
-                await billing.DisconnectAsync();
-            }
-        }
+        private async Task<bool> CheckRestorePurchasesAsync(bool isSubscription, InAppBillingProduct product) =>
+            await PurchasesService.Instance.WasItemPurchased(product.ProductId, isSubscription ? ItemType.Subscription : ItemType.InAppPurchase) == true;
 
         private void HandlePurchaseResult(InAppBillingProductModel product, bool purchaseSuccess, bool isSubscription)
         {
