@@ -499,12 +499,16 @@ namespace CardManager.Database
             // Active cards are shown sorted by merchant; completed cards keep query order.
             var sortedActiveAvailableCards = activeAvailableCards?.OrderBy(x => x.Merchant);
             
-            // Cleared and refilled in place so bound views keep the same collection instance.
-            AvailableCards.Clear();
-            foreach (var card in sortedActiveAvailableCards)            
+            // Cleared and refilled in place so bound views keep the same collection instance, in
+            // one go on the main thread, so that two reloads can't interleave.
+            await Device.InvokeOnMainThreadAsync(() =>
             {
-                AvailableCards.Add(card);
-            }
+                AvailableCards.Clear();
+                foreach (var card in sortedActiveAvailableCards)
+                {
+                    AvailableCards.Add(card);
+                }
+            });
         }
         
         /// <summary>
@@ -518,11 +522,14 @@ namespace CardManager.Database
             
             var completedAvailableCards = await GetCardsByQueryEncryptedAsync(arg => arg.IsCompleted == true, false);
 
-            AvailableCards.Clear();
-            foreach (var card in completedAvailableCards)
+            await Device.InvokeOnMainThreadAsync(() =>
             {
-                AvailableCards.Add(card);
-            }
+                AvailableCards.Clear();
+                foreach (var card in completedAvailableCards)
+                {
+                    AvailableCards.Add(card);
+                }
+            });
         }
         
         /// <summary>
