@@ -4,9 +4,11 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using CardManager.Database;
+using CardManager.Headless;
 using CardManager.Models;
 using CardManager.Standard.Resx;
 using CardManager.ViewModels;
+using CardManager.Views.Cards.DisplayPages;
 using CardManager.Views.Cards.DisplayPages.ListPages;
 using Plugin.InAppBilling;
 using Syncfusion.ListView.XForms;
@@ -18,7 +20,7 @@ using static Cm.Common.CardServices;
 
 namespace CardManager.Tests
 {
-    // The card list's category bar and Upgrade Now, through the card list page's controls.
+    // The card list's category bar, its rows and Upgrade Now, through the card list page's controls.
     public class CardListTests : IAsyncLifetime
     {
         public async Task InitializeAsync()
@@ -38,15 +40,22 @@ namespace CardManager.Tests
         static IEnumerable<T> All<T>(Element e) =>
             (e is T t ? new[] { t } : new T[0]).Concat(((IElementController)e).LogicalChildren.SelectMany(All<T>));
 
+        // A restart is a new process: the last run's card list and card form view models are gone with it.
+        internal static async Task RestartAsync()
+        {
+            var viewModels = (IDictionary)typeof(CoreDependencyService).GetField("viewModels", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            viewModels.Remove(typeof(CardsViewModel));
+            viewModels.Remove(typeof(AddEditCardViewModel));
+            await TestApp.StartAsync();
+        }
+
         [Fact]
         public async Task CategoryBarFiltersAfterARestart()
         {
             await TestApp.AddCardAsync("Corner Gym", Category.Membership);
             await TestApp.AddCardAsync("Coffee Club", Category.Loyalty);
 
-            // A restart is a new process: the last run's card list view model is gone with it.
-            ((IDictionary)typeof(CoreDependencyService).GetField("viewModels", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Remove(typeof(CardsViewModel));
-            await TestApp.StartAsync();
+            await RestartAsync();
             await TestApp.Until(() => TestApp.CurrentPage is CardsPage && DbManager.Instance.AvailableCards.Count == 2);
             var page = TestApp.CurrentPage;
             var bar = One<SfSegmentedControl>(page);
@@ -54,6 +63,19 @@ namespace CardManager.Tests
             bar.SelectedIndex = (int)Category.Membership;
 
             Assert.Equal(new[] { "Corner Gym" }, One<SfListView>(page).ItemsSource.Cast<CardModel>().Select(c => c.Merchant));
+        }
+
+        // The row's own tap (CardLayoutControl), as `tap <merchant>` gives it.
+        [Fact]
+        public async Task TappingACardsRowOpensTheCard()
+        {
+            var card = await TestApp.AddCardAsync("Row Bakery");
+            await TestApp.Until(() => TestApp.CurrentPage is CardsPage);
+
+            await UserInput.HandleAsync(Application.Current, "tap Row Bakery");
+
+            await TestApp.Until(() => TestApp.CurrentPage is DisplayCardPage);
+            Assert.Equal(card.CardGuidDevice, CoreDependencyService.GetViewModel<DisplayCardViewModel>().DisplayedCard.CardGuidDevice);
         }
 
         [Fact]

@@ -6,7 +6,7 @@ namespace CardManager.Views.Cards.DisplayPages.Controls
 {
     /// <summary>
     /// One card of the card list: the card's detail row, bound to DisplayCard; a tap runs
-    /// TapCommand with the card.
+    /// TapCommand with the card as the list's ItemTappedEventArgs, as a tap on the list item does.
     /// </summary>
     public class CardLayoutControl : ContentView
     {
@@ -34,7 +34,8 @@ namespace CardManager.Views.Cards.DisplayPages.Controls
             {
                 Command = new Command(() =>
                 {
-                    if (TapCommand?.CanExecute(DisplayCard) == true) TapCommand.Execute(DisplayCard);
+                    var args = new Syncfusion.ListView.XForms.ItemTappedEventArgs(DisplayCard);
+                    if (TapCommand?.CanExecute(args) == true) TapCommand.Execute(args);
                 })
             });
         }
