@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using CardManager.CustomControls;
 using CardManager.Database;
 using CardManager.Extensions;
+using CardManager.Headless;
 using CardManager.Models;
 using CardManager.Pages.Places;
 using CardManager.Views.Cards;
@@ -18,7 +19,7 @@ using Xunit;
 namespace CardManager.Tests
 {
     // Adding a card from the card list as a user does: the merchant search, the add page's fields
-    // and its Save button; and a template pass's time and category.
+    // and its Save button; and a template pass's time, category and fields, also when reopened.
     public class AddCardTests : IAsyncLifetime
     {
         static DbManager Db => DbManager.Instance;
@@ -74,9 +75,12 @@ namespace CardManager.Tests
             await TestApp.Until(() => TestApp.CurrentPage is AddEditCardPage);
             var save = Find<Button>(b => b.AutomationId == "btnSave");
 
+            // The form's own check refuses it (Save stays disabled), not the save's alert.
             Click(save);
             await Task.Delay(1000);
             Assert.DoesNotContain(Db.AvailableCards, c => c.Merchant == "Zed's Corner Shop");
+            Assert.False(save.IsEnabled);
+            Assert.DoesNotContain(Acr.UserDialogs.UserDialogs.Shown, d => d.Kind == "alert");
 
             Find<Entry>(e => e.TabIndex == 2).Text = "123456";
             Click(save);

@@ -685,6 +685,7 @@ namespace CardManager.ViewModels
             switch ((CardServices.PassType)ActiveCard.PassTypeId)
             {
                 case CardServices.PassType.StoreCard:
+                case CardServices.PassType.StoreCardOriginal:
                 {
                     if (string.IsNullOrWhiteSpace(ActiveCardMerchant))
                     {
