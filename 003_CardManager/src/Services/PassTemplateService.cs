@@ -48,8 +48,9 @@ namespace CardManager.Services
             if (templateId == Constants.GenericTemplateId)
                 return this.LoadGenericPassAsync();
 
-            // The coupon template has no branch, so Constants.CouponTemplateId yields null even
-            // though LoadAllPassTemplates includes a coupon.
+            if (templateId == Constants.CouponTemplateId)
+                return this.LoadCoupon();
+
             if (templateId == Constants.CovidTemplateUsId)
                 return this.LoadUSNonBarcodeCovidPassAsync();
 
