@@ -112,5 +112,50 @@ namespace CardManager.Tests
             var time = JArray.Parse(card.PassFieldsJson).Single(f => (string)f["Key"] == "time");
             Assert.Equal(new TimeSpan(19, 30, 0), TimeSpan.Parse((string)time["AttributedValue"]));
         }
+
+        static async Task InputAsync(params string[] lines)
+        {
+            foreach (var line in lines)
+            {
+                await UserInput.HandleAsync(Application.Current, line);
+                await HeadlessPlatform.SettleAsync();
+            }
+        }
+
+        // A Coupon from the template list: its name, code and discount typed, its category picked, saved.
+        static async Task SaveCouponAsync(string name, string category)
+        {
+            await AppExtensions.PopToOrCreateAsync<TemplateSearchPage>(false, null, true, null);
+            var templates = Find<SfListView>();
+            templates.RaiseItemTapped(templates.ItemsSource.Cast<CardModel>().Single(t => t.TemplateName == "Coupon"));
+            await TestApp.Until(() => TestApp.CurrentPage is AddEditCardPage);
+            Acr.UserDialogs.UserDialogs.Answers.Enqueue(category);
+            await InputAsync("type Pass Name = " + name, "type #3 = SPRING25", "type Discount % = 25", "tap Category", "tap Save");
+            await TestApp.Until(() => Db.AvailableCards.Any(c => c.Merchant == name));
+        }
+
+        [Fact]
+        public async Task CouponShowsItsCodeAndDiscountWhenReopened()
+        {
+            await SaveCouponAsync("Spring Sale", "Loyalty");
+
+            await InputAsync("item Spring Sale");
+
+            await TestApp.Until(() => TestApp.CurrentPage is AddEditCardPage);
+            var texts = Tree(TestApp.CurrentPage).OfType<Entry>().Select(e => e.Text).ToList();
+            Assert.Contains("SPRING25", texts);
+            Assert.Contains("25", texts);
+        }
+
+        [Fact]
+        public async Task PassShowsItsCategoryWhenReopenedAfterARestart()
+        {
+            await SaveCouponAsync("Autumn Sale", "Loyalty");
+            await CardListTests.RestartAsync();
+
+            await InputAsync("item Autumn Sale");
+
+            await TestApp.Until(() => TestApp.CurrentPage is AddEditCardPage && Tree(TestApp.CurrentPage).OfType<Label>().Any(l => l.Text == "Loyalty"));
+        }
     }
 }

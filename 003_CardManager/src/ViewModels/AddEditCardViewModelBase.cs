@@ -1006,6 +1006,7 @@ namespace CardManager.ViewModels
           
 
             SearchBarText = ActiveCard.Merchant;
+            SelectedCardType = Db.CardTypes.FirstOrDefault(c => c.Order - 1 == ActiveCard.CardTypeId);
 
             if (Args.TemplateId is not null)
             {
