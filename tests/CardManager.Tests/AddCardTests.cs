@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using CardManager.CustomControls;
 using CardManager.Database;
 using CardManager.Extensions;
+using CardManager.Headless;
 using CardManager.Models;
 using CardManager.Pages.Places;
 using CardManager.Views.Cards;
@@ -18,7 +19,7 @@ using Xunit;
 namespace CardManager.Tests
 {
     // Adding a card from the card list as a user does: the merchant search, the add page's fields
-    // and its Save button; and a template pass's time and category.
+    // and its Save button; and a template pass's time, category and fields, also when reopened.
     public class AddCardTests : IAsyncLifetime
     {
         static DbManager Db => DbManager.Instance;
@@ -74,9 +75,12 @@ namespace CardManager.Tests
             await TestApp.Until(() => TestApp.CurrentPage is AddEditCardPage);
             var save = Find<Button>(b => b.AutomationId == "btnSave");
 
+            // The form's own check refuses it (Save stays disabled), not the save's alert.
             Click(save);
             await Task.Delay(1000);
             Assert.DoesNotContain(Db.AvailableCards, c => c.Merchant == "Zed's Corner Shop");
+            Assert.False(save.IsEnabled);
+            Assert.DoesNotContain(Acr.UserDialogs.UserDialogs.Shown, d => d.Kind == "alert");
 
             Find<Entry>(e => e.TabIndex == 2).Text = "123456";
             Click(save);
@@ -107,6 +111,51 @@ namespace CardManager.Tests
             Assert.Equal(((int)Cm.Common.CardServices.Category.Membership, new DateTime(2031, 6, 1)), (card.CardTypeId, card.ExpirationDate?.Date));
             var time = JArray.Parse(card.PassFieldsJson).Single(f => (string)f["Key"] == "time");
             Assert.Equal(new TimeSpan(19, 30, 0), TimeSpan.Parse((string)time["AttributedValue"]));
+        }
+
+        static async Task InputAsync(params string[] lines)
+        {
+            foreach (var line in lines)
+            {
+                await UserInput.HandleAsync(Application.Current, line);
+                await HeadlessPlatform.SettleAsync();
+            }
+        }
+
+        // A Coupon from the template list: its name, code and discount typed, its category picked, saved.
+        static async Task SaveCouponAsync(string name, string category)
+        {
+            await AppExtensions.PopToOrCreateAsync<TemplateSearchPage>(false, null, true, null);
+            var templates = Find<SfListView>();
+            templates.RaiseItemTapped(templates.ItemsSource.Cast<CardModel>().Single(t => t.TemplateName == "Coupon"));
+            await TestApp.Until(() => TestApp.CurrentPage is AddEditCardPage);
+            Acr.UserDialogs.UserDialogs.Answers.Enqueue(category);
+            await InputAsync("type Pass Name = " + name, "type #3 = SPRING25", "type Discount % = 25", "tap Category", "tap Save");
+            await TestApp.Until(() => Db.AvailableCards.Any(c => c.Merchant == name));
+        }
+
+        [Fact]
+        public async Task CouponShowsItsCodeAndDiscountWhenReopened()
+        {
+            await SaveCouponAsync("Spring Sale", "Loyalty");
+
+            await InputAsync("item Spring Sale");
+
+            await TestApp.Until(() => TestApp.CurrentPage is AddEditCardPage);
+            var texts = Tree(TestApp.CurrentPage).OfType<Entry>().Select(e => e.Text).ToList();
+            Assert.Contains("SPRING25", texts);
+            Assert.Contains("25", texts);
+        }
+
+        [Fact]
+        public async Task PassShowsItsCategoryWhenReopenedAfterARestart()
+        {
+            await SaveCouponAsync("Autumn Sale", "Loyalty");
+            await CardListTests.RestartAsync();
+
+            await InputAsync("item Autumn Sale");
+
+            await TestApp.Until(() => TestApp.CurrentPage is AddEditCardPage && Tree(TestApp.CurrentPage).OfType<Label>().Any(l => l.Text == "Loyalty"));
         }
     }
 }

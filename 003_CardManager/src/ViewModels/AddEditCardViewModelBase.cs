@@ -685,6 +685,7 @@ namespace CardManager.ViewModels
             switch ((CardServices.PassType)ActiveCard.PassTypeId)
             {
                 case CardServices.PassType.StoreCard:
+                case CardServices.PassType.StoreCardOriginal:
                 {
                     if (string.IsNullOrWhiteSpace(ActiveCardMerchant))
                     {
@@ -1005,6 +1006,7 @@ namespace CardManager.ViewModels
           
 
             SearchBarText = ActiveCard.Merchant;
+            SelectedCardType = Db.CardTypes.FirstOrDefault(c => c.Order - 1 == ActiveCard.CardTypeId);
 
             if (Args.TemplateId is not null)
             {
