@@ -81,11 +81,13 @@ namespace Syncfusion.ListView.XForms
 
 namespace Syncfusion.DataSource
 {
-    // The list's items as shown: Source, less what Filter rejects.
+    // The list's items as shown: Source, less what the filter rejects; a changed Filter applies from its RefreshFilter on.
     public class DataSource
     {
+        Predicate<object> applied;
         public IEnumerable Source { get; set; }
         public Predicate<object> Filter { get; set; }
-        public IList<object> DisplayItems => (Source?.Cast<object>() ?? Enumerable.Empty<object>()).Where(o => Filter == null || Filter(o)).ToList();
+        public void RefreshFilter() => applied = Filter;
+        public IList<object> DisplayItems => (Source?.Cast<object>() ?? Enumerable.Empty<object>()).Where(o => applied == null || applied(o)).ToList();
     }
 }

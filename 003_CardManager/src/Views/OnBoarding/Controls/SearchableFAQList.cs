@@ -26,11 +26,13 @@ namespace CardManager.Views.OnBoarding.Controls
             if (string.IsNullOrWhiteSpace(text))
             {
                 DataSource.Filter = null;
+                DataSource.RefreshFilter();
                 return;
             }
 
             DataSource.Filter = item => item is FAQ faq &&
                 (Contains(faq.Question, text) || (faq.Answer?.Any(a => Contains(a, text)) ?? false));
+            DataSource.RefreshFilter();
         }
 
         static bool Contains(string source, string text) =>
