@@ -1,5 +1,7 @@
 // Stand-in for Syncfusion.SfPopupLayout.XForms (not served here): SfPopupLayout and its PopupView;
-// only the members the app uses. Opening builds the popup's content from ContentTemplate.
+// only the members the app uses. Opening builds the popup's content from ContentTemplate; the open
+// popups are listed, as a phone shows them over the page.
+using System.Collections.Generic;
 using Xamarin.Forms;
 
 namespace Syncfusion.XForms.PopupLayout
@@ -20,7 +22,9 @@ namespace Syncfusion.XForms.PopupLayout
     public class SfPopupLayout : ContentView
     {
         public static readonly BindableProperty IsOpenProperty = BindableProperty.Create(nameof(IsOpen), typeof(bool), typeof(SfPopupLayout), false,
-            propertyChanged: (b, o, n) => { if ((bool)n) ((SfPopupLayout)b).Open(); });
+            propertyChanged: (b, o, n) => { if ((bool)n) ((SfPopupLayout)b).Open(); else Opened.Remove((SfPopupLayout)b); });
+
+        public static readonly List<SfPopupLayout> Opened = new List<SfPopupLayout>();
 
         public SfPopupLayout()
         {
@@ -35,6 +39,7 @@ namespace Syncfusion.XForms.PopupLayout
         void Open()
         {
             if (PopupView.ContentTemplate?.CreateContent() is View content) PopupView.Content = content;
+            Opened.Add(this);
         }
     }
 }

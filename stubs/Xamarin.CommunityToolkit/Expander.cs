@@ -29,6 +29,8 @@ namespace Xamarin.CommunityToolkit.UI.Views
             {
                 var header = new ContentView();
                 header.SetBinding(ContentView.ContentProperty, new Binding(nameof(Header), source: RelativeBindingSource.TemplatedParent));
+                // The header binds to the expander's context, as the content does.
+                header.SetBinding(BindingContextProperty, new Binding(nameof(BindingContext), source: RelativeBindingSource.TemplatedParent));
                 header.GestureRecognizers.Add(new TapGestureRecognizer { Command = new Command(OnHeaderTapped) });
                 var body = new ContentPresenter();
                 body.SetBinding(IsVisibleProperty, new Binding(nameof(IsExpanded), source: RelativeBindingSource.TemplatedParent));

@@ -1,5 +1,6 @@
 // Stand-in for Xamarin.Essentials Launcher, Browser, Share, Map and Clipboard: nothing opens on
-// this machine, so each prints what it would open and keeps it in a list a test can read.
+// this machine, so each prints what it would open and keeps it in a list a test can read; the
+// clipboard prints and keeps what it is given.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -88,6 +89,7 @@ namespace Xamarin.Essentials
         public static Task SetTextAsync(string value)
         {
             text = value;
+            Console.WriteLine("[Clipboard] " + value);
             return Task.CompletedTask;
         }
 
