@@ -52,6 +52,8 @@ namespace CardManager.Headless
             Init();
             var app = create();
             Application.Current = app;
+            // A new app's window shows no popup of an earlier one.
+            Syncfusion.XForms.PopupLayout.SfPopupLayout.Opened.Clear();
             app.DescendantAdded += (s, e) => Enable(e.Element);
             app.ModalPushing += (s, e) => EnableTree(e.Modal);
             app.ModalPushed += (s, e) => Present(app);
@@ -148,7 +150,7 @@ namespace CardManager.Headless
         /// <summary>The page the user sees: the top of the modal stack, else Shell's or the navigation stack's current page.</summary>
         public static Page CurrentPage(Application app)
         {
-            var main = app.MainPage;
+            var main = app?.MainPage;
             if (main == null) return null;
             var modal = main.Navigation.ModalStack.LastOrDefault();
             if (modal != null) return Visible(modal);
@@ -174,7 +176,8 @@ namespace CardManager.Headless
 
         /// <summary>
         /// The page's type, title and the texts of its labels, buttons and inputs; its lists (first
-        /// ten items), switches and selections; and the x:Name of named controls without text.
+        /// ten items), switches and selections; and the x:Name of named controls without text (the
+        /// handle of an icon-only toolbar item or unnamed image button).
         /// </summary>
         public static string Describe(Page page)
         {
@@ -184,9 +187,13 @@ namespace CardManager.Headless
             if (!string.IsNullOrEmpty(page.Title)) sb.AppendLine($"Title: {page.Title}");
             foreach (var item in page.ToolbarItems)
                 if (!string.IsNullOrEmpty(item.Text)) sb.AppendLine($"  toolbar: {item.Text}");
-                else if (item.StyleId != null) sb.AppendLine($"  toolbar: [{item.StyleId}]");
-            // The page's elements, then those of each carousel's shown item.
-            foreach (var element in UserInput.Shown(page).Concat(UserInput.ItemViews(page, carouselsOnly: true)))
+                else sb.AppendLine($"  toolbar: [{UserInput.ToolbarHandle(page, item)}]");
+            // The page's elements, then those of each carousel's shown item; image buttons are numbered
+            // among the page's and then all its lists' items' elements, as tap takes them.
+            var shown = UserInput.Shown(page).ToList();
+            var inItems = UserInput.ItemViews(page).ToList();
+            var elements = shown.Concat(inItems).ToList();
+            foreach (var element in shown.Concat(inItems.Where(e => UserInput.ItemOf(e).list is CarouselView)))
             {
                 switch (element)
                 {
@@ -206,6 +213,14 @@ namespace CardManager.Headless
                         sb.AppendLine($"  time{Named(tp)}: {DateTime.Today.Add(tp.Time).ToString(tp.Format)} ({UserInput.Hint(tp)})"); break;
                     case Switch sw:
                         sb.AppendLine($"  switch{Named(sw)}: {(sw.IsToggled ? "on" : "off")}"); break;
+                    case CheckBox cb:
+                        sb.AppendLine($"  checkbox{Named(cb)}: {(cb.IsChecked ? "on" : "off")} ({UserInput.Caption(cb)})"); break;
+                    case RadioButton rb:
+                        sb.AppendLine($"  radio{Named(rb)}: {(rb.IsChecked ? "on" : "off")} {rb.Content}"); break;
+                    case Syncfusion.SfNumericUpDown.XForms.SfNumericUpDown n:
+                        sb.AppendLine($"  number{Named(n)}: {n.Value} ({UserInput.Hint(n)})"); break;
+                    case Syncfusion.XForms.PopupLayout.PopupView popup:
+                        sb.AppendLine($"  popup: {popup.HeaderTitle}"); break;
                     case Picker p:
                         sb.AppendLine($"  picker{Named(p)}: {p.SelectedIndex} {p.SelectedItem}".TrimEnd()); break;
                     case Syncfusion.SfRating.XForms.SfRating r:
@@ -217,7 +232,9 @@ namespace CardManager.Headless
                     case View v when v is ListView || v is ItemsView:
                         var items = UserInput.Items(v);
                         sb.AppendLine($"  list{Named(v)}: {items.Count} items");
-                        foreach (var i in items.Take(10)) sb.AppendLine($"    item: {UserInput.ItemText(i)}");
+                        foreach (var i in items.Take(10))
+                            sb.AppendLine($"    item: {UserInput.ShownText(v, i)}" + string.Concat(elements.OfType<ImageButton>()
+                                .Where(b => UserInput.Unnamed(b) && UserInput.ItemOf(b) == (v, i)).Select(b => $" [{UserInput.Handle(b, elements)}]")));
                         break;
                     case Xamarin.Forms.Maps.Map m:
                         sb.AppendLine($"  map: {m.Pins.Count} pins");
@@ -226,7 +243,7 @@ namespace CardManager.Headless
                     case Image img when img.Source is StreamImageSource photo:
                         sb.AppendLine($"  image: {ImageSize(photo)}"); break;
                     case ImageButton ib when ib.StyleId == null:
-                        sb.AppendLine(ib.AutomationId == null ? "  [ImageButton]" : $"  [{ib.AutomationId}] (ImageButton)"); break;
+                        sb.AppendLine(ib.AutomationId == null ? $"  [{UserInput.Handle(ib, elements)}]" : $"  [{ib.AutomationId}] (ImageButton)"); break;
                     case View v when v.StyleId != null && !(v is Layout || v is ContentView || v is BoxView):
                         sb.AppendLine($"  [{v.StyleId}] ({v.GetType().Name})"); break;
                 }

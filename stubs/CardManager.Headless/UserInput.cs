@@ -2,6 +2,7 @@
 // uses (no view model is called) and prints what it did. See README, "Start".
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
@@ -30,53 +31,73 @@ namespace CardManager.Headless
                 case "tab": Console.WriteLine(Tab(app, arg)); break;
                 case "back": Console.WriteLine(await BackAsync(app)); break;
                 case "refresh": Console.WriteLine(Refresh(page)); break;
+                case "scan": Console.WriteLine(Scan(page, arg)); break;
                 case "": break;
-                default: Console.WriteLine($"unknown line: {line} (answer, show, tap, type, item, pick, flyout, tab, back, refresh)"); break;
+                default: Console.WriteLine($"unknown line: {line} (answer, show, tap, type, item, pick, flyout, tab, back, refresh, scan)"); break;
             }
         }
 
         static string Tap(Page page, string text)
         {
-            foreach (var item in page.ToolbarItems)
-                if (item.IsEnabled && (item.Text == text || item.StyleId == text))
+            // An icon-only item without x:Name goes by its place, as show prints it (toolbar#2).
+            foreach (var item in page.ToolbarItems.ToList())
+                if (item.IsEnabled && (item.Text == text || item.StyleId == text || ToolbarHandle(page, item) == text))
                 {
                     ((IMenuItemController)item).Activate();
                     return $"tapped toolbar item: {text}";
                 }
             // The page's own controls, then those of the shown lists' items.
-            return TapIn(page, Shown(page).ToList(), text) ?? TapIn(page, ItemViews(page).ToList(), text) ?? $"nothing to tap: {text}";
+            var shown = Shown(page).ToList();
+            var items = ItemViews(page).ToList();
+            var all = shown.Concat(items).ToList();
+            return TapIn(page, shown, all, text) ?? TapIn(page, items, all, text) ?? $"nothing to tap: {text}";
         }
 
-        static string TapIn(Page page, List<Element> shown, string text)
+        internal static string ToolbarHandle(Page page, ToolbarItem item) => item.StyleId ?? $"toolbar#{page.ToolbarItems.IndexOf(item) + 1}";
+
+        /// <summary>An ImageButton's handle: its x:Name or AutomationId, else ImageButton#n, the n-th such unnamed one among the page's and then its lists' items' elements.</summary>
+        internal static string Handle(ImageButton b, List<Element> among) =>
+            b.StyleId ?? b.AutomationId ?? $"{nameof(ImageButton)}#{among.OfType<ImageButton>().Where(Unnamed).ToList().IndexOf(b) + 1}";
+
+        /// <summary>The caption beside a check box: the first label beside it.</summary>
+        internal static string Caption(CheckBox box) => ((box.Parent as Layout)?.Children.OfType<Label>().FirstOrDefault()?.Text ?? "").Trim();
+
+        internal static bool Unnamed(ImageButton b) => b.StyleId == null && b.AutomationId == null;
+
+        static string TapIn(Page page, List<Element> shown, List<Element> all, string text)
         {
+            // `ImageButton` names the first unnamed one.
+            var handle = text == nameof(ImageButton) ? nameof(ImageButton) + "#1" : text;
             foreach (var element in shown)
                 switch (element)
                 {
                     case Button b when b.IsEnabled && (b.Text == text || b.StyleId == text):
                         ((IButtonController)b).SendClicked();
                         return $"tapped button: {text}";
-                    case ImageButton ib when ib.IsEnabled && (ib.StyleId ?? ib.AutomationId ?? nameof(ImageButton)) == text:
+                    case ImageButton ib when ib.IsEnabled && Handle(ib, all) == handle:
                         ((IButtonController)ib).SendClicked();
                         return $"tapped image button: {text}";
+                    case RadioButton rb when rb.IsEnabled && ((rb.Content as string)?.Trim() == text || rb.StyleId == text):
+                        ((IElementController)rb).SetValueFromRenderer(RadioButton.IsCheckedProperty, true);
+                        return $"checked: {text}";
+                    case CheckBox cb when cb.IsEnabled && (cb.StyleId == text || Caption(cb) == text):
+                        ((IElementController)cb).SetValueFromRenderer(CheckBox.IsCheckedProperty, !cb.IsChecked);
+                        return $"{(cb.IsChecked ? "checked" : "unchecked")}: {text}";
                     case MenuItem m when m.IsEnabled && (m.Text == text || m.StyleId == text):
                         ((IMenuItemController)m).Activate();
                         return $"tapped menu item: {text}";
                 }
+            // A label's text matches trimmed (a line can't end in a space).
             foreach (var label in shown.OfType<Label>())
             {
-                var span = label.FormattedText?.Spans.FirstOrDefault(s => s.Text == text && TapOf(s) != null);
+                var span = label.FormattedText?.Spans.FirstOrDefault(s => s.Text?.Trim() == text && TapOf(s) != null);
                 if (span != null)
                 {
                     TapOf(span).SendTapped(label);
                     return $"tapped text: {text}";
                 }
-                if (label.Text != text && label.FormattedText?.ToString() != text && label.FormattedText?.Spans.Any(s => s.Text == text) != true) continue;
-                for (Element e = label; e != null && e != page; e = e.Parent)
-                    if (e is View v && TapOf(v) is TapGestureRecognizer tap)
-                    {
-                        tap.SendTapped(v);
-                        return $"tapped text: {text}";
-                    }
+                if (label.Text?.Trim() != text && label.FormattedText?.ToString().Trim() != text && label.FormattedText?.Spans.Any(s => s.Text?.Trim() == text) != true) continue;
+                if (TapUp(page, label)) return $"tapped text: {text}";
                 // A caption over a row that carries the tap (the row shows only a value).
                 if ((label.Parent as Layout)?.Children.SkipWhile(c => c != label).Skip(1).OfType<View>().FirstOrDefault(c => TapOf(c) != null) is View row)
                 {
@@ -84,7 +105,22 @@ namespace CardManager.Headless
                     return $"tapped text: {text}";
                 }
             }
+            // Any view by x:Name or AutomationId (an image that shows no text).
+            foreach (var view in shown.OfType<View>().Where(v => v.StyleId == text || v.AutomationId == text))
+                if (TapUp(page, view)) return $"tapped: {text}";
             return null;
+        }
+
+        // A tap on the view: the nearest of it and its ancestors that carries a tap gesture takes it.
+        static bool TapUp(Page page, Element view)
+        {
+            for (var e = view; e != null && e != page; e = e.Parent)
+                if (e is View v && TapOf(v) is TapGestureRecognizer tap)
+                {
+                    tap.SendTapped(v);
+                    return true;
+                }
+            return false;
         }
 
         static TapGestureRecognizer TapOf(IGestureRecognizers e) => e.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
@@ -106,10 +142,13 @@ namespace CardManager.Headless
             var input = Find(Shown(page)) ?? Find(Shown(page).Concat(ItemViews(page)));
             // A date or time picker (by x:Name or hint) takes its value as its renderer sets it.
             var picker = input == null ? Shown(page).FirstOrDefault(e => (e is DatePicker || e is TimePicker) && (e.StyleId == field || Hint(e) == field)) : null;
+            // So does a numeric up-down (by x:Name or hint, among the lists' items too) its number.
+            var number = input == null && picker == null ? Shown(page).Concat(ItemViews(page)).OfType<Syncfusion.SfNumericUpDown.XForms.SfNumericUpDown>().FirstOrDefault(n => n.StyleId == field || Hint(n) == field) : null;
             if (picker is DatePicker dp && DateTime.TryParse(text, out var date)) ((IElementController)dp).SetValueFromRenderer(DatePicker.DateProperty, date);
             else if (picker is TimePicker tp && TimeSpan.TryParse(text, out var time)) ((IElementController)tp).SetValueFromRenderer(TimePicker.TimeProperty, time);
+            else if (number != null && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var value)) ((IElementController)number).SetValueFromRenderer(Syncfusion.SfNumericUpDown.XForms.SfNumericUpDown.ValueProperty, value);
             else if (input == null) return $"nothing to type in: {field}";
-            if (picker != null) return $"set {field}: {text}";
+            if (picker != null || number != null) return $"set {field}: {text}";
             var property = input is Entry ? Entry.TextProperty : input is Editor ? Editor.TextProperty : SearchBar.TextProperty;
             ((IElementController)input).SetValueFromRenderer(property, text);
             if (input is Entry entry) ((IEntryController)entry).SendCompleted();
@@ -118,18 +157,46 @@ namespace CardManager.Headless
 
         // The views a renderer makes for the shown lists' items: each item's template, bound to the
         // item (of a carousel, only the item at its position), and those of them that are visible.
-        internal static IEnumerable<Element> ItemViews(Page page, bool carouselsOnly = false)
+        internal static IEnumerable<Element> ItemViews(Page page)
         {
-            foreach (var list in Shown(page).OfType<ItemsView>().Where(l => !carouselsOnly || l is CarouselView).ToList())
+            foreach (var list in Shown(page).OfType<ItemsView>().ToList())
                 foreach (var item in list is CarouselView c ? Items(list).Skip(c.Position).Take(1) : Items(list))
                 {
-                    var template = list.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : list.ItemTemplate;
-                    if (!(template?.CreateContent() is View view)) continue;
-                    view.Parent = list;
-                    view.BindingContext = item;
+                    if (!(ItemView(list, item) is View view)) continue;
                     foreach (var d in HeadlessPlatform.Descendants(view).Prepend(view))
                         if (Visible(d, list)) yield return d;
                 }
+        }
+
+        // An item's view as a renderer makes it: the list's template (a cell's view), bound to the item.
+        static View ItemView(View list, object item)
+        {
+            var itemTemplate = (list as ItemsView)?.ItemTemplate ?? (list as ListView)?.ItemTemplate;
+            var template = itemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, list) : itemTemplate;
+            var content = template?.CreateContent() as Element;
+            var view = content as View ?? (content as ViewCell)?.View;
+            if (view == null) return null;
+            content.Parent = list;
+            content.BindingContext = item;
+            return view;
+        }
+
+        /// <summary>The list and item whose view holds the element (made by ItemViews).</summary>
+        internal static (Element list, object item) ItemOf(Element e)
+        {
+            for (; e?.RealParent != null; e = e.RealParent)
+                if (e.RealParent is ItemsView || e.RealParent is ListView) return (e.RealParent, e.BindingContext);
+            return (null, null);
+        }
+
+        /// <summary>The text a list item shows: that of the labels, buttons and inputs its template shows, else the item's own text.</summary>
+        internal static string ShownText(View list, object item)
+        {
+            var view = ItemView(list, item);
+            var texts = view == null ? new List<string>() : HeadlessPlatform.Descendants(view).Prepend(view).Where(d => Visible(d, list))
+                .Select(d => (d as Label)?.Text ?? (d as Label)?.FormattedText?.ToString() ?? (d as Button)?.Text ?? (d as InputView)?.Text)
+                .Where(t => !string.IsNullOrWhiteSpace(t)).ToList();
+            return texts.Count > 0 ? string.Join(" | ", texts) : ItemText(item);
         }
 
         static string Placeholder(InputView i) => (i as Entry)?.Placeholder ?? (i as Editor)?.Placeholder ?? (i as SearchBar)?.Placeholder;
@@ -147,7 +214,7 @@ namespace CardManager.Headless
             foreach (var list in Shown(page).Where(e => e is ListView || e is ItemsView).Cast<View>())
             {
                 var items = Items(list);
-                var index = items.FindIndex(i => ItemText(i).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+                var index = items.FindIndex(i => ItemText(i).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0 || ShownText(list, i).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
                 if (index < 0) continue;
                 switch (list)
                 {
@@ -156,13 +223,14 @@ namespace CardManager.Headless
                     case SelectableItemsView cv: cv.SelectedItem = items[index]; break;
                     default: continue;
                 }
-                return $"tapped item: {ItemText(items[index])}";
+                return $"tapped item: {ShownText(list, items[index])}";
             }
             return $"nothing to tap: {text}";
         }
 
+        // The items a list shows (of an SfListView, those its data source's filter keeps).
         internal static List<object> Items(View list) =>
-            ((list as ListView)?.ItemsSource ?? (list as ItemsView)?.ItemsSource)?.Cast<object>().ToList() ?? new List<object>();
+            ((list as Syncfusion.ListView.XForms.SfListView)?.DataSource.DisplayItems ?? (list as ListView)?.ItemsSource ?? (list as ItemsView)?.ItemsSource)?.Cast<object>().ToList() ?? new List<object>();
 
         /// <summary>An item's merchant, title, name, description or text, else the item itself as text.</summary>
         internal static string ItemText(object item)
@@ -213,6 +281,17 @@ namespace CardManager.Headless
             return $"chose tab: {title}";
         }
 
+        // What the camera decodes, handed to the shown scanner view as its camera would (`scan EAN_13 4006381333931`).
+        static string Scan(Page page, string arg)
+        {
+            var space = arg.IndexOf(' ');
+            if (space < 0 || !Enum.TryParse<ZXing.BarcodeFormat>(arg.Substring(0, space), out var format)) return "scan <format> <text>";
+            var scanner = Shown(page).OfType<ZXing.Net.Mobile.Forms.ZXingScannerView>().FirstOrDefault();
+            if (scanner == null) return "no scanner shown";
+            var text = arg.Substring(space + 1).Trim();
+            return scanner.RaiseScanResult(new ZXing.Result(text, null, null, format)) ? $"scanned {format}: {text}" : $"not read: {format} {text}";
+        }
+
         // A pull on the first shown refresh view, as its renderer sends it (none while it is disabled).
         static string Refresh(Page page)
         {
@@ -235,18 +314,20 @@ namespace CardManager.Headless
             return "back";
         }
 
-        /// <summary>The page's elements that are shown, then its shell title view's: visible, with every ancestor visible.</summary>
+        /// <summary>The page's elements that are shown, then its shell title view's, then those of the open popups over it: visible, with every ancestor visible.</summary>
         internal static IEnumerable<Element> Shown(Page page)
         {
             var titleView = page == null ? null : Shell.GetTitleView(page);
             var titleViews = titleView == null ? Enumerable.Empty<Element>() : HeadlessPlatform.Descendants(titleView).Prepend(titleView);
-            foreach (var e in HeadlessPlatform.Descendants(page).Concat(titleViews))
+            var popups = Syncfusion.XForms.PopupLayout.SfPopupLayout.Opened.ToList().SelectMany(p => HeadlessPlatform.Descendants(p.PopupView).Prepend(p.PopupView));
+            foreach (var e in HeadlessPlatform.Descendants(page).Concat(titleViews).Concat(popups))
                 if (Visible(e, page)) yield return e;
         }
 
+        // Up the real parents: a templated view's content sits in its (maybe hidden) presenter, though its Parent names the view.
         static bool Visible(Element e, Element root)
         {
-            for (var p = e; p != null && p != root; p = p.Parent)
+            for (var p = e; p != null && p != root; p = p.RealParent)
                 if (p is VisualElement v && !v.IsVisible) return false;
             return true;
         }
