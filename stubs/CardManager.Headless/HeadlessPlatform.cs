@@ -225,6 +225,8 @@ namespace CardManager.Headless
                         break;
                     case Image img when img.Source is StreamImageSource photo:
                         sb.AppendLine($"  image: {ImageSize(photo)}"); break;
+                    case Image img when img.Source is UriImageSource web:
+                        sb.AppendLine($"  image: {web.Uri}"); break;
                     case ImageButton ib when ib.StyleId == null:
                         sb.AppendLine(ib.AutomationId == null ? "  [ImageButton]" : $"  [{ib.AutomationId}] (ImageButton)"); break;
                     case View v when v.StyleId != null && !(v is Layout || v is ContentView || v is BoxView):

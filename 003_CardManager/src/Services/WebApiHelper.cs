@@ -49,6 +49,16 @@ namespace CardManager.Services
             return $"{RestClientBaseUrl}{param}";
         }
 
+        /// <summary>
+        /// An outside service's address, or with CARDMANAGER_OUTSIDE_SERVICES_URL set (e.g.
+        /// http://127.0.0.1:5125) the same path and query on its scheme, host and port.
+        /// </summary>
+        private static string GetOutsideUrl(string url)
+        {
+            return Uri.TryCreate(System.Environment.GetEnvironmentVariable("CARDMANAGER_OUTSIDE_SERVICES_URL"), UriKind.Absolute, out var u)
+                ? u.GetLeftPart(UriPartial.Authority) + new Uri(url).PathAndQuery : url;
+        }
+
         #endregion
 
         public async Task<WebApiResponseModel<string>> PostLogAsync(LogModel logModel)
@@ -374,7 +384,7 @@ namespace CardManager.Services
             {
                 // A null name becomes an empty query. The name is escaped so spaces and symbols
                 // survive in the query string.
-                var url = string.Format("https://autocomplete.clearbit.com/v1/companies/suggest?query={0}", Uri.EscapeDataString(companyName ?? ""));
+                var url = GetOutsideUrl(string.Format("https://autocomplete.clearbit.com/v1/companies/suggest?query={0}", Uri.EscapeDataString(companyName ?? "")));
                 // This service answers with a bare list, not a ResponseModel envelope, so the
                 // result is returned directly instead of going through HandleWebServiceResult.
                 var result = await Get<List<CompanyInfoModel>>(url, false);
@@ -398,7 +408,7 @@ namespace CardManager.Services
             CurrentException = null;
             try
             {
-                var url = $"http://worldtimeapi.org/api/timezone/Etc/UTC";
+                var url = GetOutsideUrl($"http://worldtimeapi.org/api/timezone/Etc/UTC");
                 // The reply is a bare TimeZoneModel rather than an envelope. On error, logging is
                 // started without being awaited, so the failure returns at once.
                 var result = await Get<TimeZoneModel>(url, false);
