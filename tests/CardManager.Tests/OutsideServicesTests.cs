@@ -77,7 +77,7 @@ namespace CardManager.Tests
         }
 
         [Fact]
-        public async Task DropboxSyncShowsNoClockWarningWhenTheTimeServerAgrees()
+        public async Task DropboxSyncTurnsOnWithNoClockWarningWhenTheTimeServerAgrees()
         {
             // View models live as long as the process, and this one checks the clock when it is made:
             // drop an earlier test's, as a new start has none.
@@ -85,8 +85,9 @@ namespace CardManager.Tests
             await InputAsync("flyout " + AppResources.Backup);
             await TestApp.Until(() => AppData.AppHistory.IsTimeCorrect == true.ToString());
 
-            await InputAsync("pick SfSegmentedControl = 1");
+            await InputAsync("answer " + AppResources.Continue, "pick SfSegmentedControl = 1");
 
+            await TestApp.Until(() => DbManager.Instance.CurrentBackupStrategy == BackupStrategyEnum.DropboxSync);
             var shown = Acr.UserDialogs.UserDialogs.Shown;
             Assert.Contains(shown, d => d.Title == AppResources.DropBoxSyncConfirmTitle);
             Assert.DoesNotContain(shown, d => d.Title == AppResources.SyncTimeWarningTitle);
