@@ -92,6 +92,30 @@ namespace CardManager.Tests
         }
 
         [Fact]
+        public async Task SignInFromTheFlyoutKeepsThePhonesCardsWithTheAccounts()
+        {
+            await SignInThroughTheLoginPageAsync();
+            await TestApp.AddCardAsync("Account Grocer");
+            await TestApp.Until(() => service.Store()?["Profiles"]?[signIn.UserId]?["CardModels"]?.AsObject().Count > 0);
+            // A phone without an account, with two cards of its own.
+            await TestApp.StartOnCardListAsync();
+            TestApp.UseApi(service.Url);
+            await B2CAuthenticationService.Instance.SignOutAsync();
+            await TestApp.AddCardAsync("Phone Bakery");
+            await TestApp.AddCardAsync("Phone Books");
+            UserDialogs.Answers.Enqueue(AppResources.Continue);
+
+            ((IMenuItemController)((Shell)Application.Current.MainPage).Items.Single(i => i.Title == AppResources.ExistingLogin)).Activate();
+
+            await TestApp.Until(() => Db.AvailableCards.Any(c => c.Merchant == "Account Grocer"));
+            Assert.Contains(Db.AvailableCards, c => c.Merchant == "Phone Bakery");
+            Assert.Contains(Db.AvailableCards, c => c.Merchant == "Phone Books");
+            var profile = service.Store()["Profiles"][signIn.UserId]["CardModels"].AsObject().Select(c => (string)c.Value["Merchant"]);
+            Assert.Contains("Phone Bakery", profile);
+            Assert.Contains("Phone Books", profile);
+        }
+
+        [Fact]
         public async Task LogOutFromTheFlyoutReturnsToTheLoginPage()
         {
             await SignInThroughTheLoginPageAsync();

@@ -108,8 +108,21 @@ namespace CardManager.ViewModels
                     return;
                 }
 
+                // The phone's own cards, their merchant info and categories carry its offline id
+                // (the passphrase): they take the account's id, unsynced, so that the refresh below
+                // sends them before it keeps only what the server has.
+                var phoneId = await SystemServices.GetB2CId();
                 await SystemServices.SaveB2CID(user.UserIdentifier);
                 await SystemServices.SaveEmailAddress(user.EmailAddress);
+                var accountId = await SystemServices.GetB2CId();
+                if (phoneId != Guid.Empty && phoneId != accountId)
+                {
+                    var cards = await Db.GetByQuery<CardModel>(c => c.B2CId == phoneId, Db.Connection);
+                    cards.ForEach(c => { c.B2CId = accountId; c.ChangesSyncedWithServer = false; });
+                    await Db.AddUpdateCardsAsync(cards);
+                    await Db.AddUpdateCardsMerchantInfoAsync(await Db.GetByQuery<CardMerchantInfo>(m => m.B2CId == phoneId, Db.Connection));
+                    await Db.AddUpdateCardTypesAsync(await Db.GetByQuery<CardTypeModel>(t => t.B2CId == phoneId, Db.Connection));
+                }
                 Db.CurrentBackupStrategy = BackupStrategyEnum.ServerBackup;
                 AppData.AppHistory.AcceptedEULA = true;
                 Device.BeginInvokeOnMainThread(() => Application.Current.MainPage = new AppShell());
