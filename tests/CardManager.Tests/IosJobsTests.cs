@@ -108,6 +108,15 @@ namespace CardManager.Tests
         }
 
         [Fact]
+        public async Task ThePaywallOffersTheAnnualPlansFreeTrial()
+        {
+            Click(AppResources.UpgradeNow);
+
+            await TestApp.Until(() => TestApp.CurrentPage is NamiLinkedPaywallPage page
+                && HeadlessPlatform.Descendants(page).OfType<Label>().Any(l => l.Text == "Try it free for 7 days, then $8.99 per year"));
+        }
+
+        [Fact]
         public async Task ThePaywallAfterTheWalkthroughClosesOnTheCardList()
         {
             await TestApp.NewHomeAsync();

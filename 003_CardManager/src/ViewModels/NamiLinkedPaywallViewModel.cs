@@ -686,6 +686,9 @@ namespace CardManager.ViewModels
                 Description = p.Description,
                 LocalizedPrice = p.LocalizedPrice,
                 Duration = Constants.AnnualSubscriptionsUnlimitedAccess.Contains(p.ProductId) ? DurationEnum.Annual : DurationEnum.Monthly,
+                LocalizedDuration = Constants.AnnualSubscriptionsUnlimitedAccess.Contains(p.ProductId) ? "year" : "month",
+                // The id names the plan's free days last: "7d0" in pc_899_1y_7d0.
+                FreeDays = p.ProductId.Split('_').Last().Split('d')[0],
                 DisplayText = p.Name + " " + p.LocalizedPrice
             }).ToList());
         }
