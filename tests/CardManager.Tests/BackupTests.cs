@@ -50,6 +50,18 @@ namespace CardManager.Tests
         }
 
         [Fact]
+        public async Task ASecondLocalSaveAsksBeforeItOverwrites()
+        {
+            await LocalFileService.Instance.GetFileBackupLocation();
+            Backup.LocalSaveCommand.Execute(null);
+            await TestApp.Until(Saved);
+
+            Backup.LocalSaveCommand.Execute(null);
+
+            await TestApp.Until(() => UserDialogs.Shown.Any(d => d.Title == AppResources.OverwriteBackupWarningTitle));
+        }
+
+        [Fact]
         public async Task DropboxSaveUploadsTheEncryptedBackupFiles()
         {
             await TestApp.AddCardAsync("Shoe Shed");

@@ -804,7 +804,7 @@ public class BackupOptionsViewModel : CoreViewModel
         // therefore discards a PIN that was just entered.
         string pin = await new BackupService(FileService)?.GetOrEnterPin();
 
-        bool fileExsits = await FileService?.FileExistsAsync(FileService?.DatabaseBackupPath);
+        bool fileExsits = await FileService?.FileExistsAsync(FileService?.DatabaseEncBackupPath);
         if (fileExsits == true)
         {
             bool response = await ConfirmAsync(
