@@ -87,7 +87,7 @@ namespace CardManager.Services
 			var isAvailable = await CrossFingerprint.Current.IsAvailableAsync(false);
 			if (!isAvailable)
 			{
-				await UserDialogs.Instance.AlertAsync(AppResources.Error, AppResources.BiometricUnavailable, AppResources.Ok);
+				await UserDialogs.Instance.AlertAsync(AppResources.BiometricUnavailable, AppResources.Error, AppResources.Ok);
 				return false;
 			}
 
