@@ -948,7 +948,12 @@ namespace CardManager.ViewModels
             else if (selected == AppResources.Delete)
                 await DeleteCard(DisplayedCard);
             else if (selected == AppResources.Archive)
+            {
                 await PerformArchiveCard(DisplayedCard);
+                // The archive changes DisplayedCard in place: what reads its IsCompleted is raised here.
+                OnPropertyChanged(nameof(UpdateBalanceVisible));
+                OnPropertyChanged(nameof(EditVisible));
+            }
             else if (selected == AppResources.Share)
                 await PerformShareCard(DisplayedCard);
             else if (selected == AppResources.Transactions)
