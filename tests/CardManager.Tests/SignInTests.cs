@@ -107,12 +107,12 @@ namespace CardManager.Tests
 
             ((IMenuItemController)((Shell)Application.Current.MainPage).Items.Single(i => i.Title == AppResources.ExistingLogin)).Activate();
 
+            // The phone's cards are sent first, then the profile's cards are listed with them.
+            await TestApp.Until(() => service.Store()?["Profiles"]?[signIn.UserId]?["CardModels"]?.AsObject()
+                .Count(c => ((string)c.Value["Merchant"]).StartsWith("Phone ")) == 2);
             await TestApp.Until(() => Db.AvailableCards.Any(c => c.Merchant == "Account Grocer"));
             Assert.Contains(Db.AvailableCards, c => c.Merchant == "Phone Bakery");
             Assert.Contains(Db.AvailableCards, c => c.Merchant == "Phone Books");
-            var profile = service.Store()["Profiles"][signIn.UserId]["CardModels"].AsObject().Select(c => (string)c.Value["Merchant"]);
-            Assert.Contains("Phone Bakery", profile);
-            Assert.Contains("Phone Books", profile);
         }
 
         [Fact]
