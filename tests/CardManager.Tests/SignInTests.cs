@@ -101,6 +101,8 @@ namespace CardManager.Tests
             await TestApp.StartOnCardListAsync();
             TestApp.UseApi(service.Url);
             await B2CAuthenticationService.Instance.SignOutAsync();
+            // The start ends by giving the phone its offline id, which its cards then carry.
+            await TestApp.Until(async () => await SystemServices.GetPassPhrase() != null);
             await TestApp.AddCardAsync("Phone Bakery");
             await TestApp.AddCardAsync("Phone Books");
             UserDialogs.Answers.Enqueue(AppResources.Continue);
