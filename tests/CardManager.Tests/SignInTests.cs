@@ -96,7 +96,8 @@ namespace CardManager.Tests
         {
             await SignInThroughTheLoginPageAsync();
             await TestApp.AddCardAsync("Account Grocer");
-            await TestApp.Until(() => service.Store()?["Profiles"]?[signIn.UserId]?["CardModels"]?.AsObject().Count > 0);
+            await TestApp.Until(() => service.Store()?["Profiles"]?[signIn.UserId]?["CardModels"]?.AsObject()
+                .Any(c => (string)c.Value["Merchant"] == "Account Grocer") == true);
             // A phone without an account, with two cards of its own.
             await TestApp.StartOnCardListAsync();
             TestApp.UseApi(service.Url);
