@@ -92,6 +92,33 @@ namespace CardManager.Tests
         }
 
         [Fact]
+        public async Task SignInFromTheFlyoutKeepsThePhonesCardsWithTheAccounts()
+        {
+            await SignInThroughTheLoginPageAsync();
+            await TestApp.AddCardAsync("Account Grocer");
+            await TestApp.Until(() => service.Store()?["Profiles"]?[signIn.UserId]?["CardModels"]?.AsObject()
+                .Any(c => (string)c.Value["Merchant"] == "Account Grocer") == true);
+            // A phone without an account, with two cards of its own.
+            await TestApp.StartOnCardListAsync();
+            TestApp.UseApi(service.Url);
+            await B2CAuthenticationService.Instance.SignOutAsync();
+            // The start ends by giving the phone its offline id, which its cards then carry.
+            await TestApp.Until(async () => await SystemServices.GetPassPhrase() != null);
+            await TestApp.AddCardAsync("Phone Bakery");
+            await TestApp.AddCardAsync("Phone Books");
+            UserDialogs.Answers.Enqueue(AppResources.Continue);
+
+            ((IMenuItemController)((Shell)Application.Current.MainPage).Items.Single(i => i.Title == AppResources.ExistingLogin)).Activate();
+
+            // The phone's cards are sent first, then the profile's cards are listed with them.
+            await TestApp.Until(() => service.Store()?["Profiles"]?[signIn.UserId]?["CardModels"]?.AsObject()
+                .Count(c => ((string)c.Value["Merchant"]).StartsWith("Phone ")) == 2);
+            await TestApp.Until(() => Db.AvailableCards.Any(c => c.Merchant == "Account Grocer"));
+            Assert.Contains(Db.AvailableCards, c => c.Merchant == "Phone Bakery");
+            Assert.Contains(Db.AvailableCards, c => c.Merchant == "Phone Books");
+        }
+
+        [Fact]
         public async Task LogOutFromTheFlyoutReturnsToTheLoginPage()
         {
             await SignInThroughTheLoginPageAsync();
