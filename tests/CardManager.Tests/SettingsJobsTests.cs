@@ -37,6 +37,8 @@ namespace CardManager.Tests
         public async Task RenamedCategoryIsSaved()
         {
             var vm = CoreDependencyService.GetViewModel<EditCategoriesViewModel>();
+            // The view model lives as long as the process: its list is filled again from this database.
+            vm.AvailableCardTypes.Clear();
             vm.OnAppearing();
             await TestApp.Until(() => vm.AvailableCardTypes.Any());
             var type = vm.AvailableCardTypes.First();
