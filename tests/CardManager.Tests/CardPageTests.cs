@@ -95,7 +95,10 @@ namespace CardManager.Tests
                     Locality = "Springfield", CountryName = "United States" });
             }
             Click(AppResources.Map);
-            await TestApp.Until(() => TestApp.CurrentPage is MerchantMap);
+            // The user types once the page has loaded the card's merchant info (its snapshot taken).
+            var map = CoreDependencyService.GetViewModel<MerchantMapViewModel>();
+            await TestApp.Until(() => TestApp.CurrentPage is MerchantMap && map.CurrentCard.CardMerchantInfoGuid is System.Guid g && g != default
+                && map.OriginalCardMerchantInfo?.CardMerchantInfoGuid == g);
             Entries[0].Text = "Main St";
             Entries[1].Text = "Springfield";
             Click(AppResources.Save);
