@@ -46,8 +46,7 @@ namespace CardManager.Tests
 
             vm.SaveCardTypesCommand.Execute(null);
 
-            await TestApp.Until(() => Db.CardTypes.Any(t => t.CardTypeGuid == type.CardTypeGuid && t.CardTypeName == "Gym Passes"));
-            Assert.Contains(await Db.GetAllCardTypes(), t => t.CardTypeGuid == type.CardTypeGuid && t.CardTypeName == "Gym Passes");
+            await TestApp.Until(async () => (await Db.GetAllCardTypes()).Any(t => t.CardTypeGuid == type.CardTypeGuid && t.CardTypeName == "Gym Passes"));
         }
 
         [Fact]

@@ -98,6 +98,10 @@ namespace CardManager.Tests
             views.OfType<Entry>().First(e => e.TabIndex == 2).Text = "123456789012";
             ((IButtonController)views.OfType<Button>().First(b => b.AutomationId == "btnSave")).SendClicked();
             await Until(() => DbManager.Instance.AvailableCards.Any(c => c.Merchant == merchant));
+            // The save's navigation back to the list is posted after the card is listed: let it end,
+            // as a user's next tap comes after it (else it pops the next page opened).
+            await Until(() => CurrentPage is Views.Cards.DisplayPages.ListPages.CardsPage);
+            await HeadlessPlatform.SettleAsync();
             return DbManager.Instance.AvailableCards.Single(c => c.Merchant == merchant);
         }
 
