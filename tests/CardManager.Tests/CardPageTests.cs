@@ -73,6 +73,8 @@ namespace CardManager.Tests
             await TestApp.Until(async () => (await Db.GetCardModel(card.CardGuidDevice)).IsCompleted);
 
             await Shell.Current.Navigation.PopAsync();
+            // The archive's and the list's own reloads of the active cards end first, as before a user's next tap.
+            await HeadlessPlatform.SettleAsync();
             await Shell.Current.GoToAsync("//ArchivedCards");
             await OpenAsync(card);
             Assert.True(ButtonOf(AppResources.MarkActive).IsVisible);
