@@ -59,6 +59,9 @@ namespace CardManager.Tests
 
         public Task DisposeAsync() => Task.CompletedTask;
 
+        // The cards CardService keeps in the signed-in user's profile.
+        System.Text.Json.Nodes.JsonObject ProfileCards() => service.Store()?["Profiles"]?[signIn.UserId]?["CardModels"]?.AsObject();
+
         async Task SignInThroughTheLoginPageAsync()
         {
             app = await TestApp.StartAsync();
@@ -87,7 +90,7 @@ namespace CardManager.Tests
 
             await TestApp.AddCardAsync("Signed-in Grocer");
 
-            await TestApp.Until(() => service.Store()?["Profiles"]?[signIn.UserId]?["CardModels"]?.AsObject()
+            await TestApp.Until(() => ProfileCards()
                 .Any(c => (string)c.Value["Merchant"] == "Signed-in Grocer") == true);
         }
 
@@ -96,7 +99,7 @@ namespace CardManager.Tests
         {
             await SignInThroughTheLoginPageAsync();
             await TestApp.AddCardAsync("Account Grocer");
-            await TestApp.Until(() => service.Store()?["Profiles"]?[signIn.UserId]?["CardModels"]?.AsObject()
+            await TestApp.Until(() => ProfileCards()
                 .Any(c => (string)c.Value["Merchant"] == "Account Grocer") == true);
             // A phone without an account, with two cards of its own.
             await TestApp.StartOnCardListAsync();
@@ -111,7 +114,7 @@ namespace CardManager.Tests
             ((IMenuItemController)((Shell)Application.Current.MainPage).Items.Single(i => i.Title == AppResources.ExistingLogin)).Activate();
 
             // The phone's cards are sent first, then the profile's cards are listed with them.
-            await TestApp.Until(() => service.Store()?["Profiles"]?[signIn.UserId]?["CardModels"]?.AsObject()
+            await TestApp.Until(() => ProfileCards()
                 .Count(c => ((string)c.Value["Merchant"]).StartsWith("Phone ")) == 2);
             await TestApp.Until(() => Db.AvailableCards.Any(c => c.Merchant == "Account Grocer"));
             Assert.Contains(Db.AvailableCards, c => c.Merchant == "Phone Bakery");
