@@ -1,7 +1,5 @@
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using CardManager.Database;
 using CardManager.Headless;
@@ -43,9 +41,7 @@ namespace CardManager.Tests
         // A restart is a new process: the last run's card list and card form view models are gone with it.
         internal static async Task RestartAsync()
         {
-            var viewModels = (IDictionary)typeof(CoreDependencyService).GetField("viewModels", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
-            viewModels.Remove(typeof(CardsViewModel));
-            viewModels.Remove(typeof(AddEditCardViewModel));
+            TestApp.ForgetViewModels(typeof(CardsViewModel), typeof(AddEditCardViewModel));
             await TestApp.StartAsync();
         }
 

@@ -1,8 +1,6 @@
 using System;
-using System.Collections;
 using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
 using System.Threading.Tasks;
 using CardManager.Config;
 using CardManager.Database;
@@ -81,7 +79,7 @@ namespace CardManager.Tests
         {
             // View models live as long as the process, and this one checks the clock when it is made:
             // drop an earlier test's, as a new start has none.
-            ((IDictionary)typeof(CoreDependencyService).GetField("viewModels", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Remove(typeof(BackupOptionsViewModel));
+            TestApp.ForgetViewModels(typeof(BackupOptionsViewModel));
             await InputAsync("flyout " + AppResources.Backup);
             await TestApp.Until(() => AppData.AppHistory.IsTimeCorrect == true.ToString());
 

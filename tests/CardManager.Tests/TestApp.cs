@@ -66,6 +66,13 @@ namespace CardManager.Tests
                 TaskScheduler.UnobservedTaskException -= AppData.TaskSchedulerOnUnobservedTaskException;
         }
 
+        /// <summary>Drops the view models of these types, which live as long as the process, as a new start has none.</summary>
+        public static void ForgetViewModels(params Type[] types)
+        {
+            var viewModels = (System.Collections.IDictionary)typeof(CoreDependencyService).GetField("viewModels", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            foreach (var type in types) viewModels.Remove(type);
+        }
+
         /// <summary>Points the app's web API at url; RestService caches its base address in a static nothing in the app resets.</summary>
         public static void UseApi(string url)
         {
