@@ -914,14 +914,14 @@ namespace CardManager
             get
             {
                 if (_cellGrid == null)
-                    _cellGrid = new Style(typeof(double))
+                    _cellGrid = new Style(typeof(Layout))
                     {
                         Setters =
                         {
                             new Setter
                             {
                                 Property = StackLayout.PaddingProperty,
-                                Value = 10
+                                Value = new Thickness(10)
                             }
                         }
                     };
