@@ -50,7 +50,9 @@ namespace CardManager.CustomControls
                 typeof(bool),
                 typeof(AcNumbericUpDown),
                 default(bool),
-                defaultBindingMode: BindingMode.OneWay);
+                defaultBindingMode: BindingMode.OneWay,
+                propertyChanged: (bindable, oldValue, newValue) =>
+                    ((AcNumbericUpDown)bindable).ApplyReadOnlyColors((bool)newValue));
 
         /// <summary>
         /// The getter sets colours as a side effect on every read: read-only uses DisabledColor and
@@ -80,6 +82,20 @@ namespace CardManager.CustomControls
                     SetValue(IsControlReadOnlyProperty, value);
                     OnPropertyChanged("IsControlReadOnly");
                 }
+            }
+        }
+
+        private void ApplyReadOnlyColors(bool isReadOnly)
+        {
+            if (isReadOnly)
+            {
+                this.TextColor = DisabledColor;
+                this.UpDownButtonColor = Color.Transparent;
+            }
+            else
+            {
+                this.TextColor = Color.Red;
+                this.UpDownButtonColor = Color.Red;
             }
         }
         #endregion IsControlReadOnly
