@@ -19,7 +19,8 @@ namespace CardManager.CustomControls
         public static readonly BindableProperty NullableTimeProperty =
             BindableProperty.Create(nameof(NullableTime),
                 typeof(TimeSpan?),
-                typeof(NullableTimePicker)
+                typeof(NullableTimePicker),
+                propertyChanged: (bindable, oldValue, newValue) => ((NullableTimePicker) bindable).UpdateDate()
                 );
 
         public TimeSpan? NullableTime
@@ -57,9 +58,12 @@ namespace CardManager.CustomControls
             }
             else
             {
-                // If the value is cleared twice in a row, the saved format is overwritten with the
-                // prompt itself.
-                _format = Format;
+                // The format is only saved while it is not the prompt itself, so clearing the value
+                // twice in a row keeps the real format.
+                if (Format != AppResources.FieldPick)
+                {
+                    _format = Format;
+                }
                 Format = AppResources.FieldPick;
             }
         }
