@@ -212,12 +212,10 @@ namespace CardManager.Database
                                 string numOnly = "1" + card.BarcodeNumber.Substring(2, card.BarcodeNumber.Length - 2);
                                 long number = long.Parse(numOnly);
                                 number += 1;
-                                // The "N0" format inserts group separators, so for a 9-digit
-                                // number Substring(1, 8) drops the leading "1" and keeps the next
-                                // 8 characters, commas included. For example, 100001235 becomes
-                                // "100,001,235", then "00,001,2". Any formatting error falls back
-                                // to a random barcode.
-                                string cardNumber = number.ToString("N0").Substring(1, 8); // 8 total digits + one for formatting (1,234,567 8 total digits 9 + chars
+                                // Substring(1) drops the leading "1" and keeps the remaining
+                                // digits. For example, 100001235 becomes "00001235". Any
+                                // formatting error falls back to a random barcode.
+                                string cardNumber = number.ToString().Substring(1);
                                 card.BarcodeNumber = "N6" + cardNumber;
                             }
                         }
