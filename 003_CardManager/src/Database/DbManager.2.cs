@@ -59,11 +59,10 @@ namespace CardManager.Database
                 {
                     return new Tuple<bool, List<FileModel>>(false, null);
                 }
-                // A null versionNumber adds nothing to the path, because string concatenation with
-                // null leaves the string unchanged.
-                FileReadModel dbfileReadModel = ReadFile(Path.Combine(text, Strings.databaseFileNameEnc) + versionNumber);
-                FileReadModel walfileReadModel = ReadFile(Path.Combine(text, Strings.databaseWalNameEnc) + versionNumber);
-                FileReadModel shmfileReadModel = ReadFile(Path.Combine(text, Strings.databaseShmNameEnc) + versionNumber);
+                // The encrypted files are read back under the same names they were written with.
+                FileReadModel dbfileReadModel = ReadFile(Path.Combine(text, Strings.databaseFileNameEnc));
+                FileReadModel walfileReadModel = ReadFile(Path.Combine(text, Strings.databaseWalNameEnc));
+                FileReadModel shmfileReadModel = ReadFile(Path.Combine(text, Strings.databaseShmNameEnc));
 
                 byte[] dbFileBytes = dbfileReadModel.FileBytes;
                 byte[] walFileBytes = walfileReadModel.FileBytes;
