@@ -21,8 +21,8 @@ namespace CardManager.Database
 			if (cardGuidDevice == null || cardGuidDevice == Guid.Empty)
 				return null;
 
-			var card = await this.GetByQuery<CardModel>(x => x.CardGuidDevice == cardGuidDevice,
-				Instance.Connection, false)?.FirstOrDefault();
+			var card = (await this.GetByQuery<CardModel>(x => x.CardGuidDevice == cardGuidDevice,
+				Instance.Connection, false))?.FirstOrDefault();
 
 			return card;
 		}
@@ -32,8 +32,8 @@ namespace CardManager.Database
 			if (cardGuidDevice == null || cardGuidDevice == Guid.Empty)
 				return false;
 
-			var card = await this.GetByQuery<CardModel>(x => x.CardGuidDevice == cardGuidDevice,
-				Instance.Connection, false)?.FirstOrDefault();
+			var card = (await this.GetByQuery<CardModel>(x => x.CardGuidDevice == cardGuidDevice,
+				Instance.Connection, false))?.FirstOrDefault();
 
 			return card != null;
 		}

@@ -82,7 +82,7 @@ namespace CardManager.Database
             // A missing or empty Guid counts as not found, without querying the database.
             if (!cardMerchantInfoGuid.HasValue || cardMerchantInfoGuid == Guid.Empty) return false;
 
-            return await GetByQuery<CardMerchantInfo>(x => x.CardMerchantInfoGuid == cardMerchantInfoGuid, Instance.Connection, enableChildren: false)?.FirstOrDefault() != null;
+            return (await GetByQuery<CardMerchantInfo>(x => x.CardMerchantInfoGuid == cardMerchantInfoGuid, Instance.Connection, enableChildren: false))?.FirstOrDefault() != null;
         }
 
         #endregion

@@ -283,16 +283,4 @@ namespace CardManager.Database.Base
 
         #endregion
     }
-
-    public static class DbQueryExtensions
-    {
-        /// <summary>
-        /// The first row of a query's result, or default when it has none.
-        /// </summary>
-        public static async Task<T> FirstOrDefault<T>(this Task<List<T>> query)
-        {
-            var rows = await query;
-            return rows == null || rows.Count == 0 ? default : rows[0];
-        }
-    }
 }
