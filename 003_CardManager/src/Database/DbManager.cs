@@ -637,7 +637,7 @@ namespace CardManager.Database
         await CreateTableAsync<MerchanIdGroupId>(Instance.Connection);                 
         await CreateTableAsync<CardMerchantInfo>(Instance.Connection);            
             
-        Instance.RemoveEncryptionAsync();
+        await Instance.RemoveEncryptionAsync();
         return true;
     }
         
@@ -679,11 +679,13 @@ namespace CardManager.Database
             // be moved, deleted and overwritten while nothing holds it open.
             await CloseConnectionAsync(Instance.Connection);
 
+            var backedUp = false;
             try
             {
                 if (WorkingDbExists())
                 {
                     BackupAndDeleteWorkingDb();
+                    backedUp = true;
                 }
 
                 var folder = Folder;
@@ -695,10 +697,10 @@ namespace CardManager.Database
             {
                 //if failure then reset working and local database files back to what they were before preventing possibility of data loss
                 var pathList = GetWorkingAndLocalBackupPaths();
-                // Backups are copied back only when the working database is gone, meaning the
-                // failure came after the old file was backed up and deleted. If the working file
-                // still exists, nothing is overwritten.
-                if (!WorkingDbExists())
+                // Backups are copied back when the old file was backed up and deleted, or when the
+                // working database is gone. If the failure came before the backup and the working
+                // file still exists, nothing is overwritten.
+                if (backedUp || !WorkingDbExists())
                 {
                     foreach (var paths in pathList)
                     {
