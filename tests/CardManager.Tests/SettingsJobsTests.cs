@@ -33,8 +33,10 @@ namespace CardManager.Tests
         }
 
 
-        [Fact]
-        public async Task RenamedCategoryIsSaved()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task RenamedCategoryIsSaved(bool letterCaseOnly)
         {
             var vm = CoreDependencyService.GetViewModel<EditCategoriesViewModel>();
             // The view model lives as long as the process: its list is filled again from this database.
@@ -42,11 +44,12 @@ namespace CardManager.Tests
             vm.OnAppearing();
             await TestApp.Until(() => vm.AvailableCardTypes.Any());
             var type = vm.AvailableCardTypes.First();
-            type.CardTypeName = "Gym Passes";
+            var name = letterCaseOnly ? type.CardTypeName.ToUpperInvariant() : "Gym Passes";
+            type.CardTypeName = name;
 
             vm.SaveCardTypesCommand.Execute(null);
 
-            await TestApp.Until(async () => (await Db.GetAllCardTypes()).Any(t => t.CardTypeGuid == type.CardTypeGuid && t.CardTypeName == "Gym Passes"));
+            await TestApp.Until(async () => (await Db.GetAllCardTypes()).Any(t => t.CardTypeGuid == type.CardTypeGuid && t.CardTypeName == name));
         }
 
         [Fact]

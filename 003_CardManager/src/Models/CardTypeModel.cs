@@ -71,8 +71,8 @@ namespace CardManager.Models
             get => _cardTypeName;
             set
             {
-                // Case-insensitive, so renaming "gym" to "Gym" is ignored and raises nothing.
-                if (string.Equals(_cardTypeName, value, StringComparison.OrdinalIgnoreCase))
+                // Case-sensitive, so renaming "gym" to "Gym" is stored and raised.
+                if (string.Equals(_cardTypeName, value, StringComparison.Ordinal))
                     return;
                 _cardTypeName = value;
                 // HasError is derived from CardTypeName, so it must be notified whenever the name
