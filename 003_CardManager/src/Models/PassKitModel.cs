@@ -559,15 +559,14 @@ namespace CardManager.Models
             ExpirationDateOffset = pkm.ExpirationDateOffset;
             LogoText = pkm.LogoText;
             ImageBackgroundColorString = pkm.ImageBackgroundColorString;
-            // These assignments briefly share the source's lists. The Clear calls below then empty
-            // those same list instances, which also empties them on pkm. Before the lists are
-            // cleared, the for-each loop reads only pkm.PassFields, so this ordering does not lose
-            // the fields being copied.
-            HeaderFields = pkm.HeaderFields;
-            PrimaryFields = pkm.PrimaryFields;
-            SecondaryFields = pkm.SecondaryFields;
-            AuxiliaryFields = pkm.AuxiliaryFields;
-            BackFields = pkm.BackFields;
+            // These assignments copy the source's lists into new list instances. The Clear calls
+            // below empty only those copies, so pkm keeps its lists. The for-each loop reads only
+            // pkm.PassFields, so this ordering does not lose the fields being copied.
+            HeaderFields = new List<AcField>(pkm.HeaderFields);
+            PrimaryFields = new List<AcField>(pkm.PrimaryFields);
+            SecondaryFields = new List<AcField>(pkm.SecondaryFields);
+            AuxiliaryFields = new List<AcField>(pkm.AuxiliaryFields);
+            BackFields = new List<AcField>(pkm.BackFields);
             // Runs after LogoText, which already set Merchant from the logo text. This line
             // restores the source's own Merchant when the two differ.
             Merchant = pkm.Merchant;
