@@ -32,6 +32,7 @@ namespace CardManager.Services
                 _shouldSetEvents = false;
                 CrossMTAdmob.Current.OnRewardedVideoAdFailedToLoad += Current_OnRewardedVideoAdFailedToLoad;
                 CrossMTAdmob.Current.OnRewardedVideoAdLoaded += Current_OnRewardedVideoAdLoaded;
+                CrossMTAdmob.Current.OnRewarded -= Current_OnRewarded;
                 CrossMTAdmob.Current.OnRewarded += Current_OnRewarded;
             }
         }
