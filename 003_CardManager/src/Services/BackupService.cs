@@ -356,6 +356,7 @@ namespace CardManager.Services
                         Application.Current.MainPage = new AppShell());
                     return true;
                 }
+                return false;
             }
             else
             {
