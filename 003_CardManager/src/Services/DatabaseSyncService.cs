@@ -49,14 +49,16 @@ namespace CardManager.Services
 
             List<CardTypeModel> syncNotSoftDeletedCardTypes = new List<CardTypeModel>();
             List<CardTypeModel> currentCardTypesIncludeSoftDeleted = new List<CardTypeModel>();
+            bool syncCardTypesLoaded = true;
             // A failed card type read is swallowed and leaves an empty list. For the backup side,
-            // that empty list still goes to the delete step.
+            // card type deletes are then skipped.
             try
             {
                 syncNotSoftDeletedCardTypes = await Db.GetAll<CardTypeModel>(Db.SyncConnection, false);
             }
             catch (Exception)
             {
+                syncCardTypesLoaded = false;
             }
             try
             {
@@ -82,7 +84,7 @@ namespace CardManager.Services
             if (isInitialSync == false)
             {
                 deleteResult = await SyncDeletesAsync(syncNotSoftDeletedCards, currentCardsIncludeSoftDeleted, syncNotSoftDeletedCardsMerchInfo, currentCardsMerchInfoIncludeSoftDeleted,
-                    syncNotSoftDeletedCardTypes, currentCardTypesIncludeSoftDeleted, softDelete);
+                    syncCardTypesLoaded ? syncNotSoftDeletedCardTypes : currentCardTypesIncludeSoftDeleted, currentCardTypesIncludeSoftDeleted, softDelete);
             }
             // The card list and card types are refreshed even when an earlier step reported
             // failure.
