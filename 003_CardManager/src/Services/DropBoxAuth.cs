@@ -34,11 +34,14 @@ namespace CardManager.Services
                     // The state value is a new GUID in format "N", 32 hex digits with no dashes.
                     // response_type=token asks for the access token to come back directly on the
                     // redirect URI.
-                    var loginUrl = Constants.DropboxAuthUri + "?client_id=" + Constants.DropboxClientId + string.Format("&response_type=token&state={0}&redirect_uri={1}", Guid.NewGuid().ToString("N"), callBackUri);
+                    var state = Guid.NewGuid().ToString("N");
+                    var loginUrl = Constants.DropboxAuthUri + "?client_id=" + Constants.DropboxClientId + string.Format("&response_type=token&state={0}&redirect_uri={1}", state, callBackUri);
                     var authResult = await WebAuthenticator.AuthenticateAsync(new Uri(loginUrl), callBackUri);
                     // A null result gives a null token, which takes the not-signed-in branch
                     // below.
                     token = authResult?.AccessToken;
+                    if (authResult == null || authResult.Properties == null || !authResult.Properties.TryGetValue("state", out var returnedState) || !string.Equals(returnedState, state, StringComparison.Ordinal))
+                        token = null;
 
                     if (!string.IsNullOrWhiteSpace(token))
                     {
