@@ -416,11 +416,11 @@ namespace CardManager.Services.FileServices
             {
                 try
                 {
-                    // Each tuple is skipped unless Item1 names an existing file. Item2 and Item3
+                    // Each tuple is skipped unless Item1 names an existing directory. Item2 and Item3
                     // are both resolved against Item1.
                     foreach(var paths in moveList)
                     {
-                        if(File.Exists(paths.Item1))
+                        if(Directory.Exists(paths.Item1))
                         {
                             var destPath = Path.Combine(paths.Item1, paths.Item2);
                             var srcPath = Path.Combine(paths.Item1, paths.Item3);
