@@ -34,7 +34,8 @@ namespace CardManager.Services
         public async System.Threading.Tasks.Task Init()
         {
             var _rcService = DependencyService.Get<IRemoteConfigurationService>();
-            await _rcService?.FetchAndActivateAsync();
+            if (_rcService == null) return;
+            await _rcService.FetchAndActivateAsync();
             var _valuse = DependencyService.Get<IRemoteConfigurationService>();
             if (_valuse == null) return;
             var _isPromoActive = await _valuse.GetAsync<bool>(global::Config.CardManager.Constants.IsPromotionActive);
