@@ -139,8 +139,8 @@ namespace CardManager.Services
             }
             client.BaseAddress = RestClientBaseUrl.Uri;
 
-            // Sent on every request from this client, in addition to whatever
-            // AddAuthenticationHeader puts on the message.
+            // Sent on requests from this client unless the caller removes it when requireToken is
+            // false, in addition to whatever AddAuthenticationHeader puts on the message.
             if (TokenBearer != null)
             {
                 client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "Bearer " + TokenBearer.AccessToken);
@@ -166,6 +166,8 @@ namespace CardManager.Services
                     // Adds the sign-in header only when requireToken is true, and is awaited
                     // before sending.
                     await message.AddAuthenticationHeader(requireToken);
+                    if (!requireToken)
+                        client.DefaultRequestHeaders.Remove("Authorization");
 
                     if (optionalHeaders?.Any() == true)
                     {
@@ -242,6 +244,8 @@ namespace CardManager.Services
                     };
 
                     await message.AddAuthenticationHeader(requireToken);
+                    if (!requireToken)
+                        client.DefaultRequestHeaders.Remove("Authorization");
 
                     if (optionalHeaders?.Any() == true)
                     {
@@ -367,6 +371,8 @@ namespace CardManager.Services
                     };
 
                     await message.AddAuthenticationHeader(requireToken);
+                    if (!requireToken)
+                        client.DefaultRequestHeaders.Remove("Authorization");
 
                     if (optionalHeaders?.Any() == true)
                     {
@@ -413,6 +419,8 @@ namespace CardManager.Services
                     HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Delete, url);
 
                     await message.AddAuthenticationHeader(requireToken);
+                    if (!requireToken)
+                        client.DefaultRequestHeaders.Remove("Authorization");
 
                     if (optionalHeaders?.Any() == true)
                     {
