@@ -112,35 +112,59 @@ namespace CardManager.Services
             if (FileService is null)
                 return false;
 
-            // The first sync after this flag exists is treated as initial. The flag is set before
-            // the sync runs, whatever its outcome.
-            if (AppData.AppHistory != null && !AppData.AppHistory.PerformedAddedInitialSync)
+            IsSynching = true;
+            var syncStarted = false;
+            try
             {
-                isInitialSync = true;
-                AppData.AppHistory.PerformedAddedInitialSync = true;
-            }
+                // The first sync after this flag exists is treated as initial. The flag is set before
+                // the sync runs, whatever its outcome.
+                if (AppData.AppHistory != null && !AppData.AppHistory.PerformedAddedInitialSync)
+                {
+                    isInitialSync = true;
+                    AppData.AppHistory.PerformedAddedInitialSync = true;
+                }
 
-            await BackupService.CheckAcceptBackupChangeAsync();
+                await BackupService.CheckAcceptBackupChangeAsync();
             
 
-            var syncResult = true;
-            if (FileService is DropboxFileService)
-            {
-                await Services.DropboxService.Instance.AuthorizeDropBoxAsync(async () =>
+                var syncResult = true;
+                if (FileService is DropboxFileService)
                 {
+                    await Services.DropboxService.Instance.AuthorizeDropBoxAsync(async () =>
+                    {
+                        syncStarted = true;
+                        MessagingCenter.Send(this, Constants.Sync, Constants.Start);
+                        try
+                        {
+                            syncResult = await PerformSync(hasUnsynchedData, isInitialSync);
+                        }
+                        finally
+                        {
+                            MessagingCenter.Send(this, Constants.Sync, Constants.Complete);
+                        }
+                    });
+                }
+                else if (FileService is ICloudFileService)
+                {
+                    syncStarted = true;
                     MessagingCenter.Send(this, Constants.Sync, Constants.Start);
-                    syncResult = await PerformSync(hasUnsynchedData, isInitialSync);
-                    MessagingCenter.Send(this, Constants.Sync, Constants.Complete);
-                });
-            }
-            else if (FileService is ICloudFileService)
-            {
-                MessagingCenter.Send(this, Constants.Sync, Constants.Start);
-                syncResult = await PerformSync(hasUnsynchedData, isInitialSync);
-                MessagingCenter.Send(this, Constants.Sync, Constants.Complete);
-            }
+                    try
+                    {
+                        syncResult = await PerformSync(hasUnsynchedData, isInitialSync);
+                    }
+                    finally
+                    {
+                        MessagingCenter.Send(this, Constants.Sync, Constants.Complete);
+                    }
+                }
 
-            return syncResult;
+                return syncResult;
+            }
+            finally
+            {
+                if (!syncStarted)
+                    IsSynching = false;
+            }
         }
 
 
@@ -254,8 +278,8 @@ namespace CardManager.Services
 
             if (syncDataChanged)
             {
-                // Once the sync file changes, the result of writing it becomes the return value.
-                return await WriteSyncData(syncData);
+                // Once the sync file changes, it is written and the result also reflects the upload.
+                return await WriteSyncData(syncData) && success;
             }
             
             return (remoteWasUpdated && success);
@@ -309,7 +333,7 @@ namespace CardManager.Services
             // null, minVersion is null and the filter below selects nothing.
             var latestDeviceInfoDesc = syncData.DeviceSyncInfo
                 ?.Where(x => (new TimeSpan(currentVersionNumber - x.DeviceVersionNumber).TotalDays < 30)); //Don't delete devices sync'ed recently
-            var minVersion = latestDeviceInfoDesc?.Min(x => x.DeviceVersionNumber);
+            var minVersion = latestDeviceInfoDesc?.Min(x => (long?)x.DeviceVersionNumber);
 
             // A version can go only if it is no newer than the oldest recently synced device's
             // version and older than the current one. This way no active device loses the copy it
