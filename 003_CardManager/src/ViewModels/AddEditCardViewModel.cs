@@ -238,7 +238,7 @@ namespace CardManager.ViewModels
                 if (!ValidateActiveCard(true))
                     return;
 
-                if (CurrentCardMerchantInfo == null)
+                if (_currentCardMerchantInfo == null)
                 {
                     var cardsMerchantInfoCollection = await DbManager.Instance.GetCardsMerchantInfoByQueryAsync(x => x.CardMerchantInfoGuid == ActiveCard.CardMerchantInfoGuid);
                     CurrentCardMerchantInfo = cardsMerchantInfoCollection?.FirstOrDefault();
