@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using CardManager.Config;
@@ -132,6 +133,30 @@ namespace CardManager.Tests
 
             await TestApp.Until(() => !(TestApp.CurrentPage is UpdateBalancePage));
             Assert.Equal(30m, decimal.Parse((await Db.GetCardModel(card.CardGuidDevice)).Balance));
+        }
+
+        [Fact]
+        public async Task AmountSpentOnAPhoneWithDecimalCommasIsTakenOffTheBalance()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                var card = await TestApp.AddCardAsync("Gift Hut", Category.Gift, "30.00");
+                await OpenAsync(card);
+                Click(AppResources.UpdateBalance);
+                await TestApp.Until(() => TestApp.CurrentPage is UpdateBalancePage);
+
+                Entries.Single().Text = "5,50";
+                Click(AppResources.UpdateBalance);
+
+                await TestApp.Until(() => !(TestApp.CurrentPage is UpdateBalancePage));
+                Assert.Equal(24.5m.ToString("C"), Display.DisplayedCard.FormattedBalance);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
     }
 }

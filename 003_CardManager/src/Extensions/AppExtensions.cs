@@ -170,7 +170,9 @@ namespace CardManager.Extensions
             if (string.IsNullOrEmpty(text))
                 return null;
             const NumberStyles styles = NumberStyles.Number | NumberStyles.AllowCurrencySymbol;
-            if (decimal.TryParse(text, styles, CultureInfo.InvariantCulture, out var result)
+            // The invariant reading takes no group separators, so a comma culture's "12,50" is left
+            // to the current culture.
+            if (decimal.TryParse(text, styles & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var result)
                 || decimal.TryParse(text, styles, CultureInfo.CurrentCulture, out result))
                 return result;
             return null;
