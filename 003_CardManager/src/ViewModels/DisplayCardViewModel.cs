@@ -845,10 +845,12 @@ namespace CardManager.ViewModels
                     currentCard.CardMerchantInfoGuid = guid;
                     shouldUpdateCard = true;
                 }
-                // Started without being awaited, so the handler returns at once and the save and
-                // add-pass continue in the background.
-                new Task(async () =>
+                // Posted without being awaited, so the handler returns at once and the save and
+                // add-pass continue afterwards on the main thread.
+                Device.BeginInvokeOnMainThread(async () =>
                 {
+                  try
+                  {
                     if (CurrentAction == CurrentActionEnum.AddPassWithManualLocation)
                     {
                         // Cleared before the first await so a second pop cannot resume the same
@@ -867,7 +869,12 @@ namespace CardManager.ViewModels
                     // Reloads the merchant info after any save so the card reflects its current
                     // merchant.
                     await SetCardMerchantInfo(currentCard);
-                }).Start();
+                  }
+                  catch (Exception)
+                  {
+                    UserDialogs.Instance.Alert(AppResources.UnableToContinueBody, AppResources.UnableToContinueTitle, AppResources.Ok);
+                  }
+                });
             }
 
         }
@@ -1075,7 +1082,7 @@ namespace CardManager.ViewModels
             if (selectedCard == null) return;
 
             // Copied into the existing DisplayedCard instance rather than assigned, so the
-            // setter's notifications do not run. That is why three of them are raised at the end.
+            // setter's notifications do not run. That is why they are raised at the end.
             SystemServices.Instance.CopyCardModelSetImageCard(selectedCard, DisplayedCard);
 
             await SetCardMerchantInfo(DisplayedCard);
@@ -1095,6 +1102,10 @@ namespace CardManager.ViewModels
             OnPropertyChanged(nameof(UpdateBalanceVisible));
             OnPropertyChanged(nameof(EditVisible));
             OnPropertyChanged(nameof(IsBarcodeVisible));
+            OnPropertyChanged(nameof(OtherCardsText));
+            OnPropertyChanged(nameof(HasBalanceHistory));
+            OnPropertyChanged(nameof(DisplayBalanceHistory));
+            OnPropertyChanged(nameof(IsEditBalanceVisible));
         }
 
         private async Task UpdateCardUrlsAsync()
