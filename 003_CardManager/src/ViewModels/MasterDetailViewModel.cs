@@ -491,6 +491,8 @@ namespace CardManager.ViewModels
             // The toolbar is rebuilt first, then the bound visibility is refreshed.
             AppShell.OnRebuildToolbar?.Invoke();
             OnPropertyChanged("BackupIsVisible");
+            OnPropertyChanged("LogInIsVisible");
+            OnPropertyChanged("LogOutIsVisible");
         }
 
         #region overrides
