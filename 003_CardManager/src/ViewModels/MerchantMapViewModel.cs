@@ -559,7 +559,17 @@ namespace CardManager.ViewModels
         {
             Placemark placemark;
 
-            var placemarks = await Geocoding.GetPlacemarksAsync(p.Latitude, p.Longitude);
+            IEnumerable<Placemark> placemarks;
+
+            try
+            {
+                placemarks = await Geocoding.GetPlacemarksAsync(p.Latitude, p.Longitude);
+            }
+            catch (Exception)
+            {
+                UserDialogs.Instance.Toast(AppResources.UnableToFindLocation, TimeSpan.FromSeconds(2));
+                return null;
+            }
 
             placemark = placemarks.FirstOrDefault();
             if (placemark == null)
@@ -814,6 +824,8 @@ namespace CardManager.ViewModels
             if (Args.CurrentCardMerchantInfo != null)
             {
                 Args.CurrentCardMerchantInfo?.CopyAll(CurrentCardMerchantInfo);
+                this.OnPropertyChanged(nameof(this.Street));
+                this.OnPropertyChanged(nameof(this.City));
             }
             
             
