@@ -173,7 +173,7 @@ namespace CardManager.Views.Purchases
 			return layout;
 		}
 
-		// The last product's row, with no separator under it (PurchasesPage.4.xaml.cs).
+		// The last product's row, with no separator under it (PurchasesPage.ProductRow.xaml.cs).
 		private object LoadLastCellTemplate()
 		{
 			return new ads { parentValues = new object[] { this } }.LoadDataTemplate();
