@@ -17,7 +17,7 @@ using Xunit;
 
 namespace CardManager.Tests
 {
-    // The pages and the App/AppShell XAML of issue 7, each created with its view model on the
+    // The pages and the App/AppShell XAML, each created with its view model on the
     // headless platform: a missing resource key or x:Name field throws, a missing binding path is
     // logged. Then the shell routes the code navigates to.
     public class PagesTests
