@@ -23,7 +23,7 @@ namespace Cm.Common {
         /// </summary>
         public static string GetPinPlaceholder(string merchant, int cardTypeId, string cultureCode)
         {
-            if (merchant != null && cardTypeId == 0)
+            if (merchant != null && cardTypeId == (int)Category.Gift)
             {
                 if (merchant.Contains("Target", StringComparison.CurrentCultureIgnoreCase) ||
                     merchant?.Contains("CVS Pharmacy", StringComparison.CurrentCultureIgnoreCase) == true ||
