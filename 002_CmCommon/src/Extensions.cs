@@ -114,7 +114,7 @@ namespace Cm.Common
             // Kind is forced to Local, so the local offset is applied whatever Kind the value had.
             // A Utc value keeps its clock time.
             dateTime = DateTime.SpecifyKind(dateTime, DateTimeKind.Local);
-            return (DateTimeOffset)dateTime;
+            return dateTime;
         }
 
         public static string ToSafeString(this object obj)
