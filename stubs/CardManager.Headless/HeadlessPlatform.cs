@@ -162,7 +162,7 @@ namespace CardManager.Headless
             switch (page)
             {
                 case Shell shell:
-                    return shell.CurrentPage ?? (Page)shell;
+                    return shell.CurrentPage ?? shell;
                 case NavigationPage nav:
                     return nav.CurrentPage != null ? Visible(nav.CurrentPage) : nav;
                 case FlyoutPage flyout:
