@@ -75,8 +75,7 @@ namespace CardManager
             // the login page is shown.
             if (AppData.AppHistory?.AcceptedEULA ?? false)
             {
-                var shell = new AppShell();
-                MainPage = shell;
+                MainPage = new AppShell();
             }
             else if (AppData.AppHistory?.CompletedOnboarding == false)
             {
@@ -217,10 +216,10 @@ namespace CardManager
             if (!AppData.AppHistory.AcceptedEULA)
 
             {
-                var fee = FileStoreOld.Get("SyncHistory");
-                if (fee != null)
+                var storedHistory = FileStoreOld.Get("SyncHistory");
+                if (storedHistory != null)
                 {
-                    SyncHistory syncHistory = JsonConvert.DeserializeObject<SyncHistory>(fee);
+                    SyncHistory syncHistory = JsonConvert.DeserializeObject<SyncHistory>(storedHistory);
                     if (syncHistory != null)
                     {
                         AppData.AppHistory = syncHistory;
