@@ -458,13 +458,11 @@ namespace CardManager
                 }
             }
 
-            SyncModel retVal = new SyncModel()
+            return new SyncModel()
             {
                 LocalDbSyncSuccess = success,
                 ServerSyncSuccess = changesSyncedWithServer
             };
-
-            return retVal;
         }
 
         public static async Task<WebApiResponseModel<CardModel>> SaveCard(CardModel cardToSave)
@@ -589,26 +587,22 @@ namespace CardManager
                     };
                 }
 
-                var response = new WebApiResponseModel<CardModel>()
+                return new WebApiResponseModel<CardModel>()
                 {
                     Response = cardToAddOrUpdate,
                     Success = true
                 };
-
-                return response;
             }
             catch (Exception ex)
             {
                 Db.LogAsync(ex, false).Forget();
 
-                var response = new WebApiResponseModel<CardModel>()
+                return new WebApiResponseModel<CardModel>()
                 {
                     Error = ex,
                     Response = cardToSave,
                     Success = false
                 };
-
-                return response;
             }
         }
 
@@ -785,11 +779,11 @@ namespace CardManager
         /// </summary>
         private static async Task<bool> CompleteSendAllCardDataToService(List<CardModel> cards, List<CardMerchantInfo> cardsMerchantInfo, List<CardTypeModel> cardTypes)
         {
-            bool res1 = await CompleteSendCardsToService(cards);
-            bool res2 = await MerchantServices.Instance.CompleteSendCardsMerchantInfoToService(cardsMerchantInfo);
-            bool res3 = await CardTypeServices.Instance.CompleteSendCardTypesToService(cardTypes);
+            bool cardsSent = await CompleteSendCardsToService(cards);
+            bool merchantInfoSent = await MerchantServices.Instance.CompleteSendCardsMerchantInfoToService(cardsMerchantInfo);
+            bool cardTypesSent = await CardTypeServices.Instance.CompleteSendCardTypesToService(cardTypes);
 
-            return res1 && res2 && res3;
+            return cardsSent && merchantInfoSent && cardTypesSent;
         }
         
         private static async Task<bool> CompleteSendCardsToService(List<CardModel> cards)
@@ -810,11 +804,11 @@ namespace CardManager
 
                     var addUpdateTask = AddEditCardOnAzureAsync(card);
                     AppData.BackgroundTaskList.Push(addUpdateTask);
-                    var rescue = await addUpdateTask;
+                    var addUpdateResult = await addUpdateTask;
 
                     // One failed card does not stop the loop. It only turns the overall result
                     // false.
-                    success &= rescue.LocalDbSyncSuccess && rescue.ServerSyncSuccess;
+                    success &= addUpdateResult.LocalDbSyncSuccess && addUpdateResult.ServerSyncSuccess;
                 }
             }
 
@@ -1371,8 +1365,7 @@ namespace CardManager
             try
             {
                 // The continuation may run off the UI thread.
-                var token = await SecureStorage.GetAsync(global::Config.CardManager.Constants.DROPBOXACCESSTOKEN).ConfigureAwait(false);
-                return token;
+                return await SecureStorage.GetAsync(global::Config.CardManager.Constants.DROPBOXACCESSTOKEN).ConfigureAwait(false);
             }
             catch (Exception ex)
             {
@@ -1622,8 +1615,7 @@ namespace CardManager
                         cardList.Add(cardInLine);
                     }
 
-                    var fn = "ExportedCards.txt";
-                    var file = System.IO.Path.Combine(FileSystem.CacheDirectory, fn);
+                    var file = System.IO.Path.Combine(FileSystem.CacheDirectory, "ExportedCards.txt");
                     // Each export overwrites the same file in the cache directory.
                     System.IO.File.WriteAllLines(file, cardList);
 
