@@ -204,7 +204,7 @@ namespace CardManager
                 // The raw text is kept as scanned, and only the cleaned form becomes the card
                 // number.
                 VM.ActiveCard.CardNumberScanned = result.Text;
-                if ((int)result.BarcodeFormat == (int)BarcodeFormat.UPC_E)
+                if (result.BarcodeFormat == BarcodeFormat.UPC_E)
                 {
                     // from: https://www.barcodefaq.com/2d/upc-e/
                     VM.ActiveCardCardNumber = result.Text.CleanBarcode(result.BarcodeFormat).ConvertUPCEtoUPCA();

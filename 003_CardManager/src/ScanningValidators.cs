@@ -19,15 +19,15 @@ namespace CardManager
 
             var goodStart = new[] { 'A', 'B', 'C', 'D' };
             var goodEnd = new[] { 'T', 'N', '*', 'E' };
-            var badChar = new[] { '/', ':', '+', '.' };
+            var wideChars = new[] { '/', ':', '+', '.' };
 
-            var lastChar = goodStart[0];
+            var defaultDelimiter = goodStart[0];
 
             // A single character is wrapped without further checks. "5" becomes "A5A" and passes;
             // "A" becomes "AAA" and fails on the middle A.
             if (contents.Length < 2)
             {
-                contents = lastChar + contents + lastChar;
+                contents = defaultDelimiter + contents + defaultDelimiter;
             }
             else
             {
@@ -62,7 +62,7 @@ namespace CardManager
                     {
                         return false;
                     }
-                    contents = lastChar + contents + lastChar;
+                    contents = defaultDelimiter + contents + defaultDelimiter;
                 }
             }
 
@@ -73,7 +73,7 @@ namespace CardManager
             for (var i=1; i <  contents.Length-1; i++)
             {
                 if (char.IsDigit(contents[i]) || contents[i] == '-' || contents[i] == '$') checksum += 9;
-                else if (badChar.Contains(contents[i])) checksum += 10;
+                else if (wideChars.Contains(contents[i])) checksum += 10;
                 else return false;       
             }
             return true;
