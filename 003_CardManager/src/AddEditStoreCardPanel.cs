@@ -200,36 +200,36 @@ namespace CardManager
 
             // Two equal columns with Cancel on the left and Save on the right. Hidden while
             // IsReadOnly is true.
-            var hintGrid = new Grid
+            var buttonGrid = new Grid
             {
                 Margin = new Thickness(0, 8, 0, 30),
                 ColumnSpacing = 25
             };
 
-            hintGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
-            hintGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
+            buttonGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
+            buttonGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(1, GridUnitType.Star) });
 
-            hintGrid.Children.Add(BtnCancel, 0, 0);
-            hintGrid.Children.Add(BtnSave, 1, 0);
+            buttonGrid.Children.Add(BtnCancel, 0, 0);
+            buttonGrid.Children.Add(BtnSave, 1, 0);
 
-            hintGrid.SetBinding(IsVisibleProperty, "IsReadOnly", converter: new InvertBoolConverter(), mode: BindingMode.OneWay);
+            buttonGrid.SetBinding(IsVisibleProperty, "IsReadOnly", converter: new InvertBoolConverter(), mode: BindingMode.OneWay);
 
             // The child order sets the on-screen order and matches the TabIndex sequence.
-            var bfs = new StackLayout { Spacing = AppStyles.AddPassSpacing, Margin = AppStyles.AddPassMargin };
-            bfs.Children.Add(cardTypeControl);
-            bfs.Children.Add(merchantLayout);
-            bfs.Children.Add(scannerEntry);
-            bfs.Children.Add(pinLayout);
-            bfs.Children.Add(balanceLayout);
-            bfs.Children.Add(notesGrid);
-            bfs.Children.Add(dateLayout);
-            bfs.Children.Add(hintGrid);
+            var formStack = new StackLayout { Spacing = AppStyles.AddPassSpacing, Margin = AppStyles.AddPassMargin };
+            formStack.Children.Add(cardTypeControl);
+            formStack.Children.Add(merchantLayout);
+            formStack.Children.Add(scannerEntry);
+            formStack.Children.Add(pinLayout);
+            formStack.Children.Add(balanceLayout);
+            formStack.Children.Add(notesGrid);
+            formStack.Children.Add(dateLayout);
+            formStack.Children.Add(buttonGrid);
 
 
             // Wrapped in a ScrollView so the stack can scroll when it is taller than the view.
             Content = new ScrollView
             {
-                Content = bfs
+                Content = formStack
             };
         }
 

@@ -125,22 +125,22 @@ namespace CardManager
         {
             // Menu entries are found by their localized title. A XAML title that differs from
             // AppResources.LogOut means the entry is never found and never toggled.
-            var loginMenu = ShellMenu
+            var logOutMenu = ShellMenu
                 .Items
                 .ToList()
                 .FirstOrDefault(x => x.Title == AppResources.LogOut);
 
             // Nothing changes when no view model is resolved or no logout entry exists.
-            if (VM?.LogOutIsVisible != null && loginMenu != null)
+            if (VM?.LogOutIsVisible != null && logOutMenu != null)
             {
                 // The value is written only when it differs, so a rebuild without changes leaves
                 // the entry untouched.
-                if (VM.LogOutIsVisible != loginMenu.IsVisible)
-                    loginMenu.IsVisible = VM.LogOutIsVisible;
+                if (VM.LogOutIsVisible != logOutMenu.IsVisible)
+                    logOutMenu.IsVisible = VM.LogOutIsVisible;
             }
         }
 
-        void ToggleHelpFeedback(bool changed)
+        void ToggleHelpFeedback(bool isVisible)
         {
             var list = ShellMenu.Items.ToList();
 
@@ -152,16 +152,16 @@ namespace CardManager
 
             // An entry that is absent from the menu is skipped, not treated as an error.
             if (FAQPage != null)
-                FAQPage.IsVisible = changed;
+                FAQPage.IsVisible = isVisible;
 
             if (OtherApps != null)
-                OtherApps.IsVisible = changed;
+                OtherApps.IsVisible = isVisible;
 
             if (SendFeedback != null)
-                SendFeedback.IsVisible = changed;
+                SendFeedback.IsVisible = isVisible;
 
             if (VersionNumber != null)
-                VersionNumber.IsVisible = changed;
+                VersionNumber.IsVisible = isVisible;
         }
     }
 }

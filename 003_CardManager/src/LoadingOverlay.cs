@@ -14,7 +14,7 @@ namespace CardManager
             // 0.33 = 264.
             var topMargin = (int)Xamarin.Forms.CommonCore.CoreSettings.ScreenSize.Height * 0.33;
 
-            var labelActivity = new ActivityIndicator()
+            var activityIndicator = new ActivityIndicator()
             {
                 Color = Color.White,
                 IsRunning = true,
@@ -32,7 +32,7 @@ namespace CardManager
                 Margin = new Thickness(20, 20, 20, 20)
             };
 
-            Children.Add(labelActivity);
+            Children.Add(activityIndicator);
             Children.Add(label);
         }
     }
