@@ -37,7 +37,7 @@ namespace CardManager
 			};
 			label.SetDynamicResource(Label.TextColorProperty, "textColorPrimary");
 
-			StackLayout mainStack = new StackLayout
+			Content = new StackLayout
 			{
 				Orientation = StackOrientation.Vertical,
 				Children = {
@@ -50,7 +50,6 @@ namespace CardManager
 					}
 				}
 			};
-			Content = mainStack;
 
 		}
 		/// <summary>

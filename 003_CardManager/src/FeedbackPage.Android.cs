@@ -116,7 +116,7 @@ namespace CardManager
 				Padding = new Thickness(30, 20)
 			};
 
-			var scrollView = new ScrollView
+			Content = new ScrollView
 			{
 
 				Content = new ContentView
@@ -124,8 +124,6 @@ namespace CardManager
 					Content = mainStack
 				}
 			};
-
-			Content = scrollView;
 
 		}
 

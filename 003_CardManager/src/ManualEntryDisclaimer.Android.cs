@@ -38,7 +38,7 @@ namespace CardManager
 			_gesture.Tapped += Gesture_Tapped;
 
 			// The negative bottom margin of 10 pulls whatever follows up against this row.
-			StackLayout stack = new StackLayout
+			Content = new StackLayout
 			{
 				Orientation = StackOrientation.Horizontal,
 				Padding = 5,
@@ -46,8 +46,6 @@ namespace CardManager
 				Children = { icon, label },
 				GestureRecognizers = { _gesture }
 			};
-
-			Content = stack;
 		}
 
 		public static readonly BindableProperty CommandProperty = BindableProperty.Create(
