@@ -301,7 +301,7 @@ namespace CardManager.Models
             get
             {
                 // The balance is shown only for CardTypeId 0; every other type gets empty text.
-                if(CardTypeId != 0)
+                if(CardTypeId != (int)Category.Gift)
                 {
                     return string.Empty;
                 }

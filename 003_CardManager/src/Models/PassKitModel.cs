@@ -676,7 +676,7 @@ namespace CardManager.Models
         /// </summary>
         private string GetCardNumberStoreCardPlaceholder()
         {
-            if (Merchant == null || CardTypeId != 0)
+            if (Merchant == null || CardTypeId != (int)CardServices.Category.Gift)
                 return CardManager.Standard.Resx.AppResources.CardOrBarcodeNumber;
 
             if (Merchant?.Contains("Amazon", StringComparison.CurrentCultureIgnoreCase) ?? false)

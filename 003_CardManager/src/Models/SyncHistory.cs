@@ -20,7 +20,7 @@ namespace CardManager.Models
         {
             // Returns 3 until a value is stored, unlike the other int settings here, which start
             // at 0.
-            get => Preferences.Get(nameof(CardTypeFilter), 3);
+            get => Preferences.Get(nameof(CardTypeFilter), (int)Cm.Common.CardServices.Category.All);
             set => Preferences.Set(nameof(CardTypeFilter), value);
         }
 
