@@ -525,7 +525,7 @@ namespace CardManager
                     }
 
                     // A scanned barcode format wins. Otherwise the merchant rule is used, and
-                    // without a rule the CODE_32 default.
+                    // without a rule the CODE_128 default.
                     if (cardToAddOrUpdate.BarcodeFormatScanned == null)
                     {
                         cardToAddOrUpdate.BarcodeFormat = rules?.BarcodeFormat ?? defaultBarCodeEnum.Item1;

@@ -715,7 +715,7 @@ namespace CardManager.Models
             get
             {
 
-                // A CardTypeId outside Debit, Point and Credit gets the default glyph.
+                // A CardTypeId outside Gift, Loyalty and Membership gets the default glyph.
                 // OtherCardTypeColor and GetCardTypeColor fall back to their defaults in the same
                 // way.
                 switch (CardTypeId)
