@@ -241,7 +241,7 @@ namespace CardManager.CustomControls
         #endregion
 
         #region Command Definitions
-        void cnl(object obj)
+        void ExecuteToggleDatePicker(object obj)
         {
             ToggleDatePicker();
         }
