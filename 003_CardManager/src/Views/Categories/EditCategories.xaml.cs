@@ -12,14 +12,14 @@ namespace CardManager.Views.Categories
     public partial class EditCategories : CoreAbsoluteLayoutPage<EditCategoriesViewModel>
     {
         internal static Syncfusion.XForms.PopupLayout.SfPopupLayout popupLayout;
-        private readonly IconSelectorView fflex;
+        private readonly IconSelectorView iconSelector;
 
         /// <summary>
         /// Detaches the page handler from the selector's callback when the page is finalized.
         /// </summary>
         ~EditCategories()
         {
-            fflex.callBack -= HideDisplayIconChoice;
+            iconSelector.callBack -= HideDisplayIconChoice;
         }                       
         public EditCategories()
         {            
@@ -47,12 +47,12 @@ namespace CardManager.Views.Categories
                     });
                     flexLayout.SetValue(BindableLayout.ItemTemplateProperty, dt);
 
-                fflex = new CardManager.Views.Categories.Controls.IconSelectorView { BindingContext = BindingContext };
+                iconSelector = new CardManager.Views.Categories.Controls.IconSelectorView { BindingContext = BindingContext };
                 // The selector raises this after a pick so the popup closes itself.
-                fflex.callBack += HideDisplayIconChoice;
+                iconSelector.callBack += HideDisplayIconChoice;
                 // The template hands back the same selector instance on every show, so its
                 // subscription and binding context persist between openings.
-                popupLayout.PopupView.ContentTemplate = new DataTemplate(() => fflex);
+                popupLayout.PopupView.ContentTemplate = new DataTemplate(() => iconSelector);
 
             // With no back button, leaving goes through the title-bar Cancel or Save, which run
             // the same commands as the bottom buttons.
