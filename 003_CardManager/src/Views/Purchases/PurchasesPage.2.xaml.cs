@@ -176,7 +176,7 @@ namespace CardManager.Views.Purchases
 		// The last product's row, with no separator under it (PurchasesPage.4.xaml.cs).
 		private object LoadLastCellTemplate()
 		{
-			return new ads { parentValues = new object[] { this } }.LoadDataTemplate();
+			return new ProductRowTemplate { parentValues = new object[] { this } }.LoadDataTemplate();
 		}
 
 		private static SfButton CreateDebugButton(string commandPath, string text)

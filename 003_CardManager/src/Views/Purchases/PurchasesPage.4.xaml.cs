@@ -8,7 +8,7 @@ namespace CardManager.Views.Purchases
     
     public partial class PurchasesPage : CoreAbsoluteLayoutPage<global::CardManager.ViewModels.PurchasesViewModel>
     {
-        private sealed partial class ads
+        private sealed partial class ProductRowTemplate
         {
             /// <summary>The elements around the row, nearest first (the page).</summary>
             internal object[] parentValues;
