@@ -6,7 +6,7 @@ namespace CardManager.Dependencies
     public interface IPassKitService
     {
         /// <summary>
-        /// RC-117: Add the specified pass data to Wallet
+        /// Add the specified pass data to Wallet
         /// </summary>
         /// <param name="passBytes">The zipped file data containing the the pass.</param>
         /// <returns>true when the action is completed.</returns>
