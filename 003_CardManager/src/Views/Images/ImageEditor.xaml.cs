@@ -122,8 +122,8 @@ namespace CardManager.Views.Images
 
             Crop.IsVisible = Cancel.IsVisible = false;
 
-            // Landscape results are turned to portrait unless CardImageEnumInt is 2.
-            if (VM.CurrentCardImage.CardImageEnumInt != 2)
+            // Landscape results are turned to portrait unless the image is the logo.
+            if (VM.CurrentCardImage.CardImageEnumInt != (int)CardImageEnum.Logo)
             {
                 if (editor.ActualImageRenderedBounds.Width >
                     editor.ActualImageRenderedBounds.Height)
