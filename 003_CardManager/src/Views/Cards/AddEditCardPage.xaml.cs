@@ -7,6 +7,7 @@ using CardManager.Standard.Resx;
 using CardManager.CustomControls;
 using Syncfusion.XForms.Buttons;
 using CardManager.ViewModels;
+using static Cm.Common.CardServices;
 
 namespace CardManager.Views.Cards;
 
@@ -125,19 +126,19 @@ public class AddEditCardPage : CorePage<AddEditCardViewModel>
 
         Xamarin.Forms.Shell.SetTitleView(this, grid);
 
-        // Only pass type 1 gets the store card panel. Types 3 to 6 and any other id, including 2,
-        // fall through to the pass panel.
+        // Only StoreCardOriginal gets the store card panel. Coupon to Generic and any other id,
+        // including StoreCard, fall through to the pass panel.
         switch (VM.ActiveCard.PassTypeId)
         {
             //1
-            case 1:
+            case (int)PassType.StoreCardOriginal:
                 _addPassPanel = new AddEditStoreCardPanel(BindingContext);
                 break;
             //3-6
-            case 3:
-            case 4:
-            case 5:
-            case 6:
+            case (int)PassType.Coupon:
+            case (int)PassType.BoardingPass:
+            case (int)PassType.EventTicket:
+            case (int)PassType.Generic:
             default:
                 // Images are loaded only on the pass panel path, before that panel is built.
                 ImageService.Instance.LoadImages();
