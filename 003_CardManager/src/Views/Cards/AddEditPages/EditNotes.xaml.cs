@@ -73,7 +73,7 @@ namespace CardManager.Views.Cards.AddEditPages
             buttonLayout.Children.Add(btnCancel, 0, 0);
             buttonLayout.Children.Add(btnSave, 1, 0);
 
-            var mainLayout = new StackLayout
+            this.Content = new StackLayout
             {
                 Spacing = AppStyles.StackLayoutSpacing,
                 Padding = AppStyles.StackLayoutMargin,
@@ -84,8 +84,6 @@ namespace CardManager.Views.Cards.AddEditPages
                         buttonLayout
                     }
             };
-
-            this.Content = mainLayout;
         }
     }
 }

@@ -62,7 +62,7 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
                     image.SetBinding(CachedImage.SourceProperty, "CardImage", converter: new ByteArrayToImageSource());
                     image.GestureRecognizers.Add(tapGestureRecognizer);
 
-                    var frame = new Frame
+                    return new Frame
                     {
                         HasShadow = false,
                         Padding = 0,
@@ -73,8 +73,6 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
                         WidthRequest = _buttonWidth,
                         HeightRequest = _buttonHeight
                     };
-
-                    return frame;
                 }));
             }
         }

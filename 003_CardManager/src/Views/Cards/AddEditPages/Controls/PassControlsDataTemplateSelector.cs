@@ -213,7 +213,7 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
         /// </summary>
         private Binding CreateReadOnlyBinding()
         {
-            var bndReadOnly = new Binding()
+            return new Binding()
             {
                 Source = new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext,
                     typeof(AddEditCardViewModel), 1),
@@ -221,7 +221,6 @@ namespace CardManager.Views.Cards.AddEditPages.Controls
                 Converter = new InvertBoolConverter(),
                 Mode = BindingMode.OneWay
             };
-            return bndReadOnly;
         }
 
         /// <summary>

@@ -17,9 +17,8 @@ namespace CardManager.Views.Cards.DisplayPages.ListPages
             // The factory runs per cell, giving each card its own views.
             return new DataTemplate(() =>
             {
-                var cell = new ViewCell()
+                return new ViewCell()
                 { View = new StackLayout { Children = { new CardDetailView(), new SeparatorBar() }, Spacing = 5 }};
-                return cell;
             });
         }
     }

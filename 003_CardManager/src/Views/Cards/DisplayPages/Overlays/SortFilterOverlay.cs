@@ -176,9 +176,8 @@ namespace CardManager.Views.Cards.DisplayPages.Overlays
         private void HandleCheckChanged(object sender, Syncfusion.XForms.Buttons.CheckedChangedEventArgs e)
         {
             var selectedButton = e.CurrentItem as SfRadioButton;
-            string sortName = selectedButton.Text;
 
-            VM.SortFilterCommand.Execute(sortName);
+            VM.SortFilterCommand.Execute(selectedButton.Text);
         }
 
         /// <summary>
