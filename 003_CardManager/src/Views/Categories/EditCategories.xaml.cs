@@ -41,11 +41,10 @@ namespace CardManager.Views.Categories
                     fontSource.SetBinding(FontImageSource.GlyphProperty, ".");
 
 
-                    var dt = new DataTemplate(() => new ImageButton
+                    flexLayout.SetValue(BindableLayout.ItemTemplateProperty, new DataTemplate(() => new ImageButton
                     {
                         Source = fontSource,
-                    });
-                    flexLayout.SetValue(BindableLayout.ItemTemplateProperty, dt);
+                    }));
 
                 iconSelector = new CardManager.Views.Categories.Controls.IconSelectorView { BindingContext = BindingContext };
                 // The selector raises this after a pick so the popup closes itself.

@@ -151,9 +151,8 @@ namespace CardManager.Views.Images
         {
             // Cancelling the editor's own save hands the encoded stream to the view model instead.
             args.Cancel = true;
-            var imageStream = args.Stream;
 
-            VM.SavePhotoCommand.Execute(imageStream);
+            VM.SavePhotoCommand.Execute(args.Stream);
         }
 
         private void Cancel_Clicked(object sender, EventArgs e)

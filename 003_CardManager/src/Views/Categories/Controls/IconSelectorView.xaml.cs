@@ -23,8 +23,7 @@ namespace CardManager.Views.Categories.Controls
         {
             var viewModel = (EditCategoriesViewModel)BindingContext;
             // Each button's context is its AvailableIcons entry, the glyph string it shows.
-            var iconString = (string)((ImageButton)sender).BindingContext;
-            viewModel.SelectedCardType.IconString = iconString;
+            viewModel.SelectedCardType.IconString = (string)((ImageButton)sender).BindingContext;
             // Runs after the assignment, so the caller sees the new icon; may be unset.
             callBack?.Invoke();
         }
