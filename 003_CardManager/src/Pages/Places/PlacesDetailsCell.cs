@@ -16,12 +16,10 @@ namespace CardManager.Pages.Places
 			label.SetBinding (Label.TextProperty, new Binding ("Description", BindingMode.OneWay));
 
 			// view
-			var view = new ContentView {
+			View = new ContentView {
 				Content = label,
 				Padding = 10
 			};
-
-			View = view;
 		}
 
 	}

@@ -128,7 +128,8 @@ namespace CardManager.Pages.Places
 			else
 				searchSectionView = searchWithDroidView ();
 
-			var stackLayout = new StackLayout {
+			// View
+			Content = new StackLayout {
 				VerticalOptions = LayoutOptions.FillAndExpand,
 				Children = {
 					searchSectionView,
@@ -136,9 +137,6 @@ namespace CardManager.Pages.Places
 					poweredByClearbitLabel
 				}
 			};
-
-			// View
-			Content = stackLayout;
 		}
 
 		void Search_Bar_PlacesRetrieved (object sender, AutoCompleteResult result)
