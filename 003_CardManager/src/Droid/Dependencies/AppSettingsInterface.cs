@@ -16,8 +16,7 @@ namespace CardManager.Droid.Dependencies
             // task of its own.
             intent.AddFlags(ActivityFlags.NewTask);
             string packageName = "com.albevia.cardmanager";
-            Uri uri = Uri.FromParts("package", packageName, null);
-            intent.SetData(uri);
+            intent.SetData(Uri.FromParts("package", packageName, null));
             Application.Context.StartActivity(intent);
         }
     }
