@@ -122,8 +122,8 @@ namespace CardManager.Views.Images
 
             Crop.IsVisible = Cancel.IsVisible = false;
 
-            // Landscape results are turned to portrait unless CardImageEnumInt is 2.
-            if (VM.CurrentCardImage.CardImageEnumInt != 2)
+            // Landscape results are turned to portrait unless the image is the logo.
+            if (VM.CurrentCardImage.CardImageEnumInt != (int)CardImageEnum.Logo)
             {
                 if (editor.ActualImageRenderedBounds.Width >
                     editor.ActualImageRenderedBounds.Height)
@@ -151,9 +151,8 @@ namespace CardManager.Views.Images
         {
             // Cancelling the editor's own save hands the encoded stream to the view model instead.
             args.Cancel = true;
-            var imageStream = args.Stream;
 
-            VM.SavePhotoCommand.Execute(imageStream);
+            VM.SavePhotoCommand.Execute(args.Stream);
         }
 
         private void Cancel_Clicked(object sender, EventArgs e)
