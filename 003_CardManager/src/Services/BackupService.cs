@@ -97,8 +97,7 @@ namespace CardManager.Services
             if (string.IsNullOrWhiteSpace(backupKey))
                 return null;
 
-            var passPhrase = AppExtensions.DecryptString(backupKey, pin);
-            return passPhrase;
+            return AppExtensions.DecryptString(backupKey, pin);
         }
 
         /// <summary>
@@ -222,9 +221,7 @@ namespace CardManager.Services
             if (!success)
                 return false;
 
-            var xml = doc;
-
-            var passPhrase = GetPassPhrase(pin, xml);
+            var passPhrase = GetPassPhrase(pin, doc);
             if (!await ValidateBackupKeyAsync(passPhrase))
                 return false;
 
@@ -288,10 +285,10 @@ namespace CardManager.Services
 
 
                 var dbTask = Db.GetWorkingFileStream(AppData.Strings.databaseFileNameEnc);
-                var dbwb = Db.GetWorkingFileStream(AppData.Strings.databaseWalNameEnc);
-                var dbsb = Db.GetWorkingFileStream(AppData.Strings.databaseShmNameEnc);
+                var dbWalTask = Db.GetWorkingFileStream(AppData.Strings.databaseWalNameEnc);
+                var dbShmTask = Db.GetWorkingFileStream(AppData.Strings.databaseShmNameEnc);
 
-                await Task.WhenAll(dbTask, dbwb, dbsb);
+                await Task.WhenAll(dbTask, dbWalTask, dbShmTask);
 
                 if (dbTask.Result == null)
                     return false;
@@ -299,8 +296,8 @@ namespace CardManager.Services
                 var encFiles = new List<Tuple<Stream?, string>>
                 {
                     new Tuple<Stream?, string>(dbTask.Result, $"{_fileService.DatabaseEncBackupPath + newVersionNumber}"),
-                    new Tuple<Stream?, string>(dbwb.Result, $"{_fileService.DatabaseEncWalBackupPath + newVersionNumber}"),
-                    new Tuple<Stream?, string>(dbsb.Result, $"{_fileService.DatabaseEncShmBackupPath + newVersionNumber}")
+                    new Tuple<Stream?, string>(dbWalTask.Result, $"{_fileService.DatabaseEncWalBackupPath + newVersionNumber}"),
+                    new Tuple<Stream?, string>(dbShmTask.Result, $"{_fileService.DatabaseEncShmBackupPath + newVersionNumber}")
                 };
 
                 var tasks = new ConcurrentStack<Task<bool>>();
@@ -400,9 +397,7 @@ namespace CardManager.Services
                 !success)
                 return false;
 
-            var xml = doc;
-
-            var passPhrase = GetPassPhrase(oldPin, xml);
+            var passPhrase = GetPassPhrase(oldPin, doc);
             if (string.IsNullOrWhiteSpace(passPhrase))
                 return false;
 
@@ -450,9 +445,9 @@ namespace CardManager.Services
         /// </summary>
         async Task<bool> SaveAccount(string passPhrase, string pin)
         {
-            var sr1 = await SystemServices.SavePin(pin);
-            var sr2 = await SystemServices.SavePassPhrase(passPhrase);
-            return sr1 && sr2;
+            var pinSaved = await SystemServices.SavePin(pin);
+            var passPhraseSaved = await SystemServices.SavePassPhrase(passPhrase);
+            return pinSaved && passPhraseSaved;
         }
 
         /// <summary>
