@@ -36,9 +36,9 @@ namespace CardManager.Services
             var _rcService = DependencyService.Get<IRemoteConfigurationService>();
             if (_rcService == null) return;
             await _rcService.FetchAndActivateAsync();
-            var _valuse = DependencyService.Get<IRemoteConfigurationService>();
-            if (_valuse == null) return;
-            var _isPromoActive = await _valuse.GetAsync<bool>(global::Config.CardManager.Constants.IsPromotionActive);
+            var _valuesService = DependencyService.Get<IRemoteConfigurationService>();
+            if (_valuesService == null) return;
+            var _isPromoActive = await _valuesService.GetAsync<bool>(global::Config.CardManager.Constants.IsPromotionActive);
             // Only a true value acts. A false value never clears ShouldHideBannerAds, so once
             // banners are hidden they stay hidden for the rest of the run.
             if (_isPromoActive)
