@@ -81,8 +81,8 @@ namespace CardManager.Services
         {
             try
             {
-                Dictionary<string, string> json2 = JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
-                return json2.ContainsKey(key) ? json2[key] : null;
+                Dictionary<string, string> fields = JsonConvert.DeserializeObject<Dictionary<string, string>>(json);
+                return fields.ContainsKey(key) ? fields[key] : null;
             }
             catch (Exception)
             {
