@@ -269,9 +269,7 @@ namespace CardManager.Services
 
                         var result = await response.Content.ReadAsStringAsync();
 
-                        var desResult = await DeserializeObject<T>(result);
-
-                        return desResult;
+                        return await DeserializeObject<T>(result);
                     }
                 }
             }
@@ -314,14 +312,14 @@ namespace CardManager.Services
                             }
 
 
-                            var content1 = await response.Content.ReadAsStringAsync();
+                            var responseContent = await response.Content.ReadAsStringAsync();
 
                             var responseModel = new ResponseModel();
                             if (response.IsSuccessStatusCode)
                             {
                                 try
                                 {
-                                    responseModel.Content = content1;
+                                    responseModel.Content = responseContent;
                                     responseModel.Success = true;
 
                                 }
@@ -335,7 +333,7 @@ namespace CardManager.Services
                             }
                             else
                             {
-                                responseModel.Content = content1;
+                                responseModel.Content = responseContent;
                                 responseModel.Success = false;
                             }
 
@@ -396,8 +394,7 @@ namespace CardManager.Services
                         }
                        
                         var result = await response.Content.ReadAsStringAsync();
-                        var desResult = await DeserializeObject<T>(result);
-                        return desResult;
+                        return await DeserializeObject<T>(result);
 
                     }
                 }
@@ -443,9 +440,7 @@ namespace CardManager.Services
                         }
                         
                         var result = await response.Content.ReadAsStringAsync();
-                        var desResult = await DeserializeObject<T>(result);
-
-                        return desResult;
+                        return await DeserializeObject<T>(result);
 
                     }
                 }
@@ -465,8 +460,7 @@ namespace CardManager.Services
         {
             return Task.Run(() =>
             {
-                T o = JsonConvert.DeserializeObject<T>(jsonResult);
-                return o;
+                return JsonConvert.DeserializeObject<T>(jsonResult);
             });
         }
           
@@ -478,22 +472,22 @@ namespace CardManager.Services
         /// </summary>
         public string HandleGetUserTokenErrors(string content)
         {
-            var x1 = content.JsonReturnFieldValue("error_description");
-            var x2 = content.JsonReturnFieldValue("error");
+            var errorDescription = content.JsonReturnFieldValue("error_description");
+            var error = content.JsonReturnFieldValue("error");
 
-            var x3 = "Get account locked message.";
-            var x4 = "The user name or password is incorrect.";
-            var x5 = "The login email has not been confirmed.";
+            var accountLockedText = "Get account locked message.";
+            var wrongCredentialsText = "The user name or password is incorrect.";
+            var unconfirmedEmailText = "The login email has not been confirmed.";
 
-            if (!string.IsNullOrWhiteSpace(x1) && x1.Contains(x3))
+            if (!string.IsNullOrWhiteSpace(errorDescription) && errorDescription.Contains(accountLockedText))
             {
                 return CommonMessagesEnum.AccountLocked.ToString();
             }
-            else if (!string.IsNullOrWhiteSpace(x1) && x1.Contains(x4) || (!string.IsNullOrWhiteSpace(x2) && x2.Contains("invalid_grant")))
+            else if (!string.IsNullOrWhiteSpace(errorDescription) && errorDescription.Contains(wrongCredentialsText) || (!string.IsNullOrWhiteSpace(error) && error.Contains("invalid_grant")))
             {
                 return CommonMessagesEnum.InvalidUserNameOrPassword.ToString();
             }
-            else if (!string.IsNullOrWhiteSpace(x1) && x1.Contains(x5))
+            else if (!string.IsNullOrWhiteSpace(errorDescription) && errorDescription.Contains(unconfirmedEmailText))
             {
                 return CommonMessagesEnum.MustConfirmRegistration.ToString();
             }
