@@ -241,11 +241,11 @@ namespace CardManager.Services
 
             // The softDelete flag picks soft or hard deletion for all three kinds of entries
             // alike.
-            var successResult1 = await Db.DeleteCards(deletedCards.ToList(), softDelete);
-            var successResult2 = await Db.DeleteCardsMerchInfo(deletedCardsMerchInfo.ToList(), softDelete);
-            var successResult3 = await Db.DeleteCardTypes(deletedCardTypes.ToList(), softDelete);
+            var cardsDeleted = await Db.DeleteCards(deletedCards.ToList(), softDelete);
+            var merchInfoDeleted = await Db.DeleteCardsMerchInfo(deletedCardsMerchInfo.ToList(), softDelete);
+            var cardTypesDeleted = await Db.DeleteCardTypes(deletedCardTypes.ToList(), softDelete);
 
-            return successResult1 && successResult2 && successResult3;
+            return cardsDeleted && merchInfoDeleted && cardTypesDeleted;
         }
         #endregion
     }
