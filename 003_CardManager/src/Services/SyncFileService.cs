@@ -350,10 +350,10 @@ namespace CardManager.Services
                 // remains, so the last copy is kept.
                 if (syncData.Versions?.Count > 1 || syncData.DeviceSyncInfo?.Count > 1)
                 {
-                    var versionStr = version.ToSafeLong();
-                    FileService?.DeleteFileAsync(FileService.DatabaseEncBackupPath + versionStr.ToString());
-                    FileService?.DeleteFileAsync(FileService.DatabaseEncWalBackupPath + versionStr.ToString());
-                    FileService?.DeleteFileAsync(FileService.DatabaseEncShmBackupPath + versionStr.ToString());
+                    var versionNumber = version.ToSafeLong();
+                    FileService?.DeleteFileAsync(FileService.DatabaseEncBackupPath + versionNumber.ToString());
+                    FileService?.DeleteFileAsync(FileService.DatabaseEncWalBackupPath + versionNumber.ToString());
+                    FileService?.DeleteFileAsync(FileService.DatabaseEncShmBackupPath + versionNumber.ToString());
                 }
 
                 // The last version entry is never removed.
@@ -382,11 +382,9 @@ namespace CardManager.Services
             if (FileService is ICloudFileService)
             {
                 BackupService bfs = new BackupService(ICloudFileService.Instance);
-                string currentPassPhrase =await bfs?.GetOrEnterPin();
+                string pin =await bfs?.GetOrEnterPin();
                 
-                var backedUp = await bfs?.SaveBackupFileAndDatabase(currentPassPhrase, newVersionNumber);
-
-                return backedUp;
+                return await bfs?.SaveBackupFileAndDatabase(pin, newVersionNumber);
             }
 
             return false;
@@ -427,10 +425,8 @@ namespace CardManager.Services
                 return false;
             }
 
-            var isSynced = await DatabaseSyncService.Instance.SyncWithWorkingDatabaseAsync(false, action,
+            return await DatabaseSyncService.Instance.SyncWithWorkingDatabaseAsync(false, action,
                 newPassPhrase, isInitialSync);
-
-            return isSynced;
         }
 
 
