@@ -193,7 +193,7 @@ namespace CardManager.Services
         /// </summary>
         public async Task<SyncModel> RemoveCardMerchantInfoFromAzureAsync(CardMerchantInfo cardMerchantInfo)
         {
-            var resLocalDbTask = false;
+            var resLocalDb = false;
             var res = false;
             // When offline, nothing is removed locally and both results are false.
             if (AppData.IsConnected)
@@ -205,7 +205,7 @@ namespace CardManager.Services
 
                 if (removeRes.Success)
                 {
-                    resLocalDbTask = await DbManager.Instance.RemoveCardMerchantInfoAsync(cardMerchantInfo);
+                    resLocalDb = await DbManager.Instance.RemoveCardMerchantInfoAsync(cardMerchantInfo);
                     res = true;
                 }
                 else
@@ -214,30 +214,28 @@ namespace CardManager.Services
                     // server result is reported as true.
                     if (removeRes?.Error?.Message.ToEnum<CommonMessagesEnum>() == CommonMessagesEnum.SensitiveCardsInCloudExist)
                     {
-                        resLocalDbTask = await DbManager.Instance.RemoveCardMerchantInfoAsync(cardMerchantInfo);
+                        resLocalDb = await DbManager.Instance.RemoveCardMerchantInfoAsync(cardMerchantInfo);
                         res = true;
                     }
                     else
                     {
                         // Any other error takes this removal call with true, and the server result
                         // stays false.
-                        resLocalDbTask = await DbManager.Instance.RemoveCardMerchantInfoAsync(cardMerchantInfo, true);
+                        resLocalDb = await DbManager.Instance.RemoveCardMerchantInfoAsync(cardMerchantInfo, true);
                     }
                 }
             }
             
-            if(resLocalDbTask)
+            if(resLocalDb)
             {
                 var guidB2C = await SystemServices.GetB2CId();
             }
 
-            var syncRes = new SyncModel
+            return new SyncModel
             {
-                LocalDbSyncSuccess = resLocalDbTask,
+                LocalDbSyncSuccess = resLocalDb,
                 ServerSyncSuccess = res
             };
-
-            return syncRes;
         }
 
         /// <summary>
