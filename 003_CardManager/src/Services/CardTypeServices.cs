@@ -180,13 +180,11 @@ namespace CardManager.Services
 			//add/update in local db
 			var dbSuccess = await DbManager.Instance?.AddUpdateCardTypeAsync(cardType, changesSynchedWithServer: true);
 
-			var syncModel = new SyncModel()
+			return new SyncModel()
 			{
 				LocalDbSyncSuccess = dbSuccess,
 				ServerSyncSuccess = cardType.ChangesSyncedWithServer
 			};
-
-			return syncModel;
 		}
 		public async Task<SyncModel> RemoveCardTypeFromAzureAsync(CardTypeModel CardType)
 		{
