@@ -18,7 +18,7 @@ namespace CardManager.Services
 	/// </summary>
 	public class AuthServices
 	{
-		private int i = 0;
+		private int validateOrLockCount = 0;
 
 		#region Properties
 
@@ -154,7 +154,7 @@ namespace CardManager.Services
 				return false;
 			}
 
-			i++;
+			validateOrLockCount++;
 
 			if (AppSecureStorage.Instance.IsBioMetricAuthEnabled)
 			{
