@@ -81,10 +81,10 @@ namespace CardManager.Services
                                     {
                                         using (StreamReader reader = new StreamReader(stream))
                                         {
-                                            string xml = reader.ReadToEnd();
+                                            string json = reader.ReadToEnd();
                                             reader.Close();
 
-                                            return (T)JsonConvert.DeserializeObject<T>(xml); ;
+                                            return JsonConvert.DeserializeObject<T>(json); ;
                                         }
                                     }
 
