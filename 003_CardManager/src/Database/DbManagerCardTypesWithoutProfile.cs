@@ -28,7 +28,7 @@ namespace CardManager.Database
 
             return true;
         }
-        public async Task<List<CardTypeModel>> GetCardTypesWithoutB2CIdAndNotSoftDeleted()
+        public async Task<List<CardTypeModel>> GetSoftDeletedCardTypes()
         {
             // Get the B2C ID
             Guid b2CId = await SystemServices.GetB2CId();
@@ -37,8 +37,7 @@ namespace CardManager.Database
             // for it.
             if (b2CId != Guid.Empty)
             {
-                // Despite the method name, this selects soft-deleted card types belonging to the
-                // current account.
+                // This selects soft-deleted card types belonging to the current account.
                 var cardTypes = await GetByQuery<CardTypeModel>(
                      c => c.SoftDeleted == true
                      && c.B2CId == b2CId,
@@ -58,7 +57,7 @@ namespace CardManager.Database
             return null;
         }
 
-        public async Task<List<CardTypeModel>> GetCardTypesWithoutB2CIdAndNotShowingLocally()
+        public async Task<List<CardTypeModel>> GetCardTypesNotSyncedWithiCloud()
         {
             // Get the B2C ID
             Guid b2CId = await SystemServices.GetB2CId();
@@ -78,7 +77,7 @@ namespace CardManager.Database
             return null;
         }
 
-        public async Task<List<CardTypeModel>> GetCardTypesWithoutB2CIdAndNotShowingWithDropbox()
+        public async Task<List<CardTypeModel>> GetCardTypesNotSyncedWithDropbox()
         {
             // Get the B2C ID
             Guid b2CId = await SystemServices.GetB2CId();

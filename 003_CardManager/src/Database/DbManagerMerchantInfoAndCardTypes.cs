@@ -443,7 +443,7 @@ namespace CardManager.Database
 
         internal async Task<List<CardTypeModel>> GetDropboxUnSyncedCardTypesForProfile()
         {
-            List<CardTypeModel> unSyncedEncryptedCardTypes = await GetCardTypesWithoutB2CIdAndNotShowingWithDropbox();
+            List<CardTypeModel> unSyncedEncryptedCardTypes = await GetCardTypesNotSyncedWithDropbox();
             var profileName = DbManager.CurrentProfile;
 
             var cardTypes = unSyncedEncryptedCardTypes.Where(c => c.ChangesSyncedWithDropbox == false
@@ -453,7 +453,7 @@ namespace CardManager.Database
 
         internal async Task<List<CardTypeModel>> GetiCloudUnSyncedCardTypesForProfile()
         {
-            List<CardTypeModel> unSyncedEncryptedCardTypes = await GetCardTypesWithoutB2CIdAndNotShowingLocally();
+            List<CardTypeModel> unSyncedEncryptedCardTypes = await GetCardTypesNotSyncedWithiCloud();
             var profileName = DbManager.CurrentProfile;
 
             var cardTypes = unSyncedEncryptedCardTypes.Where(c => c.ChangesSyncedWithiCloud == false
@@ -466,7 +466,7 @@ namespace CardManager.Database
         /// </summary>
         internal async Task<List<CardTypeModel>> GetSoftDeletedCardTypesForProfile()
         {
-            List<CardTypeModel> deletedCardTypes = await GetCardTypesWithoutB2CIdAndNotSoftDeleted();
+            List<CardTypeModel> deletedCardTypes = await GetSoftDeletedCardTypes();
             var profileName = DbManager.CurrentProfile;
 
             var cardTypes = deletedCardTypes.Where(c => c.EncryptProfileDropbox && c.ProfileNameDropbox == profileName);
