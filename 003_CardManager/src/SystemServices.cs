@@ -690,7 +690,7 @@ namespace CardManager
                     isCardsDeleted = true;
                 }
 
-                var cardsMerchantInfoSoftDeleted = await Db.GetCardMerchantDBS();
+                var cardsMerchantInfoSoftDeleted = await Db.GetSoftDeletedCardsMerchantInfo();
 
                 if (cardsMerchantInfoSoftDeleted?.Any() == true)
                 {

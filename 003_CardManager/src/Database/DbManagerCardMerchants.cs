@@ -44,7 +44,7 @@ namespace CardManager.Database
         }
 
         //Query
-        public async Task<List<CardMerchantInfo>> GetCardMerchantDBS()
+        public async Task<List<CardMerchantInfo>> GetSoftDeletedCardsMerchantInfo()
         {
             Guid b2CId = await SystemServices.GetB2CId();
             // Without a user id this returns null rather than an empty list, so callers must check

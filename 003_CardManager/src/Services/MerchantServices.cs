@@ -125,7 +125,7 @@ namespace CardManager.Services
                 }
             }
 
-            var deletedCardsMerchantInfo = await DbManager.Instance?.GetCardMerchantDBS();
+            var deletedCardsMerchantInfo = await DbManager.Instance?.GetSoftDeletedCardsMerchantInfo();
             if (deletedCardsMerchantInfo != null && deletedCardsMerchantInfo.Any())
             {
 
