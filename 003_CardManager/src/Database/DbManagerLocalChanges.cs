@@ -100,9 +100,9 @@ namespace CardManager.Database
                 InnerErrorType = exception.InnerException?.GetType().Name,
                 InnerMessage = exception.InnerException?.Message,                    
                 StackTrace = exception.StackTrace,
-                LogTypeId = 2,
+                LogTypeId = (int)LogType.Error,
                 LogDate = DateTime.Now,
-                CmDeviceVersion = "27767",
+                CmDeviceVersion = AppData.ApplicationVersion,
                 DeviceOsVersion = DeviceInfo.VersionString,
                 DevicePlatform = DeviceInfo.Platform.ToString(),
                 DeviceModel = DeviceInfo.Model
@@ -120,8 +120,9 @@ namespace CardManager.Database
         {
             try
             {
-                // Runs only when the current backup strategy is 2 and AppHistory is present.
-                if (AppData.AppHistory == null || AppData.AppHistory.CurrentBackupStrategy != 2)
+                // Runs only when the current backup strategy is ServerBackup and AppHistory is
+                // present.
+                if (AppData.AppHistory == null || AppData.AppHistory.CurrentBackupStrategy != (int)BackupStrategyEnum.ServerBackup)
                     return;
                 List<LogModel> logs = await GetAllLogs();
                 if (logs != null && logs.Any())

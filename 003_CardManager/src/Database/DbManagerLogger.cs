@@ -57,8 +57,7 @@ namespace CardManager.Database
             feedbackModel.B2CId = await SystemServices.GetB2CId();
             feedbackModel.EmailAddress = String.IsNullOrWhiteSpace(feedbackModel.EmailAddress) ? await SystemServices.GetEmailAddress() : feedbackModel.EmailAddress;
 
-            // This is the same fixed build value the log entries use, so keep them in step.
-            feedbackModel.CmDeviceVersion = "27767";
+            feedbackModel.CmDeviceVersion = AppData.ApplicationVersion;
             feedbackModel.DeviceOsVersion = VersionString;
             feedbackModel.DevicePlatform = DeviceInfo.Platform.ToString();
             feedbackModel.DeviceModel = Model;
@@ -137,7 +136,7 @@ namespace CardManager.Database
                 StackTrace = null,
                 LogTypeId = (int)LogType.Warning,
                 LogDate = DateTime.Now,
-                CmDeviceVersion = "27767",
+                CmDeviceVersion = AppData.ApplicationVersion,
                 DeviceOsVersion = VersionString,
                 DevicePlatform = DeviceInfo.Platform.ToString(),
                 DeviceModel = Model,
@@ -170,7 +169,7 @@ namespace CardManager.Database
                 StackTrace = null,
                 LogTypeId = (int)LogType.Information,
                 LogDate = DateTime.Now,
-                CmDeviceVersion = "27767",
+                CmDeviceVersion = AppData.ApplicationVersion,
                 DeviceOsVersion = VersionString,
                 DevicePlatform = DeviceInfo.Platform.ToString(),
                 DeviceModel = Model,
