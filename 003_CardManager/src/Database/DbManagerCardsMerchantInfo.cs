@@ -100,8 +100,7 @@ namespace CardManager.Database
         }
         internal async Task InitializeCardsMerchantInfo()
         {
-            var x = await GetAllCardsMerchantInfo();
-            CardMerchantInfo = x?.ToObservable();
+            CardMerchantInfo = (await GetAllCardsMerchantInfo())?.ToObservable();
         }
         /// <summary>
         /// Saving through AddUpdateCardsMerchantInfoAsync with its default flag also sets
@@ -109,12 +108,12 @@ namespace CardManager.Database
         /// </summary>
         internal async Task<Boolean> MarkCardsMerchantInfoDropboxSynched()
         {
-            var x = await GetAll<CardMerchantInfo>(Instance.Connection);
-            foreach (var item in x)
+            var allMerchantInfo = await GetAll<CardMerchantInfo>(Instance.Connection);
+            foreach (var item in allMerchantInfo)
             {
                 item.ChangesSyncedWithDropbox = true;
             }
-            return await AddUpdateCardsMerchantInfoAsync(x);
+            return await AddUpdateCardsMerchantInfoAsync(allMerchantInfo);
 
         }
 
