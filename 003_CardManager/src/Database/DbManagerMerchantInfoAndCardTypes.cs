@@ -100,10 +100,8 @@ namespace CardManager.Database
 
         internal async Task<List<CardMerchantInfo>> GetServerUnSyncedCardsMerchantInfo()
         {
-            List<CardMerchantInfo> unSyncedCards = await GetByQuery<CardMerchantInfo>
+            return await GetByQuery<CardMerchantInfo>
                 (cmi => cmi.ChangesSyncedWithServer == false, Instance.Connection);
-
-            return unSyncedCards;
         }
 
         /// <summary>
@@ -344,11 +342,11 @@ namespace CardManager.Database
         /// </summary>
         internal async Task<bool> RefreshAllCardDataAsync(CardDataGroup cardData)
         {
-            bool res1 = await RefreshCardsFromServerAsync(cardData?.CardModels);
-            bool res2 = await RefreshCardMerchantInfosAllAsync(cardData?.CardsMerchantInfo);
-            bool res3 = await RefreshCardTypesAllAsync(cardData?.CardTypes);
+            bool cardsRefreshed = await RefreshCardsFromServerAsync(cardData?.CardModels);
+            bool merchantInfoRefreshed = await RefreshCardMerchantInfosAllAsync(cardData?.CardsMerchantInfo);
+            bool cardTypesRefreshed = await RefreshCardTypesAllAsync(cardData?.CardTypes);
 
-            return res1 & res2 & res3;
+            return cardsRefreshed & merchantInfoRefreshed & cardTypesRefreshed;
         }
 
         public ObservableCollection<CardTypeModel> CardTypes
@@ -374,8 +372,7 @@ namespace CardManager.Database
 
         internal async Task<List<CardTypeModel>> GetAllCardTypes()
         {
-            List<CardTypeModel> models = await GetAll<CardTypeModel>(Instance.Connection).ConfigureAwait(false);
-            return models;
+            return await GetAll<CardTypeModel>(Instance.Connection).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -430,15 +427,12 @@ namespace CardManager.Database
                 cardType.ModifiedTicks = SystemServices.GetUtcTicks();
             }
             cardType.ChangesSyncedWithServer = changesSynchedWithServer;
-            bool newCard = await AddOrUpdate(cardType, x => x.CardTypeGuid, Instance.Connection);
-
-            return newCard;
+            return await AddOrUpdate(cardType, x => x.CardTypeGuid, Instance.Connection);
         }
 
         internal async Task<List<CardTypeModel>> GetServerUnSynchedCardTypes()
         {
-            List<CardTypeModel> models = await GetByQuery<CardTypeModel>(c => c.ChangesSyncedWithServer == false, Instance.Connection);
-            return models;
+            return await GetByQuery<CardTypeModel>(c => c.ChangesSyncedWithServer == false, Instance.Connection);
         }
 
         internal async Task<List<CardTypeModel>> GetDropboxUnSyncedCardTypesForProfile()
