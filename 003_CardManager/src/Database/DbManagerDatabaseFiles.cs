@@ -36,14 +36,14 @@ namespace CardManager.Database
             {
                 // The subfolder sits under DbBase.Folder and is created on first use. Files
                 // already in it are overwritten by name, not cleared.
-                System.String text = System.IO.Path.Combine(DbBase.Folder, "encryption");
-                if (!System.IO.Directory.Exists(text))
+                System.String encryptionFolder = System.IO.Path.Combine(DbBase.Folder, "encryption");
+                if (!System.IO.Directory.Exists(encryptionFolder))
                 {
-                    System.IO.Directory.CreateDirectory(text);
+                    System.IO.Directory.CreateDirectory(encryptionFolder);
                 }
-                WriteBytesToFolder(bytesList, text);
-                String file = System.IO.Path.Combine(text, Strings.databaseFileName);
-                String encFile = System.IO.Path.Combine(text, Strings.databaseFileNameEnc);
+                WriteBytesToFolder(bytesList, encryptionFolder);
+                String file = System.IO.Path.Combine(encryptionFolder, Strings.databaseFileName);
+                String encFile = System.IO.Path.Combine(encryptionFolder, Strings.databaseFileNameEnc);
                 // Removed first so that an encrypted file from an earlier run cannot remain in
                 // place of this run's output.
                 if (System.IO.File.Exists(encFile))
@@ -60,9 +60,9 @@ namespace CardManager.Database
                     return new Tuple<bool, List<FileModel>>(false, null);
                 }
                 // The encrypted files are read back under the same names they were written with.
-                FileReadModel dbfileReadModel = ReadFile(Path.Combine(text, Strings.databaseFileNameEnc));
-                FileReadModel walfileReadModel = ReadFile(Path.Combine(text, Strings.databaseWalNameEnc));
-                FileReadModel shmfileReadModel = ReadFile(Path.Combine(text, Strings.databaseShmNameEnc));
+                FileReadModel dbfileReadModel = ReadFile(Path.Combine(encryptionFolder, Strings.databaseFileNameEnc));
+                FileReadModel walfileReadModel = ReadFile(Path.Combine(encryptionFolder, Strings.databaseWalNameEnc));
+                FileReadModel shmfileReadModel = ReadFile(Path.Combine(encryptionFolder, Strings.databaseShmNameEnc));
 
                 byte[] dbFileBytes = dbfileReadModel.FileBytes;
                 byte[] walFileBytes = walfileReadModel.FileBytes;
@@ -158,8 +158,7 @@ namespace CardManager.Database
             if (!File.Exists(Path.Combine(Folder, fileName)))
                 return null;
             var file = await workingFolder.GetFileAsync(fileName);
-            Stream stream = await file.OpenAsync(PCLStorage.FileAccess.Read);
-            return stream;
+            return await file.OpenAsync(PCLStorage.FileAccess.Read);
         }
 
         public Boolean WorkingDbExists()
@@ -202,8 +201,7 @@ namespace CardManager.Database
 
         public async Task<IFile> GetWorkingDbAsync()
         {
-            IFile workingFile = await PCLStorage.FileSystem.Current.GetFileFromPathAsync(PathNameEnc);
-            return workingFile;
+            return await PCLStorage.FileSystem.Current.GetFileFromPathAsync(PathNameEnc);
         }
 
         public static String GetWorkingBackupFolder()
