@@ -6,6 +6,7 @@ using CardManager.Models;
 using CardManager.Standard.Resx;
 using Xamarin.Forms.CommonCore;
 using ZXing;
+using static Cm.Common.CardServices;
 
 namespace CardManager.Services
 {
@@ -84,7 +85,7 @@ namespace CardManager.Services
                 TemplateName = "Generic Pass",
                 LogoSource = "generic_pass.png",
                 FallBackLogoText = "Generic Pass",
-                PassTypeId = 6,
+                PassTypeId = (int)PassType.Generic,
                 CardNumberPassPlaceHolder = AppResources.CardOrBarcodeNumber
             };
             var fields = new List<ExtendedPassField>
@@ -123,7 +124,7 @@ namespace CardManager.Services
                 LogoSource = "eu_flag.png",
                 LogoText = fieldDisplayName,
                 FallBackLogoText = fieldDisplayName,
-                PassTypeId = 6,
+                PassTypeId = (int)PassType.Generic,
                 StripImageSource = ImageTypeEnum.None,
                 BackgroundColor = "#003399",
                 LabelColor = "#FFFF00",
@@ -193,7 +194,7 @@ namespace CardManager.Services
             {
                 TemplateId = Constants.CovidTemplateUsId,
                 TemplateName = "Covid Card",
-                PassTypeId = 2,
+                PassTypeId = (int)PassType.StoreCard,
                 StripImageSource = ImageTypeEnum.FrontImage,
                 StripMargin = 0,
                 StripRotation = -90,
@@ -259,7 +260,7 @@ namespace CardManager.Services
                 TemplateName = "Event Ticket",
                 LogoSource = "ticket.png",
                 FallBackLogoText = "Event Ticket",
-                PassTypeId = 5,
+                PassTypeId = (int)PassType.EventTicket,
                 CardNumberPassPlaceHolder = "Ticket number"
             };
 
@@ -313,7 +314,7 @@ namespace CardManager.Services
             card.TemplateName = "Coupon";
             card.LogoSource = "magnify.png";
             card.FallBackLogoText = "Coupon";
-            card.PassTypeId = 3;
+            card.PassTypeId = (int)PassType.Coupon;
             card.CardNumberPassPlaceHolder = "Coupon code";
 
             // The two coupon fields share order 1 and are passed by position, so the arguments
