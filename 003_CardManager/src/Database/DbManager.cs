@@ -77,16 +77,12 @@ namespace CardManager.Database
         /// <returns>bool</returns>
         internal async Task<bool> AddUpdateCardRuleAsync(CardRulesModel cardRule, bool refreshList = true)
         {
-            var result =
-                await AddOrUpdate<CardRulesModel, int>(cardRule, x => x.CardRulesId, Instance.Connection);
-
-            return result;
+            return await AddOrUpdate<CardRulesModel, int>(cardRule, x => x.CardRulesId, Instance.Connection);
         }
 
         internal async Task<List<CardRulesModel>> GetAllCardRules()
         {
-            var cardRules = await GetAll<CardRulesModel>(Instance.Connection, false).ConfigureAwait(false);
-            return cardRules;
+            return await GetAll<CardRulesModel>(Instance.Connection, false).ConfigureAwait(false);
         }
 
         internal async Task InitializeCardRules()
@@ -347,8 +343,7 @@ namespace CardManager.Database
 
         internal async Task<List<CardModel>> GetUnSyncedEncryptedCards()
         {
-            var results = await GetByQuery<CardModel>(c => c.ChangesSyncedWithServer == false, Instance.Connection, false);
-            return results;
+            return await GetByQuery<CardModel>(c => c.ChangesSyncedWithServer == false, Instance.Connection, false);
         }
 
         /// <summary>
@@ -365,8 +360,7 @@ namespace CardManager.Database
                 card.ChangesSyncedWithDropbox = true;
             }
 
-            var result = await AddUpdateCardsAsync(cards);
-            return result;
+            return await AddUpdateCardsAsync(cards);
         }
         
         /// <summary>
@@ -383,8 +377,7 @@ namespace CardManager.Database
                 card.ChangesSyncedWithiCloud = true;
             }
 
-            var result = await AddUpdateCardsAsync(cards);
-            return result;
+            return await AddUpdateCardsAsync(cards);
         }
 
         /// <summary>
@@ -664,8 +657,7 @@ namespace CardManager.Database
         {
             var encryptionPassword = await SystemServices.GetPassPhrase();
             var cards = await Instance.GetAllCards();
-            var result = await DatabaseSyncService.Instance.RemoveEncryption(encryptionPassword, cards);
-            return result;
+            return await DatabaseSyncService.Instance.RemoveEncryption(encryptionPassword, cards);
         }
 
         /// <summary>
