@@ -444,17 +444,17 @@ namespace CardManager.ViewModels
             }
         }
 
-        private bool _savingMembershipCard;
+        private bool _membershipBarcodeChanging;
 
         public bool MembershipBarcodeChanging
         {
-            get => _savingMembershipCard;
+            get => _membershipBarcodeChanging;
             set
             {
-                if (_savingMembershipCard == value)
+                if (_membershipBarcodeChanging == value)
                     return;
 
-                _savingMembershipCard = value;
+                _membershipBarcodeChanging = value;
                 OnPropertyChanged(nameof(MembershipBarcodeChanging));
             }
         }
@@ -599,7 +599,7 @@ namespace CardManager.ViewModels
         {
             get
             {
-                var isActive = AppData.AppHistory.CurrentAvailableCardsFilter == (int)AvailableCardsFilterEnum.ShowActiveOnly
+                var listState = AppData.AppHistory.CurrentAvailableCardsFilter == (int)AvailableCardsFilterEnum.ShowActiveOnly
                     ? "active"
                     : "archived";
 
@@ -610,7 +610,7 @@ namespace CardManager.ViewModels
                     passType = FilterSegments[CardTypeFilter]?.Text?.ToLower() + " passes";
                 }
 
-                return $"No {isActive} {passType}";
+                return $"No {listState} {passType}";
             }
         }
 
@@ -819,19 +819,19 @@ namespace CardManager.ViewModels
                                                      return;
                                                  }
 
-                                                 var ActionTwo = "Covid Pass";
+                                                 var covidPassAction = "Covid Pass";
 
                                                  var results = await UserDialogs.Instance.ActionSheetAsync(AppResources.SelectOption, 
                                                                                                                 AppResources.Cancel, 
                                                                                                                 null, 
                                                                                                                 default(CancellationToken),
                                                                                                                 AppResources.StoreCard,
-                                                                                                                ActionTwo);
+                                                                                                                covidPassAction);
                                                  if (results == AppResources.StoreCard)
                                                  {
                                                      await AddOriginalStoreCard(templateId);
                                                  }
-                                                 else if (results == ActionTwo)
+                                                 else if (results == covidPassAction)
                                                  {
                                                      // The template search navigation is not awaited, so
                                                      // the command completes before the page opens.
@@ -845,9 +845,9 @@ namespace CardManager.ViewModels
                                                  {
                                                      if (obj is not null)
                                                      {
-                                                         var source = (CardModel)obj;
+                                                         var card = (CardModel)obj;
 
-                                                         if (source == null)
+                                                         if (card == null)
                                                          {
                                                              ShowMessage(AppResources.UnableToContinueTitle, AppResources.TryAgainLater);
                                                              return;
@@ -856,13 +856,13 @@ namespace CardManager.ViewModels
                                                          // The action follows the card's own IsCompleted,
                                                          // while the menu label in PrimaryText follows the
                                                          // current list filter.
-                                                         if (source.IsCompleted)
+                                                         if (card.IsCompleted)
                                                          {
-                                                             await PerformMarkCardActive(source);
+                                                             await PerformMarkCardActive(card);
                                                          }
                                                          else
                                                          {
-                                                             await PerformArchiveCard(source);
+                                                             await PerformArchiveCard(card);
                                                          }
                                                      }
                                                  });
@@ -1068,7 +1068,7 @@ namespace CardManager.ViewModels
         {
             var fontColor = Color.White;
 
-            var allButton = new SfSegmentItem
+            var giftButton = new SfSegmentItem
                             {
                                 IconFont = CardTypes?.FirstOrDefault(x => x.Order == 1)?.IconString ?? "\uDB81\uDD85",
                                 Text = CardTypes?.FirstOrDefault(x => x.Order == 1)?.CardTypeName ?? "Gift",
@@ -1076,7 +1076,7 @@ namespace CardManager.ViewModels
                                 FontIconFontColor = fontColor
                             };
 
-            var historyButton = new SfSegmentItem
+            var loyaltyButton = new SfSegmentItem
                                 {
                                     IconFont = CardTypes?.FirstOrDefault(x => x.Order == 2)?.IconString ?? "\uDB84\uDE18",
                                     Text = CardTypes?.FirstOrDefault(x => x.Order == 2)?.CardTypeName ?? AppResources.Loyalty,
@@ -1084,7 +1084,7 @@ namespace CardManager.ViewModels
                                     FontIconFontColor = fontColor
                                 };
 
-            var filterButton = new SfSegmentItem
+            var membershipButton = new SfSegmentItem
                                {
                                    IconFont = CardTypes?.FirstOrDefault(x => x.Order == 3)?.IconString ?? "\uDB81\uDD86",
                                    Text = CardTypes?.FirstOrDefault(x => x.Order == 3)?.CardTypeName ?? AppResources.Membership,
@@ -1092,7 +1092,7 @@ namespace CardManager.ViewModels
                                    FontIconFontColor = fontColor
                                };
 
-            var deleteButton = new SfSegmentItem
+            var allButton = new SfSegmentItem
                                {
                                    IconFont = "\uDB80\uDD9C",
                                    Text = AppResources.All,
@@ -1102,10 +1102,10 @@ namespace CardManager.ViewModels
 
             var filterSegments = new ObservableCollection<SfSegmentItem>
                                  {
-                                     allButton,
-                                     historyButton,
-                                     filterButton,
-                                     deleteButton
+                                     giftButton,
+                                     loyaltyButton,
+                                     membershipButton,
+                                     allButton
                                  };
 
             return filterSegments;
