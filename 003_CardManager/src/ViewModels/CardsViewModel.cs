@@ -233,7 +233,7 @@ namespace CardManager.ViewModels
                     // card is Payment, otherwise None. Example: a merchant with Payment cards
                     // "10.50" and "4.50" plus one Loyalty card gives CardCount 3 and CardTypeId
                     // Payment, with Balance the sum of the two Payment balances.
-                    var groupedCards = availableCards
+                    itemsSource = availableCards
                         .GroupBy(card => card.Merchant)
                         .Select(
                             g => new CardModel
@@ -252,8 +252,6 @@ namespace CardManager.ViewModels
                                 CardTypeId = g.FirstOrDefault(c => c.CardTypeId == (int) CardManagerTypes.Gift)?.CardTypeId ?? (int) CardManagerTypes.None
                             })
                         .ToObservableCollection();
-
-                    itemsSource = groupedCards;
                 }
 
                 // The search runs after grouping, so grouped rows are matched by merchant too. The
@@ -924,8 +922,7 @@ namespace CardManager.ViewModels
                                                     if (obj == null)
                                                         return;
 
-                                                    var sortText = obj.ToString();
-                                                    PerformSort(sortText);
+                                                    PerformSort(obj.ToString());
                                                 });
 
             // Closes the sort overlay before switching grouping. The parameter must be a bool.
@@ -1002,30 +999,26 @@ namespace CardManager.ViewModels
             if (sortText == AppResources.SortAZ)
             {
                 // With the default string comparer, a null merchant sorts before any name.
-                var results = Db?.AvailableCards?.OrderBy(x => x.Merchant).ToObservableCollection();
-                Db.AvailableCards = results;
+                Db.AvailableCards = Db?.AvailableCards?.OrderBy(x => x.Merchant).ToObservableCollection();
             }
             else
             if (sortText == AppResources.SortZA)
             {
-                var results = Db?.AvailableCards?.OrderByDescending(x => x.Merchant).ToObservableCollection();
-                Db.AvailableCards = results;
+                Db.AvailableCards = Db?.AvailableCards?.OrderByDescending(x => x.Merchant).ToObservableCollection();
             }
             else
             if (sortText == AppResources.ExpirationNeverToNow)
             {
                 // OrderBy(HasValue) puts cards without an expiry first, then the latest dates
                 // first. Example: none, March, January.
-                var results = Db?.AvailableCards?.OrderBy(x => x.ExpirationDate.HasValue)?.ThenByDescending(x => x.ExpirationDate)?.Select(x => x).ToObservableCollection();
-                Db.AvailableCards = results;
+                Db.AvailableCards = Db?.AvailableCards?.OrderBy(x => x.ExpirationDate.HasValue)?.ThenByDescending(x => x.ExpirationDate)?.Select(x => x).ToObservableCollection();
             }
             else
             if (sortText == AppResources.ExpirationNowToNever)
             {
                 // Cards with an expiry come first, earliest first, and cards without one come
                 // last. Example: January, March, none.
-                var results = Db?.AvailableCards?.OrderByDescending(x => x.ExpirationDate.HasValue)?.ThenBy(x => x.ExpirationDate)?.Select(x => x).ToObservableCollection();
-                Db.AvailableCards = results;
+                Db.AvailableCards = Db?.AvailableCards?.OrderByDescending(x => x.ExpirationDate.HasValue)?.ThenBy(x => x.ExpirationDate)?.Select(x => x).ToObservableCollection();
             }
 
             OnAvailableCardsChanged();
@@ -1100,15 +1093,13 @@ namespace CardManager.ViewModels
                                    FontIconFontColor = fontColor
                                };
 
-            var filterSegments = new ObservableCollection<SfSegmentItem>
+            return new ObservableCollection<SfSegmentItem>
                                  {
                                      giftButton,
                                      loyaltyButton,
                                      membershipButton,
                                      allButton
                                  };
-
-            return filterSegments;
         }
 
         /// <summary>
