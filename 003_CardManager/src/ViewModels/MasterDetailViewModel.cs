@@ -443,17 +443,16 @@ namespace CardManager.ViewModels
                 return;
             }
 
-            var vm = CoreDependencyService.GetViewModel<AccountViewModel>();
             // Login is delegated to the account view model, so both paths share one login flow.
-            vm.LoginCommand.Execute(null);
+            CoreDependencyService.GetViewModel<AccountViewModel>().LoginCommand.Execute(null);
         }
 
         public bool BackupIsVisible
         {
             get
             {
-                // If AppHistory is null, null != 2 is true, so backup is shown.
-                return (AppData.AppHistory?.CurrentBackupStrategy != 2);
+                // If AppHistory is null, null != ServerBackup is true, so backup is shown.
+                return (AppData.AppHistory?.CurrentBackupStrategy != (int)BackupStrategyEnum.ServerBackup);
             }
         }
 
@@ -463,7 +462,7 @@ namespace CardManager.ViewModels
             {
                 // Shown under the same rule as backup. Login and logout are always opposites, so
                 // exactly one is visible.
-                return (AppData.AppHistory?.CurrentBackupStrategy != 2);
+                return (AppData.AppHistory?.CurrentBackupStrategy != (int)BackupStrategyEnum.ServerBackup);
             }
         }
 
@@ -471,8 +470,8 @@ namespace CardManager.ViewModels
         {
             get
             {
-                // If AppHistory is null, null == 2 is false, so logout stays hidden.
-                return (AppData.AppHistory?.CurrentBackupStrategy == 2);
+                // If AppHistory is null, null == ServerBackup is false, so logout stays hidden.
+                return (AppData.AppHistory?.CurrentBackupStrategy == (int)BackupStrategyEnum.ServerBackup);
             }
         }
         public bool RemoveAdsIsVisible
