@@ -879,14 +879,14 @@ namespace CardManager.ViewModels
             // history still records the full 30.
             var balance = ActiveCard.Balance.ToSafeDecimalUniversalCulture();
             var amountSpent = ActiveCardAmountSpent.ToSafeDecimalUniversalCulture();
-            var mathResult = balance - amountSpent;
-            if (mathResult < 0)
+            var newBalance = balance - amountSpent;
+            if (newBalance < 0)
             {
-                mathResult = 0;
+                newBalance = 0;
             }
             // The amount is parsed in the invariant culture but written back in the current
             // culture.
-            ActiveCard.Balance = mathResult.ToSafeStringCurrentCulture();
+            ActiveCard.Balance = newBalance.ToSafeStringCurrentCulture();
 
             // Only a non-zero spend is added to the history, and it is recorded before the save so
             // both go into the same saved card.
@@ -949,15 +949,15 @@ namespace CardManager.ViewModels
             }
 
 
-            var success = await SystemServices.SaveCard(ActiveCard);
-            if (!success.Success)
+            var saveResult = await SystemServices.SaveCard(ActiveCard);
+            if (!saveResult.Success)
             {
                 ShowMessage(AppResources.UnableToContinueTitle,AppResources.UnableToContinueBody);
             }
 
             // Every caller gets the overlay hidden whether the save worked or not.
             IsLoadingOverlay = false;
-            return success.Success;
+            return saveResult.Success;
         }
 
         public async Task BeginEditNotesAsync()
@@ -1018,12 +1018,11 @@ namespace CardManager.ViewModels
 
                 // The template's field layout is loaded after the card is copied in, so it fills
                 // the card's pass fields in place.
-                LoadPass((Guid)Args.TemplateId);
+                LoadPass(Args.TemplateId);
 
                 if (!string.IsNullOrWhiteSpace(ActiveCard.Merchant) && IsReadOnly)
                 {
-                    var c = GetOtherCardsSameMerchant(ActiveCard);
-                    AvailableCardsSameMerchant = c;
+                    AvailableCardsSameMerchant = GetOtherCardsSameMerchant(ActiveCard);
                     // Other cards from the same merchant show only in read-only mode and only when
                     // at least one exists.
                     OtherCardsVisible = AvailableCardsSameMerchant?.Any() == true;
