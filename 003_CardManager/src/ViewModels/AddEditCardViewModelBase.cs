@@ -352,7 +352,7 @@ namespace CardManager.ViewModels
         /// Only the card type with id 0 shows a balance; the same id 0 sends a chosen merchant back
         /// to the edit page instead of the scanner.
         /// </summary>
-        public bool IsBalanceVisible => ActiveCard.CardTypeId == 0;
+        public bool IsBalanceVisible => ActiveCard.CardTypeId == (int)CardServices.Category.Gift;
 
         public ObservableCollection<CardImageModel> ImageCollection => ImageService.Instance.ImageCollection;
 
@@ -495,7 +495,7 @@ namespace CardManager.ViewModels
                 // Whatever is typed in the search bar becomes the merchant when the user skips the
                 // place suggestions.
                 ActiveCardMerchant = SearchBarText;
-                if (ActiveCard.CardTypeId == 0)
+                if (ActiveCard.CardTypeId == (int)CardServices.Category.Gift)
                 {
                     await AppExtensions.PopToOrCreateAsync<AddEditCardPage>();
                 }
@@ -637,7 +637,7 @@ namespace CardManager.ViewModels
 
                            });
 
-                           if (ActiveCard.CardTypeId == 0)
+                           if (ActiveCard.CardTypeId == (int)CardServices.Category.Gift)
                            {
                                await AppExtensions.PopToOrCreateAsync<AddEditCardPage>();
                            }
@@ -942,10 +942,10 @@ namespace CardManager.ViewModels
                 ActiveCard.LogoSource = logo;
             }
 
-            // Filter value 1 is reset to 0 before every save.
-            if(AppData.AppHistory.CurrentAvailableCardsFilter == 1)
+            // The completed-only filter is reset to active-only before every save.
+            if(AppData.AppHistory.CurrentAvailableCardsFilter == (int)AvailableCardsFilterEnum.ShowCompletedOnly)
             {
-                AppData.AppHistory.CurrentAvailableCardsFilter = 0;
+                AppData.AppHistory.CurrentAvailableCardsFilter = (int)AvailableCardsFilterEnum.ShowActiveOnly;
             }
 
 
@@ -993,11 +993,11 @@ namespace CardManager.ViewModels
             IsReadOnly = Args.IsReadOnly;
             if (Args.CurrentCard != null)
             {
-                if (Args.CurrentCard.PassTypeId == 0)
+                if (Args.CurrentCard.PassTypeId == (int)CardServices.PassType.Unknown)
                 {
-                    // A pass type of 0 becomes 1 in the caller's own card object before it is
-                    // copied in.
-                    Args.CurrentCard.PassTypeId = 1;
+                    // An Unknown pass type becomes StoreCardOriginal in the caller's own card
+                    // object before it is copied in.
+                    Args.CurrentCard.PassTypeId = (int)CardServices.PassType.StoreCardOriginal;
                 }
 
                 SystemServices.Instance.CopyCardModelSetImageCard(Args.CurrentCard, ActiveCard);
