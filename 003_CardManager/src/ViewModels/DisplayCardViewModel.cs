@@ -725,9 +725,8 @@ namespace CardManager.ViewModels
                 // Does nothing when there are no URLs. Random.Next excludes its upper bound, so
                 // with 3 URLs the index is 0, 1 or 2, and each is equally likely.
                 if (CardUrls?.Any() != true) return;
-                var rand = new Random();
-                var valSelected = rand.Next(0, CardUrls.Count);
-                await Browser.OpenAsync(CardUrls.Skip(valSelected).Take(1).First().UrlString, BrowserLaunchMode.External);
+                var urlIndex = new Random().Next(0, CardUrls.Count);
+                await Browser.OpenAsync(CardUrls.Skip(urlIndex).Take(1).First().UrlString, BrowserLaunchMode.External);
             });
 
             EditLogoCommand = new CoreCommand(async obj =>
@@ -774,8 +773,7 @@ namespace CardManager.ViewModels
             {
                 if (obj == null)
                     return;
-                var source = (BalanceHistoryModel)obj;
-                _ = PerformDeleteBalanceItemAsync(source);
+                _ = PerformDeleteBalanceItemAsync((BalanceHistoryModel)obj);
             });
         }
 
@@ -1012,11 +1010,11 @@ namespace CardManager.ViewModels
             if (DisplayedCard == null) return;
 
             // A null result leaves the format unchanged, but the delay still runs.
-            var tempFormat = DisplayedCard.GetNextAllowedBarCodeEnum();
+            var nextFormat = DisplayedCard.GetNextAllowedBarCodeEnum();
 
-            if (tempFormat != null)
+            if (nextFormat != null)
             {
-                DisplayedCard.BarcodeFormat = Convert.ToInt32(tempFormat);
+                DisplayedCard.BarcodeFormat = Convert.ToInt32(nextFormat);
             }
 
             //give the UI a minimum time to display the Barcode changes
