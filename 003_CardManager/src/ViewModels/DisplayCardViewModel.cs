@@ -898,9 +898,9 @@ namespace CardManager.ViewModels
         private async Task PerformAddPass()
         {
             if (DisplayedCard == null) return;
-            // A PassTypeId of 0 is treated as Apple. The change is made on the in-memory card only
-            // and is not saved here.
-            if (DisplayedCard.PassTypeId == 0)
+            // An Unknown PassTypeId is treated as Apple. The change is made on the in-memory card
+            // only and is not saved here.
+            if (DisplayedCard.PassTypeId == (int)PassType.Unknown)
             {
                 //assume Apple pass
                 DisplayedCard.PassTypeId = (int)PassType.StoreCardOriginal;
