@@ -179,8 +179,7 @@ public class BackupOptionsViewModel : CoreViewModel
                                              // service is built, so FileService resolves to
                                              // DropboxFileService whatever action is passed.
                                              BackupFileLocation = BackupFileLocationEnum.Dropbox;
-                                             BackupService bfs = new(FileService);
-                                             await bfs.SavePin(parameter, Pin);
+                                             await new BackupService(FileService).SavePin(parameter, Pin);
 
                                              IsLoadingOverlay = false;
                                          }
@@ -699,10 +698,9 @@ public class BackupOptionsViewModel : CoreViewModel
                     //This attempts to update fields with the new currentBackupStrategy to avoid hanging. 
                     Device.BeginInvokeOnMainThread(() => { Application.Current.MainPage = new AppShell(); });
 
-                    SyncFileService sfs = SyncFileService.Instance;
                     bool hasUnsynchedData = await SystemServices.HasNonServerUnsynchedData();
                     //Initial sync server has the most up-to-date data
-                    bool syncResult = await sfs.SyncData(hasUnsynchedData, true);
+                    bool syncResult = await SyncFileService.Instance.SyncData(hasUnsynchedData, true);
                     if (!syncResult)
                     {
                         await UserDialogs.Instance.AlertAsync(Standard.Resx.AppResources.DropBoxSyncSetupFailedBody,
@@ -738,11 +736,10 @@ public class BackupOptionsViewModel : CoreViewModel
                     //This attempts to update fields with the new currentBackupStrategy to avoid hanging. 
                     Device.BeginInvokeOnMainThread(() => { Application.Current.MainPage = new AppShell(); });
 
-                    SyncFileService sfsic = SyncFileService.Instance;
-                    bool hasUnsynchedDataic = await SystemServices.HasNonServerUnsynchedData();
+                    bool iCloudHasUnsynchedData = await SystemServices.HasNonServerUnsynchedData();
                     //Initial sync server has the most up-to-date data
-                    bool syncResulticloud = await sfsic.SyncData(hasUnsynchedDataic, true);
-                    if (!syncResulticloud)
+                    bool iCloudSyncResult = await SyncFileService.Instance.SyncData(iCloudHasUnsynchedData, true);
+                    if (!iCloudSyncResult)
                     {
                         await UserDialogs.Instance.AlertAsync(Standard.Resx.AppResources.iCloudSyncSetupFailedBody,
                             Standard.Resx.AppResources.SyncSetupFailedTitle);
@@ -757,10 +754,9 @@ public class BackupOptionsViewModel : CoreViewModel
                     // stale, or the action can be invoked without it.
                     if (Db.CurrentBackupStrategy is not (BackupStrategyEnum.iCloudSync or BackupStrategyEnum.DropboxSync))
                         break;
-                    SyncFileService sfsy = SyncFileService.Instance;
-                    bool hasUnsynchedDatasync = await SystemServices.HasNonServerUnsynchedData();
-                    bool res = await sfsy.SyncData(hasUnsynchedDatasync);
-                    if (!res)
+                    bool syncNowHasUnsynchedData = await SystemServices.HasNonServerUnsynchedData();
+                    bool syncNowResult = await SyncFileService.Instance.SyncData(syncNowHasUnsynchedData);
+                    if (!syncNowResult)
                     {
                         ShowMessage(
                             AppResources.UnableToContinueTitle,
@@ -867,19 +863,19 @@ public class BackupOptionsViewModel : CoreViewModel
         if (!response) return;
 
         string pin = await new BackupService(FileService)?.GetOrEnterPin();
-        BackupService bfs = new(FileService);
-        BackupService.PinValidationEnum isValidPin = await bfs.ValidateOrCreateNewPin(pin, false);
+        BackupService backupService = new(FileService);
+        BackupService.PinValidationEnum pinValidation = await backupService.ValidateOrCreateNewPin(pin, false);
 
-        switch (isValidPin)
+        switch (pinValidation)
         {
             // Valid restores the backup file and then the database. NoBackupFile skips the file
             // and still restores the database. Any other result falls through to the generic alert
             // after the switch.
             case BackupService.PinValidationEnum.Valid:
             case BackupService.PinValidationEnum.NoBackupFile:
-                if (isValidPin != BackupService.PinValidationEnum.NoBackupFile)
+                if (pinValidation != BackupService.PinValidationEnum.NoBackupFile)
                 {
-                    bool restoreResult = await bfs.RestoreBackupFile(pin);
+                    bool restoreResult = await backupService.RestoreBackupFile(pin);
                     if (!restoreResult)
                     {
                         await UserDialogs.Instance.AlertAsync(AppResources.UnableToContinueBody,
@@ -888,7 +884,7 @@ public class BackupOptionsViewModel : CoreViewModel
                     }
                 }
 
-                bool dbResult = await bfs.RestoreDatabase();
+                bool dbResult = await backupService.RestoreDatabase();
 
                 if (!dbResult)
                 {
