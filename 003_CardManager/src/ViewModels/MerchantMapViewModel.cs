@@ -491,8 +491,7 @@ namespace CardManager.ViewModels
             {
                 if (CurrentLocation != null && CurrentLocation != null)
                 {
-                    var geoPosition = new Position(CurrentLocation.Latitude, CurrentLocation.Longitude);
-                    Position = geoPosition;
+                    Position = new Position(CurrentLocation.Latitude, CurrentLocation.Longitude);
                 }
 
                 return;
@@ -510,8 +509,7 @@ namespace CardManager.ViewModels
                 {
                     if (CurrentLocation != null)
                     {
-                        var geoPosition = new Position(CurrentLocation.Latitude, CurrentLocation.Longitude);
-                        Position = geoPosition;
+                        Position = new Position(CurrentLocation.Latitude, CurrentLocation.Longitude);
                     }
                     
                     return;
@@ -608,9 +606,7 @@ namespace CardManager.ViewModels
             if (string.IsNullOrEmpty(locationString))
                 return default;
 
-            var position = await GetPositionFromQuery(locationString);
-
-            return position ?? default;
+            return await GetPositionFromQuery(locationString) ?? default;
         }
 
         /// <summary>
@@ -716,7 +712,7 @@ namespace CardManager.ViewModels
                return;
            }
 
-            var p = new Pin()
+            var pin = new Pin()
             {
                 Label = CurrentCard.Merchant,
                 Address = Street + ", " + City + ", " + CurrentCardMerchantInfo.Country,
@@ -730,7 +726,7 @@ namespace CardManager.ViewModels
             Device.BeginInvokeOnMainThread(() =>
             {
                 Map.MoveToRegion(MapSpan.FromCenterAndRadius(new Xamarin.Forms.Maps.Position(position.Latitude, position.Longitude), Xamarin.Forms.Maps.Distance.FromMiles(0.1) ));
-                Map.Pins?.Add(p);
+                Map.Pins?.Add(pin);
             });
             Console.WriteLine("Pin set");
         }
@@ -761,10 +757,10 @@ namespace CardManager.ViewModels
                 if (guid != null)
                 {
                     //Set Card Merchant Info
-                    var cardList = await CardManager.Database.DbManager.Instance.GetCardsMerchantInfoByQueryAsync(
+                    var merchantInfos = await CardManager.Database.DbManager.Instance.GetCardsMerchantInfoByQueryAsync(
                         x => x.CardMerchantInfoGuid == guid);
                     
-                    CurrentCardMerchantInfo = cardList?.FirstOrDefault();
+                    CurrentCardMerchantInfo = merchantInfos?.FirstOrDefault();
                     // The snapshot is taken before any edit; SaveAddressCommand compares Street
                     // and City against it.
                     OriginalCardMerchantInfo = CurrentCardMerchantInfo.Clone();
@@ -772,18 +768,18 @@ namespace CardManager.ViewModels
                     //Set value to star with saved location.
                     if (!String.IsNullOrWhiteSpace(CurrentCardMerchantInfo.MerchantLocationsManual))
                     {
-                        var position = Helpers.DeserializeToObject<List<LocationModel>>(
+                        var savedLocations = Helpers.DeserializeToObject<List<LocationModel>>(
                             CurrentCardMerchantInfo.MerchantLocationsManual);
 
                         // An empty or unreadable list returns without falling back to the device's
                         // location, leaving the map unpinned.
-                        if (position == null || position.Any() != true) return;
+                        if (savedLocations == null || savedLocations.Any() != true) return;
 
-                        var data = position.First();
+                        var savedLocation = savedLocations.First();
 
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            Position = new Position(data.Latitude, data.Longitude);
+                            Position = new Position(savedLocation.Latitude, savedLocation.Longitude);
                             // AddressPosition starts at the saved point.
                             AddressPosition = Position;
                             Console.WriteLine("Initial position set");
