@@ -93,8 +93,8 @@ namespace CardManager.ViewModels
                     {
                         // IsCompleted picks the Archived text, otherwise Active, for the spinner
                         // message.
-                        var isActive = CurrentCard.IsCompleted ? AppResources.Archived : AppResources.Active;
-                        MiniSpinnerText = string.Format(AppResources.UpdatingLogosMessage, isActive);
+                        var cardState = CurrentCard.IsCompleted ? AppResources.Archived : AppResources.Active;
+                        MiniSpinnerText = string.Format(AppResources.UpdatingLogosMessage, cardState);
                         ShowMiniSpinner = true;
                     }
                 }
@@ -170,8 +170,7 @@ namespace CardManager.ViewModels
                         && string.IsNullOrWhiteSpace(CurrentCard.LogoSource))
                     {
                         logoResize = imgConverter?.RotateImage(logoResize, -90);
-                        var logoSource = Convert.ToBase64String(logoResize);
-                        CurrentCard.LogoSource = logoSource;
+                        CurrentCard.LogoSource = Convert.ToBase64String(logoResize);
                     }
                 }
 
