@@ -127,8 +127,7 @@ namespace CardManager.ViewModels
 
         public void LoadAvailableTemplates()
         {
-            var availableTemplates = PassTemplateService.Instance.LoadAllPassTemplates();
-            OriginalTemplates = availableTemplates;
+            OriginalTemplates = PassTemplateService.Instance.LoadAllPassTemplates();
         }
 
         #endregion Misc Methods
