@@ -352,7 +352,7 @@ namespace CardManager.ViewModels
         /// Only the card type with id 0 shows a balance; the same id 0 sends a chosen merchant back
         /// to the edit page instead of the scanner.
         /// </summary>
-        public bool IsBalanceVisible => ActiveCard.CardTypeId == 0;
+        public bool IsBalanceVisible => ActiveCard.CardTypeId == (int)CardServices.Category.Gift;
 
         public ObservableCollection<CardImageModel> ImageCollection => ImageService.Instance.ImageCollection;
 
@@ -495,7 +495,7 @@ namespace CardManager.ViewModels
                 // Whatever is typed in the search bar becomes the merchant when the user skips the
                 // place suggestions.
                 ActiveCardMerchant = SearchBarText;
-                if (ActiveCard.CardTypeId == 0)
+                if (ActiveCard.CardTypeId == (int)CardServices.Category.Gift)
                 {
                     await AppExtensions.PopToOrCreateAsync<AddEditCardPage>();
                 }
@@ -637,7 +637,7 @@ namespace CardManager.ViewModels
 
                            });
 
-                           if (ActiveCard.CardTypeId == 0)
+                           if (ActiveCard.CardTypeId == (int)CardServices.Category.Gift)
                            {
                                await AppExtensions.PopToOrCreateAsync<AddEditCardPage>();
                            }
@@ -879,14 +879,14 @@ namespace CardManager.ViewModels
             // history still records the full 30.
             var balance = ActiveCard.Balance.ToSafeDecimalUniversalCulture();
             var amountSpent = ActiveCardAmountSpent.ToSafeDecimalUniversalCulture();
-            var mathResult = balance - amountSpent;
-            if (mathResult < 0)
+            var newBalance = balance - amountSpent;
+            if (newBalance < 0)
             {
-                mathResult = 0;
+                newBalance = 0;
             }
             // The amount is parsed in the invariant culture but written back in the current
             // culture.
-            ActiveCard.Balance = mathResult.ToSafeStringCurrentCulture();
+            ActiveCard.Balance = newBalance.ToSafeStringCurrentCulture();
 
             // Only a non-zero spend is added to the history, and it is recorded before the save so
             // both go into the same saved card.
@@ -942,22 +942,22 @@ namespace CardManager.ViewModels
                 ActiveCard.LogoSource = logo;
             }
 
-            // Filter value 1 is reset to 0 before every save.
-            if(AppData.AppHistory.CurrentAvailableCardsFilter == 1)
+            // The completed-only filter is reset to active-only before every save.
+            if(AppData.AppHistory.CurrentAvailableCardsFilter == (int)AvailableCardsFilterEnum.ShowCompletedOnly)
             {
-                AppData.AppHistory.CurrentAvailableCardsFilter = 0;
+                AppData.AppHistory.CurrentAvailableCardsFilter = (int)AvailableCardsFilterEnum.ShowActiveOnly;
             }
 
 
-            var success = await SystemServices.SaveCard(ActiveCard);
-            if (!success.Success)
+            var saveResult = await SystemServices.SaveCard(ActiveCard);
+            if (!saveResult.Success)
             {
                 ShowMessage(AppResources.UnableToContinueTitle,AppResources.UnableToContinueBody);
             }
 
             // Every caller gets the overlay hidden whether the save worked or not.
             IsLoadingOverlay = false;
-            return success.Success;
+            return saveResult.Success;
         }
 
         public async Task BeginEditNotesAsync()
@@ -993,11 +993,11 @@ namespace CardManager.ViewModels
             IsReadOnly = Args.IsReadOnly;
             if (Args.CurrentCard != null)
             {
-                if (Args.CurrentCard.PassTypeId == 0)
+                if (Args.CurrentCard.PassTypeId == (int)CardServices.PassType.Unknown)
                 {
-                    // A pass type of 0 becomes 1 in the caller's own card object before it is
-                    // copied in.
-                    Args.CurrentCard.PassTypeId = 1;
+                    // An Unknown pass type becomes StoreCardOriginal in the caller's own card
+                    // object before it is copied in.
+                    Args.CurrentCard.PassTypeId = (int)CardServices.PassType.StoreCardOriginal;
                 }
 
                 SystemServices.Instance.CopyCardModelSetImageCard(Args.CurrentCard, ActiveCard);
@@ -1018,12 +1018,11 @@ namespace CardManager.ViewModels
 
                 // The template's field layout is loaded after the card is copied in, so it fills
                 // the card's pass fields in place.
-                LoadPass((Guid)Args.TemplateId);
+                LoadPass(Args.TemplateId);
 
                 if (!string.IsNullOrWhiteSpace(ActiveCard.Merchant) && IsReadOnly)
                 {
-                    var c = GetOtherCardsSameMerchant(ActiveCard);
-                    AvailableCardsSameMerchant = c;
+                    AvailableCardsSameMerchant = GetOtherCardsSameMerchant(ActiveCard);
                     // Other cards from the same merchant show only in read-only mode and only when
                     // at least one exists.
                     OtherCardsVisible = AvailableCardsSameMerchant?.Any() == true;

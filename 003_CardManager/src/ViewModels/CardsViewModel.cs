@@ -233,7 +233,7 @@ namespace CardManager.ViewModels
                     // card is Payment, otherwise None. Example: a merchant with Payment cards
                     // "10.50" and "4.50" plus one Loyalty card gives CardCount 3 and CardTypeId
                     // Payment, with Balance the sum of the two Payment balances.
-                    var groupedCards = availableCards
+                    itemsSource = availableCards
                         .GroupBy(card => card.Merchant)
                         .Select(
                             g => new CardModel
@@ -252,8 +252,6 @@ namespace CardManager.ViewModels
                                 CardTypeId = g.FirstOrDefault(c => c.CardTypeId == (int) CardManagerTypes.Gift)?.CardTypeId ?? (int) CardManagerTypes.None
                             })
                         .ToObservableCollection();
-
-                    itemsSource = groupedCards;
                 }
 
                 // The search runs after grouping, so grouped rows are matched by merchant too. The
@@ -444,17 +442,17 @@ namespace CardManager.ViewModels
             }
         }
 
-        private bool _savingMembershipCard;
+        private bool _membershipBarcodeChanging;
 
         public bool MembershipBarcodeChanging
         {
-            get => _savingMembershipCard;
+            get => _membershipBarcodeChanging;
             set
             {
-                if (_savingMembershipCard == value)
+                if (_membershipBarcodeChanging == value)
                     return;
 
-                _savingMembershipCard = value;
+                _membershipBarcodeChanging = value;
                 OnPropertyChanged(nameof(MembershipBarcodeChanging));
             }
         }
@@ -599,7 +597,7 @@ namespace CardManager.ViewModels
         {
             get
             {
-                var isActive = AppData.AppHistory.CurrentAvailableCardsFilter == (int)AvailableCardsFilterEnum.ShowActiveOnly
+                var listState = AppData.AppHistory.CurrentAvailableCardsFilter == (int)AvailableCardsFilterEnum.ShowActiveOnly
                     ? "active"
                     : "archived";
 
@@ -610,7 +608,7 @@ namespace CardManager.ViewModels
                     passType = FilterSegments[CardTypeFilter]?.Text?.ToLower() + " passes";
                 }
 
-                return $"No {isActive} {passType}";
+                return $"No {listState} {passType}";
             }
         }
 
@@ -819,19 +817,19 @@ namespace CardManager.ViewModels
                                                      return;
                                                  }
 
-                                                 var ActionTwo = "Covid Pass";
+                                                 var covidPassAction = "Covid Pass";
 
                                                  var results = await UserDialogs.Instance.ActionSheetAsync(AppResources.SelectOption, 
                                                                                                                 AppResources.Cancel, 
                                                                                                                 null, 
                                                                                                                 default(CancellationToken),
                                                                                                                 AppResources.StoreCard,
-                                                                                                                ActionTwo);
+                                                                                                                covidPassAction);
                                                  if (results == AppResources.StoreCard)
                                                  {
                                                      await AddOriginalStoreCard(templateId);
                                                  }
-                                                 else if (results == ActionTwo)
+                                                 else if (results == covidPassAction)
                                                  {
                                                      // The template search navigation is not awaited, so
                                                      // the command completes before the page opens.
@@ -845,9 +843,9 @@ namespace CardManager.ViewModels
                                                  {
                                                      if (obj is not null)
                                                      {
-                                                         var source = (CardModel)obj;
+                                                         var card = (CardModel)obj;
 
-                                                         if (source == null)
+                                                         if (card == null)
                                                          {
                                                              ShowMessage(AppResources.UnableToContinueTitle, AppResources.TryAgainLater);
                                                              return;
@@ -856,13 +854,13 @@ namespace CardManager.ViewModels
                                                          // The action follows the card's own IsCompleted,
                                                          // while the menu label in PrimaryText follows the
                                                          // current list filter.
-                                                         if (source.IsCompleted)
+                                                         if (card.IsCompleted)
                                                          {
-                                                             await PerformMarkCardActive(source);
+                                                             await PerformMarkCardActive(card);
                                                          }
                                                          else
                                                          {
-                                                             await PerformArchiveCard(source);
+                                                             await PerformArchiveCard(card);
                                                          }
                                                      }
                                                  });
@@ -924,8 +922,7 @@ namespace CardManager.ViewModels
                                                     if (obj == null)
                                                         return;
 
-                                                    var sortText = obj.ToString();
-                                                    PerformSort(sortText);
+                                                    PerformSort(obj.ToString());
                                                 });
 
             // Closes the sort overlay before switching grouping. The parameter must be a bool.
@@ -1002,30 +999,26 @@ namespace CardManager.ViewModels
             if (sortText == AppResources.SortAZ)
             {
                 // With the default string comparer, a null merchant sorts before any name.
-                var results = Db?.AvailableCards?.OrderBy(x => x.Merchant).ToObservableCollection();
-                Db.AvailableCards = results;
+                Db.AvailableCards = Db?.AvailableCards?.OrderBy(x => x.Merchant).ToObservableCollection();
             }
             else
             if (sortText == AppResources.SortZA)
             {
-                var results = Db?.AvailableCards?.OrderByDescending(x => x.Merchant).ToObservableCollection();
-                Db.AvailableCards = results;
+                Db.AvailableCards = Db?.AvailableCards?.OrderByDescending(x => x.Merchant).ToObservableCollection();
             }
             else
             if (sortText == AppResources.ExpirationNeverToNow)
             {
                 // OrderBy(HasValue) puts cards without an expiry first, then the latest dates
                 // first. Example: none, March, January.
-                var results = Db?.AvailableCards?.OrderBy(x => x.ExpirationDate.HasValue)?.ThenByDescending(x => x.ExpirationDate)?.Select(x => x).ToObservableCollection();
-                Db.AvailableCards = results;
+                Db.AvailableCards = Db?.AvailableCards?.OrderBy(x => x.ExpirationDate.HasValue)?.ThenByDescending(x => x.ExpirationDate)?.Select(x => x).ToObservableCollection();
             }
             else
             if (sortText == AppResources.ExpirationNowToNever)
             {
                 // Cards with an expiry come first, earliest first, and cards without one come
                 // last. Example: January, March, none.
-                var results = Db?.AvailableCards?.OrderByDescending(x => x.ExpirationDate.HasValue)?.ThenBy(x => x.ExpirationDate)?.Select(x => x).ToObservableCollection();
-                Db.AvailableCards = results;
+                Db.AvailableCards = Db?.AvailableCards?.OrderByDescending(x => x.ExpirationDate.HasValue)?.ThenBy(x => x.ExpirationDate)?.Select(x => x).ToObservableCollection();
             }
 
             OnAvailableCardsChanged();
@@ -1068,7 +1061,7 @@ namespace CardManager.ViewModels
         {
             var fontColor = Color.White;
 
-            var allButton = new SfSegmentItem
+            var giftButton = new SfSegmentItem
                             {
                                 IconFont = CardTypes?.FirstOrDefault(x => x.Order == 1)?.IconString ?? "\uDB81\uDD85",
                                 Text = CardTypes?.FirstOrDefault(x => x.Order == 1)?.CardTypeName ?? "Gift",
@@ -1076,7 +1069,7 @@ namespace CardManager.ViewModels
                                 FontIconFontColor = fontColor
                             };
 
-            var historyButton = new SfSegmentItem
+            var loyaltyButton = new SfSegmentItem
                                 {
                                     IconFont = CardTypes?.FirstOrDefault(x => x.Order == 2)?.IconString ?? "\uDB84\uDE18",
                                     Text = CardTypes?.FirstOrDefault(x => x.Order == 2)?.CardTypeName ?? AppResources.Loyalty,
@@ -1084,7 +1077,7 @@ namespace CardManager.ViewModels
                                     FontIconFontColor = fontColor
                                 };
 
-            var filterButton = new SfSegmentItem
+            var membershipButton = new SfSegmentItem
                                {
                                    IconFont = CardTypes?.FirstOrDefault(x => x.Order == 3)?.IconString ?? "\uDB81\uDD86",
                                    Text = CardTypes?.FirstOrDefault(x => x.Order == 3)?.CardTypeName ?? AppResources.Membership,
@@ -1092,7 +1085,7 @@ namespace CardManager.ViewModels
                                    FontIconFontColor = fontColor
                                };
 
-            var deleteButton = new SfSegmentItem
+            var allButton = new SfSegmentItem
                                {
                                    IconFont = "\uDB80\uDD9C",
                                    Text = AppResources.All,
@@ -1100,15 +1093,13 @@ namespace CardManager.ViewModels
                                    FontIconFontColor = fontColor
                                };
 
-            var filterSegments = new ObservableCollection<SfSegmentItem>
+            return new ObservableCollection<SfSegmentItem>
                                  {
-                                     allButton,
-                                     historyButton,
-                                     filterButton,
-                                     deleteButton
+                                     giftButton,
+                                     loyaltyButton,
+                                     membershipButton,
+                                     allButton
                                  };
-
-            return filterSegments;
         }
 
         /// <summary>
