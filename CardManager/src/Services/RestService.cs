@@ -112,7 +112,7 @@ namespace CardManager.Services
             }
             return client;
         }
-        HttpClient GetClient()
+        HttpClient GetClient(bool requireToken)
         {
             HttpClient client = null;
             // The handler is disposed with the client because the second constructor argument is
@@ -139,9 +139,9 @@ namespace CardManager.Services
             }
             client.BaseAddress = RestClientBaseUrl.Uri;
 
-            // Sent on requests from this client unless the caller removes it when requireToken is
-            // false, in addition to whatever AddAuthenticationHeader puts on the message.
-            if (TokenBearer != null)
+            // Sent only on requests that require the token, in addition to whatever
+            // AddAuthenticationHeader puts on the message.
+            if (requireToken && TokenBearer != null)
             {
                 client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "Bearer " + TokenBearer.AccessToken);
             }
@@ -159,15 +159,13 @@ namespace CardManager.Services
             CurrentException = null;
             try
             {
-                using (HttpClient client = GetClient())
+                using (HttpClient client = GetClient(requireToken))
                 {
                     HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Get, url);
 
                     // Adds the sign-in header only when requireToken is true, and is awaited
                     // before sending.
                     await message.AddAuthenticationHeader(requireToken);
-                    if (!requireToken)
-                        client.DefaultRequestHeaders.Remove("Authorization");
 
                     if (optionalHeaders?.Any() == true)
                     {
@@ -228,7 +226,7 @@ namespace CardManager.Services
 
             try
             {
-                using (HttpClient client = GetClient())
+                using (HttpClient client = GetClient(requireToken))
                 {
                     // With no obj, an empty body is sent.
                     var content = new StringContent("");
@@ -244,8 +242,6 @@ namespace CardManager.Services
                     };
 
                     await message.AddAuthenticationHeader(requireToken);
-                    if (!requireToken)
-                        client.DefaultRequestHeaders.Remove("Authorization");
 
                     if (optionalHeaders?.Any() == true)
                     {
@@ -291,7 +287,7 @@ namespace CardManager.Services
 
             try
             {
-                using (HttpClient client = GetClient())
+                using (HttpClient client = GetClient(false))
                 {
                     using (var content = new FormUrlEncodedContent(postData))
                     {
@@ -357,7 +353,7 @@ namespace CardManager.Services
             CurrentException = null;
             try
             {
-                using (HttpClient client = GetClient())
+                using (HttpClient client = GetClient(requireToken))
                 {
                     // converts object to content, which can later be included in the HttpRequestMessage
                     string objString = JsonConvert.SerializeObject(obj);
@@ -369,8 +365,6 @@ namespace CardManager.Services
                     };
 
                     await message.AddAuthenticationHeader(requireToken);
-                    if (!requireToken)
-                        client.DefaultRequestHeaders.Remove("Authorization");
 
                     if (optionalHeaders?.Any() == true)
                     {
@@ -411,13 +405,11 @@ namespace CardManager.Services
             CurrentException = null;
             try
             {
-                using (HttpClient client = GetClient())
+                using (HttpClient client = GetClient(requireToken))
                 {
                     HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Delete, url);
 
                     await message.AddAuthenticationHeader(requireToken);
-                    if (!requireToken)
-                        client.DefaultRequestHeaders.Remove("Authorization");
 
                     if (optionalHeaders?.Any() == true)
                     {
