@@ -62,16 +62,7 @@ namespace CardManager.CustomControls
         {
             get
             {
-                if ((bool) GetValue(IsControlReadOnlyProperty))
-                {
-                    this.TextColor = DisabledColor;
-                    this.UpDownButtonColor = Color.Transparent;
-                }
-                else
-                {
-                    this.TextColor = Color.Red;
-                    this.UpDownButtonColor = Color.Red;
-                }
+                ApplyReadOnlyColors((bool)GetValue(IsControlReadOnlyProperty));
 
                 return (bool)GetValue(IsControlReadOnlyProperty);
             }
