@@ -81,6 +81,8 @@ namespace CardManager.Tests
             Assert.Equal(BackupStrategyEnum.ServerBackup, Db.CurrentBackupStrategy);
             Assert.Equal(Guid.Parse(signIn.UserId), await SystemServices.GetB2CId());
             Assert.Equal(signIn.User, await Xamarin.Essentials.SecureStorage.GetAsync(global::Config.CardManager.Constants.EMAILADDRESS));
+            // The new profile holds no card types: the phone keeps its three.
+            Assert.Equal(3, (await Db.GetAllCardTypes()).Count);
         }
 
         [Fact]

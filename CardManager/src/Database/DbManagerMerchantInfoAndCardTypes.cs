@@ -469,7 +469,7 @@ namespace CardManager.Database
             List<CardTypeModel> cardTypes1ForProfile = cardTypes.ToList();
 
             List<CardTypeModel> cardTypes2NotForCurrentProfile = cardTypes2.ToList();
-            foreach (var item in cardTypes2NotForCurrentProfile)
+            foreach (var item in cardTypes2NotForCurrentProfile.ToList())
             {
                 if (cardTypes1ForProfile.Exists(c => c.CardTypeGuid == item.CardTypeGuid))
                 {
@@ -613,6 +613,13 @@ namespace CardManager.Database
 
         internal async Task<bool> RefreshCardTypesAllAsync(List<CardTypeModel> cardTypes)
         {
+            // Null or empty input returns false and leaves the stored types and CardTypes as they
+            // were, as the cards refresh does with an empty server list.
+            if (cardTypes?.Any() != true)
+            {
+                return false;
+            }
+
             // Same order as the merchant info refresh: upsert as synced, then remove the rows the
             // server did not send, and only after a successful upsert.
             bool updateResult = await AddUpdateCardTypesAsync(cardTypes, true);
@@ -620,12 +627,6 @@ namespace CardManager.Database
             if (updateResult)
             {
                 await CleanCardTypesInfo(cardTypes);
-            }
-
-            // Null or empty input returns false and leaves CardTypes as it was.
-            if (cardTypes?.Any() != true)
-            {
-                return false;
             }
 
             CardTypes = (await GetAll<CardTypeModel>(Instance.Connection)).ToObservable();
