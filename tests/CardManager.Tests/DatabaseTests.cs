@@ -102,6 +102,20 @@ namespace CardManager.Tests
         }
 
         [Fact]
+        public async Task ACardTypeDeletedUnderThisAndAnotherDropboxProfileIsReadForThisOne()
+        {
+            var b2cId = Guid.NewGuid();
+            await SystemServices.SavePassPhrase(b2cId.ToString());
+            var guid = Guid.NewGuid();
+            foreach (var profile in new[] { DbManager.CurrentProfile, "another profile" })
+                await Db.Connection.InsertAsync(new CardTypeModel { InternalID = Guid.NewGuid(), CardTypeGuid = guid, B2CId = b2cId, SoftDeleted = true,
+                    EncryptProfileDropbox = true, ProfileNameDropbox = profile });
+
+            var deleted = Assert.Single(await Db.GetSoftDeletedCardTypesForProfile());
+            Assert.Equal(DbManager.CurrentProfile, deleted.ProfileNameDropbox);
+        }
+
+        [Fact]
         public async Task ALogEntryIsWritten()
         {
             await Db.LogAsync(new InvalidOperationException("disk full"), true);
