@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Essentials WebAuthenticator (the Dropbox sign-in): no browser here, so the
 // sign-in succeeds with a new random access token, recorded in $CARDMANAGER_HOME/data/dropbox_tokens
-// where the Dropbox.Api stand-in accepts it, and hands back the sign-in address's state value.
+// where the Dropbox.Api stand-in accepts it, and hands back the sign-in address's state value; or,
+// when a test sets UserCancels, it ends as cancelled, as when the user closes the sign-in page.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -21,8 +22,12 @@ namespace Xamarin.Essentials
     {
         static readonly object gate = new object();
 
+        public static bool UserCancels { get; set; }
+
         public static Task<WebAuthenticatorResult> AuthenticateAsync(Uri url, Uri callbackUrl)
         {
+            if (UserCancels)
+                return Task.FromCanceled<WebAuthenticatorResult>(new System.Threading.CancellationToken(true));
             var bytes = new byte[32];
             using (var rng = RandomNumberGenerator.Create()) rng.GetBytes(bytes);
             var token = BitConverter.ToString(bytes).Replace("-", "").ToLowerInvariant();

@@ -73,6 +73,22 @@ namespace CardManager.Tests
         }
 
         [Fact]
+        public async Task ADropboxSignInTheUserCancelsEndsTheAutomaticBackupAsFailed()
+        {
+            Xamarin.Essentials.WebAuthenticator.UserCancels = true;
+            try
+            {
+                var backup = Services.DropboxService.Instance.PerformDropboxAutoBackupAsync();
+                await TestApp.Until(() => backup.IsCompleted);
+                Assert.False(await backup);
+            }
+            finally
+            {
+                Xamarin.Essentials.WebAuthenticator.UserCancels = false;
+            }
+        }
+
+        [Fact]
         public async Task LocalRestoreBringsBackTheBackedUpCardsOnly()
         {
             await TestApp.AddCardAsync("Corner Grocer");

@@ -9,23 +9,24 @@ namespace CardManager.Services
 {
     public class DropBoxAuth : IDisposable
     {
-        public void GetDropBoxAccessToken(Action callBack)
+        public void GetDropBoxAccessToken(Action callBack, Action signInFailed = null)
         {
             var token = string.Empty;
             try
             {
-                token = AndroidAuth(callBack, token);
+                token = AndroidAuth(callBack, token, signInFailed);
             }
             catch (Exception)
             {
                 CoreDependencyService.GetViewModel<BackupOptionsViewModel>().Authenticating = false;
+                signInFailed?.Invoke();
             }
         }
 
-        static string AndroidAuth(Action callBack, string token)
+        static string AndroidAuth(Action callBack, string token, Action signInFailed)
         {
             // Sign-in runs on the main thread. A failure or a blank token clears Authenticating on
-            // the backup options view model so the UI leaves its busy state.
+            // the backup options view model so the UI leaves its busy state, and runs signInFailed.
             Device.BeginInvokeOnMainThread(async () =>
             {
                 try
@@ -51,11 +52,13 @@ namespace CardManager.Services
                     else
                     {
                         CoreDependencyService.GetViewModel<BackupOptionsViewModel>().Authenticating = false;
+                        signInFailed?.Invoke();
                     }
                 }
                 catch (Exception)
                 {
                     CoreDependencyService.GetViewModel<BackupOptionsViewModel>().Authenticating = false;
+                    signInFailed?.Invoke();
                 }
             });
             return token;

@@ -18,8 +18,8 @@ namespace CardManager.Services
         public DropboxFileService DropboxFileService => DropboxFileService.Instance;
 
         /// <summary>
-        /// The result arrives through the TaskCompletionSource, so the returned task completes only
-        /// when the callback runs.
+        /// The result arrives through the TaskCompletionSource: the callback's result, or false
+        /// when the sign-in is cancelled, fails or gives no token.
         /// </summary>
         public async Task<bool> PerformDropboxAutoBackupAsync(long? newVersionNumber = null)
         {
@@ -41,22 +41,22 @@ namespace CardManager.Services
                 {
                     completionSource.TrySetException(exc);
                 }
-            });
+            }, () => completionSource.TrySetResult(false));
 
             return await completionSource.Task;
         }
 
         /// <summary>
         /// A stored token that fails validation starts sign-in again, and the callback then depends
-        /// on the sign-in flow.
+        /// on the sign-in flow; signInFailed runs instead when that sign-in gives no token.
         /// </summary>
-        public async Task AuthorizeDropBoxAsync(Action callBack)
+        public async Task AuthorizeDropBoxAsync(Action callBack, Action signInFailed = null)
         {
             if (IsAccessTokenInSettings())
             {
                 if (!await DropboxFileService.IsAccessTokenValid())
                 {
-                    AuthenticateDropbox(callBack);
+                    AuthenticateDropbox(callBack, signInFailed);
                     return;
                 }
                 else
@@ -66,13 +66,13 @@ namespace CardManager.Services
                 }
             }
 
-            AuthenticateDropbox(callBack);
+            AuthenticateDropbox(callBack, signInFailed);
         }
 
-        private static void AuthenticateDropbox(Action callBack)
+        private static void AuthenticateDropbox(Action callBack, Action signInFailed)
         {
             using var dropBoxAuth = new DropBoxAuth();
-            dropBoxAuth.GetDropBoxAccessToken(callBack);
+            dropBoxAuth.GetDropBoxAccessToken(callBack, signInFailed);
 
         }
 
