@@ -9,7 +9,7 @@ namespace CardManager.Services
 {
     public class DropBoxAuth : IDisposable
     {
-        public void GetDropBoxAccessToken(Action callBack, Action signInFailed = null)
+        public void GetDropBoxAccessToken(Action callBack, Action signInFailed)
         {
             var token = string.Empty;
             try
